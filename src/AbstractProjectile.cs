@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using BitStrap;
 
 /// <summary>
 /// Base for rigidbody projectiles. Besides the physics contacts, it raycasts along the path between

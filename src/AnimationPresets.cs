@@ -16,7 +16,7 @@ public static class AnimationPresets {
 		anim.textureShiftFactor = 4f;
 		anim.textureMoveDirection = new Vector2(1f, 0f);
 
-		anim.delayAfterStart = 0f;
+		anim.delayBeforeStart = 0f;
 		anim.duration = 0.3f;
         anim.destroyOnFinish = false;
 

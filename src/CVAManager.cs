@@ -21,7 +21,7 @@ public class CVAManager : MonoBehaviour
 		return TryShowCVA(CVAPlacementData.Trigger.MissionFailed, mission);
 	}
 
-	public bool TryShowCVA(CVAPlacementData.Trigger trigger, MissionData mission)
+	public bool TryShowCVA(CVAPlacementData.Trigger trigger, MissionData mission = null)
 	{
 		// Stops at the first placement that shows, so at most one ad appears per call.
 		foreach (CVAPlacementData placementData in Singleton.data.cvaPlacements.Values)

@@ -1,5 +1,4 @@
 using Zenmetor.Localization;
-using SoundManagerLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,6 +6,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Hive = Mission.Hive;
 
 public class Character : MonoBehaviourExt
 {

@@ -192,7 +192,7 @@ public static class Cheat
                 {
                     if (!node.IsCompleted(upgradeTreeEntity))
                     {
-                        node.CompleteUpgrade(upgradeTreeEntity);
+                        node.CompleteUpgrade(upgradeTreeEntity, false);
                         // completePlayed is set so that completion animations do not replay for
                         // nodes finished here.
                         Singleton.playerInfo.upgrades.GetUpgrade(commonShopItem.id, node).completePlayed = true;
@@ -206,7 +206,7 @@ public static class Cheat
     {
         foreach (var node in Singleton.data.upgradeTrees["stats"].GetAllNodes())
         {
-            node.CompleteUpgrade("player");
+            node.CompleteUpgrade("player", false);
             Singleton.playerInfo.upgrades.GetUpgrade("player", node).completePlayed = true;
         }
     }

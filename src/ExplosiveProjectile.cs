@@ -1,5 +1,4 @@
 using UnityEngine;
-using BitStrap;
 
 /// <summary>
 /// Counts down ActionDelay after its first collision, then explodes, dealing area damage and

@@ -1,9 +1,6 @@
 using System;
 using Zenmetor.SoundManager;
-using Critter.Camera;
 using UnityEngine;
-using Fabric;
-using BitStrap;
 
 public class Firearm : Weapon
 {

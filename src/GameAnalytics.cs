@@ -92,7 +92,7 @@ public static class GameAnalytics
 
     static MissionData GetLastMission()
     {
-        return Singleton.Exists<Singleton.GameData>() ? Singleton.game.lastMission : null;
+        return Singleton.Exists() ? Singleton.game.lastMission : null;
     }
 
     static string GetMissionType(MissionData mission)
@@ -106,7 +106,7 @@ public static class GameAnalytics
     /// </summary>
     static int GetAnalyticsLevel()
     {
-        if (!Singleton.Exists<Singleton.GameData>() || !Singleton.playerInfo)
+        if (!Singleton.Exists() || !Singleton.playerInfo)
             return 0;
         string lastMission = Singleton.statistics.globalStatistics.lastMissionId;
         if (string.IsNullOrEmpty(lastMission) || !Singleton.data.missions.ContainsKey(lastMission))
@@ -121,7 +121,7 @@ public static class GameAnalytics
     /// </summary>
     static int GetOverallPlayerPower()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return 0;
         int num = 0;
         string[] weapons = Singleton.playerInfo.weapons.EnumerateWeapons();
@@ -136,14 +136,14 @@ public static class GameAnalytics
 
     static string GetPrimaryWeapon()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return string.Empty;
         return Singleton.playerInfo.weapons.GetEquippedWeapon();
     }
 
     static int GetPrimaryWeaponDPS()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return 0;
         string weapon = Singleton.playerInfo.weapons.GetEquippedWeapon();
         WeaponShopItem shopItem = Singleton.shopData.GetWeaponShopItemByWeapon(Singleton.playerInfo.weapons.GetEquippedWeapon());
@@ -154,7 +154,7 @@ public static class GameAnalytics
 
     static int GetPrimaryWeaponTotalUpgrade()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return 0;
         string weapon = Singleton.playerInfo.weapons.GetEquippedWeapon();
         WeaponData weaponData = Singleton.data.weapons[weapon];
@@ -178,7 +178,7 @@ public static class GameAnalytics
     /// </summary>
     static int GetPrimaryWeaponMaxUpgrade()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return 0;
         string weapon = Singleton.playerInfo.weapons.GetEquippedWeapon();
         WeaponData weaponData = Singleton.data.weapons[weapon];
@@ -196,7 +196,7 @@ public static class GameAnalytics
 
     static string GetPrimaryWeaponStats()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return string.Empty;
         string weapon = Singleton.playerInfo.weapons.GetEquippedWeapon();
         WeaponData weaponData = Singleton.data.weapons[weapon];
@@ -240,7 +240,7 @@ public static class GameAnalytics
     /// </summary>
     static KeyValuePair<int, string> GetPrimaryWeaponUpgrade()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return new KeyValuePair<int, string>(0, string.Empty);
         string weapon = Singleton.playerInfo.weapons.GetEquippedWeapon();
         UpgradeTreeData.WeaponNodeData summaryWeaponUpgrade = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade(weapon);
@@ -253,7 +253,7 @@ public static class GameAnalytics
 
     static KeyValuePair<int, string> GetSuitUpgrade()
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return new KeyValuePair<int, string>(0, string.Empty);
         string str;
         // The suit's last upgrade is stored under the fixed key "player" in the same table that
@@ -265,7 +265,7 @@ public static class GameAnalytics
 
     static void BufferStandartDataParameters(int analyticsLevel)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         MissionData lastMission = GetLastMission();
         _buffer["bundle_ver"] = BuildInfo.bundleVersion;
@@ -302,7 +302,7 @@ public static class GameAnalytics
 
     static void BufferCustomWeaponDataParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -325,7 +325,7 @@ public static class GameAnalytics
 
     static void BufferCustomUpgradesParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -343,7 +343,7 @@ public static class GameAnalytics
 
     static void BufferMysteryBoxDataParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -361,7 +361,7 @@ public static class GameAnalytics
 
     static void BufferIAPDataParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -381,7 +381,7 @@ public static class GameAnalytics
 
     static void BufferEconomyDataParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -405,7 +405,7 @@ public static class GameAnalytics
 
     static void BufferAdDataParameters(bool write)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         if (write)
         {
@@ -512,7 +512,7 @@ public static class GameAnalytics
     
     static void Log(string name, string st1, string st2, string st3, int level, int val)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         // Every event except tutorial steps and level-ups has its level argument replaced by the
         // level of the last mission played, capped at 255; only those two event kinds keep the
@@ -646,7 +646,7 @@ public static class GameAnalytics
         _iapPack = string.Empty;
         _iapType = string.Empty;
         string ui = "Unknown";
-        if (Singleton.Exists<Singleton.Nui>())
+        if (Singleton.Exists() && Singleton.nui)
         {
             List<BaseHomeScreen> screens = Util.FindChildrenWithComponent<BaseHomeScreen>(Singleton.nui.gameObject);
             foreach (BaseHomeScreen screen in screens)
@@ -704,7 +704,7 @@ public static class GameAnalytics
         get
         {
             return
-                Singleton.Exists<Singleton.GameData>() && Singleton.playerInfo
+                Singleton.Exists() && Singleton.playerInfo
                 ? (Singleton.playerInfo.statistics.globalStatistics.iapsPurchased > 0 ? PaymentGroup.Payers : PaymentGroup.NonPayers)
                 : PaymentGroup.Unknown;
         }
@@ -846,7 +846,7 @@ public static class GameAnalytics
     {
         // The daily id is built before logging so the start event already carries it. The counter
         // is 0-based, so the first run of tier 2 is "daily-2-1".
-        if (mission != null && mission.IsDaily() && Singleton.Exists<Singleton.GameData>())
+        if (mission != null && mission.IsDaily() && Singleton.Exists())
         {
             int counter;
             int count;
@@ -922,7 +922,7 @@ public static class GameAnalytics
     /// </summary>
     public static void LogTutorialStepCompleted(Tutorial.Step tutorialStep)
     {
-        if (!Singleton.Exists<Singleton.GameData>())
+        if (!Singleton.Exists())
             return;
         int step = (int)tutorialStep;
         if (Singleton.playerInfo.statistics.globalStatistics.lastTutorialStepId < step)

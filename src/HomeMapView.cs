@@ -1,4 +1,3 @@
-using Zenmetor.DebugConsole;
 using UnityEngine;
 
 /// <summary>

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AJavaTools;
+using static AJavaTools;
 using UnityEngine;
 using Zenmetor;
 using Zenmetor.Localization;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.AInAppPurchase;
 using Zenmetor.Plugins.ASocial;
-using SoundEngine;
 
 public class HomeScreen : BaseHomeScreen
 {
@@ -591,7 +590,7 @@ public class HomeScreen : BaseHomeScreen
             _basePosBackButton = _homeOverlay.backButtonTransform.localPosition;
         }
 
-        SetBackButtonAction();
+        SetBackButtonAction(null);
         _homeOverlay.ShowBlackSuitInfo(true);
 
         // Kind of yucky, but we manage the fake menu screen this way.
@@ -1352,7 +1351,7 @@ public class HomeScreen : BaseHomeScreen
         _robocopFullButton.gameObject.SetActive(false);
         _timeLeft = camera.TimeBeforeHideAll;
 
-        _homeOverlay.SetBackButtonAction();        
+        _homeOverlay.SetBackButtonAction(null);        
     }
 
     private void ShowFullRobocop()

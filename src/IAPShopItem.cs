@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using System.Globalization;
-using SimpleUI;
 using Zenmetor.RuntimeDataProtection;
 using Zenmetor.Plugins.AInAppPurchase;
 

@@ -182,8 +182,8 @@ public class MissionFinalPopup : NUIPopup
 		AddStat(Localization.Strings.GetString("Weakspot Hit"), missionStatistics.weakSpotHits, isNormalMission ? 65 : 75);
 		// This row must come after every scoring row because it takes _totalScore as its value. A
 		// null multiplier shows the value without an "xN" label.
-		AddStat(Localization.Strings.GetString("TOTAL SCORE"), null, _totalScore, Color.white);
 		Singleton.playerInfo.statistics.AddTotalScore(_totalScore);
+		AddStat(Localization.Strings.GetString("TOTAL SCORE"), null, _totalScore, Color.white);
 		AddStat(Localization.Strings.GetString("XP GAINED"), null, reward.xp, Color.white);
 		_okButton.PlayAppearAnimation(1.5f);
 

@@ -368,14 +368,14 @@ public class NUI : MonoBehaviour
     
     public void ShowInfoPopup(string text)
     {
-        ShowInfoPopup(Glu.Localization.Strings.GetString("Info"), text);
+        ShowInfoPopup(Zenmetor.Localization.Strings.GetString("Info"), text);
     }
     
     public void ShowInfoPopup(string title, string text)
     {
         var popup = InfoPopup.Open();
         popup.Init(title, text);
-        popup.AddButton(Glu.Localization.Strings.GetString("Ok"));
+        popup.AddButton(Zenmetor.Localization.Strings.GetString("Ok"));
     }
     
     /// <summary>
@@ -414,9 +414,9 @@ public class NUI : MonoBehaviour
             var colored = string.Format("{0}{1}{2}", curColorString, curIcon, whiteNGString);
             
             var popup = TutorialInfoPopup.Open();
-            popup.Init(Glu.Localization.Strings.GetStringFormat("NOT ENOUGH {0}",  colored),
-                       Glu.Localization.Strings.GetStringFormat("You need {0} more.\nDo you want to use a {1} to get more {0}.", colored, Glu.Localization.Strings.GetString(shopItem.nameId)),
-                       Glu.Localization.Strings.GetString("YES"), Glu.Localization.Strings.GetString("NO"),
+            popup.Init(Zenmetor.Localization.Strings.GetStringFormat("NOT ENOUGH {0}",  colored),
+                       Zenmetor.Localization.Strings.GetStringFormat("You need {0} more.\nDo you want to use a {1} to get more {0}.", colored, Zenmetor.Localization.Strings.GetString(shopItem.nameId)),
+                       Zenmetor.Localization.Strings.GetString("YES"), Zenmetor.Localization.Strings.GetString("NO"),
                        UIMainButton.Style.Positive, UIMainButton.Style.Normal, Tutorial.Speakers.Kim,
                        () => { shopItem.Give(); },
                        () => { /* Do nothing */ });
@@ -425,35 +425,35 @@ public class NUI : MonoBehaviour
     
     public void ShowAssetBundlesFailDialog()
     {
-        ShowInfoPopup(Glu.Localization.Strings.GetString("Unable to connect to the server. 3G, Edge or Wi-Fi internet connection is required."));
+        ShowInfoPopup(Zenmetor.Localization.Strings.GetString("Unable to connect to the server. 3G, Edge or Wi-Fi internet connection is required."));
     }
     
     public void ShowIAPFailedPopup()
     {
-        ShowInfoPopup(Glu.Localization.Strings.GetString("Your purchase failed. Please try again later."));
+        ShowInfoPopup(Zenmetor.Localization.Strings.GetString("Your purchase failed. Please try again later."));
     }
     
     public void ShowIAPCanceledPopup()
     {
-        ShowInfoPopup(Glu.Localization.Strings.GetString("Your purchase cancelled."));
+        ShowInfoPopup(Zenmetor.Localization.Strings.GetString("Your purchase cancelled."));
     }
     
     public void ShowIAPNoNetworkPopup()
     {
-        ShowInfoPopup(Glu.Localization.Strings.GetString("Unable to connect to store. Please check your connection and try again."));
+        ShowInfoPopup(Zenmetor.Localization.Strings.GetString("Unable to connect to store. Please check your connection and try again."));
     }
 
     public void ShowIAPBoughtPopup(IAPShopItem iap)
     {
-        var msg = string.Format(Glu.Localization.Strings.GetString("You successfully purchased the following product: {0}."), iap.GetPurchaseResultString());
+        var msg = string.Format(Zenmetor.Localization.Strings.GetString("You successfully purchased the following product: {0}."), iap.GetPurchaseResultString());
 
         // Hard-currency purchases get the reward popup, and every other purchase gets the plain
         // info popup.
         if (iap.currency.Equals("hard"))
         {
             var popup = CurrencyRewardPopup.Open();
-            popup.Init(Glu.Localization.Strings.GetString("Info"), msg);
-            popup.SetButtonText(Glu.Localization.Strings.GetString("Ok"), 34);
+            popup.Init(Zenmetor.Localization.Strings.GetString("Info"), msg);
+            popup.SetButtonText(Zenmetor.Localization.Strings.GetString("Ok"), 34);
         }
         else
         {
@@ -479,7 +479,7 @@ public class NUI : MonoBehaviour
     public void ShowTimeErrorPopup()
     {
         var popup = InfoPopup.Open();
-        popup.Init(Glu.Localization.Strings.GetString("Time Error"), Glu.Localization.Strings.GetString("Time error text"));
-        popup.AddButton(Glu.Localization.Strings.GetString("Ok"));
+        popup.Init(Zenmetor.Localization.Strings.GetString("Time Error"), Zenmetor.Localization.Strings.GetString("Time error text"));
+        popup.AddButton(Zenmetor.Localization.Strings.GetString("Ok"));
     }
 }

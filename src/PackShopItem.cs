@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using Zenmetor.Localization;
-using AStats;
 using Zenmetor.Plugins.AStats;
 
 /// <summary>
@@ -186,7 +185,7 @@ public class PackShopItem : CommonShopItem
         plate.statusLabel.text = Strings.GetString("SPECIAL!");
         plate.SetStatusBackRed(true);
         
-        plate.SetSpecialBlock(CommonShopItemPlate.SpecialBlockState.None);
+        plate.SetSpecialBlock(CommonShopItemPlate.SpecialBlockState.NONE);
 
         plate.SetTier(-1);
         plate.SetPower(false, 0, 0);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenmetor;
 using Zenmetor.Localization;
-using Zenmetor.Plugins.ADMo;
 using Zenmetor.SoundManager;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using Zenmetor.Localization;
-using Zenmetor.Plugins.AFacebook;
 using Zenmetor.Plugins.ASocial;
-using ZenmetorMobile;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using Hive = Mission.Hive;
 
 public class Tank : Character, IShooter
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Glu.SoundManager;
+using Zenmetor.SoundManager;
 
 /// <summary>
 /// Reveals a label's text over the run, adding one random letter at the edge being typed, and plays
@@ -33,7 +33,7 @@ public class UIAnimationTypingText : UIAnimation
 		return Setup(delay, duration, easingType) as UIAnimationTypingText;
 	}
 
-	public UIAnimationTypingText Setup(string forcedText, float delay, float duration, Interpolators.EasingType easingType)
+	public UIAnimationTypingText Setup(string forcedText, float delay, float duration, Interpolators.EasingType easingType = Interpolators.EasingType.Linear)
 	{
 		_forcedText = forcedText;
 
@@ -55,7 +55,7 @@ public class UIAnimationTypingText : UIAnimation
 
 		if(!string.IsNullOrEmpty(typingSound))
 		{
-			_typingSoundEffect = SoundManager.Instance.GetEffectInstance(typingSound);
+			_typingSoundEffect = SoundManager.Instance.GetEffect(typingSound).SpawnInstance();
 			_typingSoundEffect.Play();
 		}
 

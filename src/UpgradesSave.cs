@@ -203,7 +203,7 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 		/// <summary>
 		/// Replaces any existing entry for the node, resetting its attempts and completion flags.
 		/// </summary>
-		public Upgrade InitUpgrade(string entityId, UpgradeTreeData.NodeData node, bool doRun)
+		public Upgrade InitUpgrade(string entityId, UpgradeTreeData.NodeData node, bool doRun = false)
 		{
             XmlDictionary<string, Upgrade> entityUpgrades = null;
 			if (!_save.upgrades.TryGetValue(entityId, out entityUpgrades) || entityUpgrades == null)
@@ -264,7 +264,7 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 			
 			if (persistentTree != null)
 			{
-				List<UpgradeTreeData.NodeData> allNodes = persistentTree.GetAllNodes();
+				List<UpgradeTreeData.NodeData> allNodes = persistentTree.GetAllNodes().ToList();
 				foreach (var node in allNodes)
 				{
 					// BreakThrough nodes are left out both from the maximum count and from the

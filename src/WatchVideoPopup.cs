@@ -1,8 +1,6 @@
 using UnityEngine;
 using Zenmetor;
 using Zenmetor.Localization;
-using Zenmetor.Live;
-using Zenmetor.Plugins.ADMo;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.SoundManager;
 

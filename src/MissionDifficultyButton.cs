@@ -1,0 +1,31 @@
+using UnityEngine;
+
+/// <summary>
+/// One difficulty of a training mission in MissionDifficultySelector; its "Selection" child shows
+/// while it is the chosen one.
+/// </summary>
+public class MissionDifficultyButton : UIBaseButton
+{
+	public Mission.Difficulty difficulty;
+
+	private GameObject _selection;
+
+	public bool selected
+	{
+		get { return selection.activeSelf; }
+		set { selection.SetActive(value); }
+	}
+
+	// Looked up on first use, so the button keeps its base class's own Awake.
+	private GameObject selection
+	{
+		get
+		{
+			if (_selection == null)
+			{
+				_selection = Util.FindChild(this, "Selection");
+			}
+			return _selection;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+// The costume's weapon power-up: factors set by the player from the costume's bonuses.
+public class PowerupModifier : WeaponModifier
+{
+	public float heatReductionModifier = 1;
+	public float accuracyModifier = 1;
+	public float damageToHumansModifier = 1;
+	public float damageToRobotsModifier = 1;
+	public float damageToCoversModifier = 1;
+	public float rateOfFireModifier = 1;
+
+	public override float GetHeatReduceSpeedModifier() { return heatReductionModifier; }
+	public override float GetAccuracyModifier() { return accuracyModifier; }
+	public override float GetDamageToHumansModifier() { return damageToHumansModifier; }
+	public override float GetDamageToRobotsModifier() { return damageToRobotsModifier; }
+	public override float GetDamageToCoversModifier() { return damageToCoversModifier; }
+	public override float GetRateOfFireModifier() { return rateOfFireModifier; }
+}

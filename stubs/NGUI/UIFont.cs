@@ -1,0 +1,26 @@
+// Stand-in for NGUI's UIFont: a font, or a proxy that forwards to its replacement font.
+using UnityEngine;
+
+public class UIFont : MonoBehaviour
+{
+	[SerializeField] UIFont mReplacement;
+	[SerializeField] Material mMat;
+	[SerializeField] int mSize = 32;
+
+	public UIFont replacement
+	{
+		get { return mReplacement; }
+		set { mReplacement = (value == this) ? null : value; }
+	}
+
+	public Material material
+	{
+		get { return mReplacement != null ? mReplacement.material : mMat; }
+		set { mMat = value; }
+	}
+
+	public int size
+	{
+		get { return mReplacement != null ? mReplacement.size : mSize; }
+	}
+}
