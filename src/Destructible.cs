@@ -96,7 +96,8 @@ public class Destructible : MonoBehaviour
 		Bounds bounds = colliders[0].bounds;
 		for (int i = 1; i < colliders.Length; i++)
 		{
-			bounds.Encapsulate(colliders[i].bounds);
+			bounds.Encapsulate(colliders[i].bounds.min);
+			bounds.Encapsulate(colliders[i].bounds.max);
 		}
 		return bounds;
 	}

@@ -6,6 +6,8 @@ using UnityEngine;
 // Texts go to the labels of the same names when the view has them ("CursorInfo", "Score",
 // "LeftTip", "RightTip", "CenterTip"); each flag shows or hides the child object of its name.
 // Hiding is asked for by owners (popups, cut-scene cameras): it shows again once all have let go.
+// The window is cached, so opening it again (as the loader does after the scene has started)
+// gives the same HUD the player already holds.
 public class HudScreen : NUIScreen
 {
 	// held by the fire button of the view; the space key works too
@@ -33,17 +35,14 @@ public class HudScreen : NUIScreen
 		return NUIWindow.Open<HudScreen>();
 	}
 
-	public override bool IsCached()
-	{
-		return false;
-	}
-
 	public void Init()
 	{
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
 		cursorInfo = score = leftTip = rightTip = centerTip = string.Empty;
+		_hiders.Clear();
+		gameObject.SetActive(true);
 	}
 
 	public void Show(bool show, object owner)

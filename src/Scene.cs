@@ -138,11 +138,18 @@ public class Scene : MonoBehaviour
 		get { _destructibles.RemoveAll(d => d == null); return _destructibles; }
 	}
 
+	// The player joins wearing the equipped costume, before its Start applies the costume's
+	// passive abilities.
 	public static void AddChar(Character character)
 	{
 		if (!_chars.Contains(character))
 		{
 			_chars.Add(character);
+		}
+		Player player = character as Player;
+		if (player != null && player.costumeData == null)
+		{
+			player.costumeData = Singleton.playerInfo.costumes.GetEquippedCostumeData();
 		}
 	}
 

@@ -13,12 +13,17 @@ public abstract class UIAnimation : MonoBehaviour
 	public float duration = 0.5f;
 	public Interpolators.EasingType easingType = Interpolators.EasingType.Linear;
 	public bool destroyOnFinish = true;
+	/// <summary>
+	/// Set on a view for pulses: the run goes back and forth until stopped, and never finishes.
+	/// </summary>
+	public bool loop;
 
 	public Action onFinish;
 
 	public bool isPlaying { get; private set; }
 
 	private bool _started;
+	private bool _backwards;
 	private float _time;
 	private float _lastRealTime;
 
@@ -38,6 +43,7 @@ public abstract class UIAnimation : MonoBehaviour
 		Stop();
 		isPlaying = true;
 		_started = false;
+		_backwards = false;
 		_time = 0f;
 		_lastRealTime = Time.realtimeSinceStartup;
 	}
@@ -53,8 +59,8 @@ public abstract class UIAnimation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Jumps to the final value and ends the run without calling onFinish. Does nothing when not
-	/// playing.
+	/// Jumps to the final value (a loop to its starting value) and ends the run without calling
+	/// onFinish. Does nothing when not playing.
 	/// </summary>
 	public void Stop()
 	{
@@ -62,7 +68,7 @@ public abstract class UIAnimation : MonoBehaviour
 			return;
 
 		Begin();
-		OnUpdate(1f);
+		OnUpdate(loop ? Ease(0f) : 1f);
 		End();
 	}
 
@@ -108,9 +114,15 @@ public abstract class UIAnimation : MonoBehaviour
 
 		// duration is read after OnPlay, which may change it.
 		float t = duration > 0f ? Mathf.Clamp01((_time - delayBeforeStart) / duration) : 1f;
-		if (t < 1f)
+		if (loop && t >= 1f)
 		{
-			OnUpdate(Ease(t));
+			_time -= duration;
+			_backwards = !_backwards;
+			t = Mathf.Clamp01((_time - delayBeforeStart) / duration);
+		}
+		if (t < 1f || loop)
+		{
+			OnUpdate(Ease(_backwards ? 1f - t : t));
 			return;
 		}
 

@@ -43,7 +43,8 @@ public static partial class Util
 			if (!destructible || destructible.IsDestroyed() || (destructibleFilter != null && !destructibleFilter(destructible)))
 				continue;
 			Bounds bounds = destructible.GetBounds();
-			if ((bounds.ClosestPoint(center) - center).magnitude > radius)
+			Vector3 closest = Vector3.Max(bounds.min, Vector3.Min(bounds.max, center));
+			if ((closest - center).magnitude > radius)
 				continue;
 			Vector3 push = (bounds.center - center).normalized * impulse;
 			destructible.OnDamage(new ExplosionInfo(damageAt(bounds.center), source, push, center, consumable));

@@ -88,7 +88,6 @@ namespace UnityStandIn
 		}
 
 		internal static bool inFrame;
-		internal static int levelLoadFrame = -1;
 
 		// ---- life cycle ----
 		internal static Component Create(Type type)

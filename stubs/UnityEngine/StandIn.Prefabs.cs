@@ -108,6 +108,8 @@ namespace UnityStandIn
 			for (var t = type; t != null; t = t.BaseType)
 			{
 				var f = t.GetField(name, Flags);
+				if (f != null && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && t.Assembly != typeof(Object).Assembly)
+					throw new FormatException(type.Name + "." + name + " is not serialized (Instantiate would not copy it)");
 				if (f != null) return f;
 				var p = t.GetProperty(name, Flags);
 				if (p != null && p.CanWrite) return p;

@@ -1,0 +1,147 @@
+// The start: does Unity's part and no more. It sets the engine stand-in up, loads scene 0, builds
+// each scene's objects when it loads (scenes are not written), runs frames and reads commands.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityStandIn;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string data = args.Length > 1 && args[0] == "--data" ? args[1] : Path.GetFullPath("data");
+		Host.Start(data);
+		Console.WriteLine(Host.Screen());
+		string line;
+		while (!Engine.quitRequested && (line = Console.ReadLine()) != null)
+		{
+			string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+			string arg = parts.Length > 1 ? parts[1].Trim() : "";
+			switch (parts[0])
+			{
+				case "": break;
+				case "screen": Console.WriteLine(Host.Screen()); break;
+				case "tap": Console.WriteLine(Host.Tap(arg) ? "tapped " + arg : "nothing to tap at " + arg); break;
+				case "back": Host.Back(); break;
+				case "frames": Engine.RunFrames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+				case "quit": Host.Quit(); return 0;
+				default: Console.WriteLine("commands: screen | tap PATH | back | frames N | quit"); break;
+			}
+		}
+		Host.Quit();
+		return 0;
+	}
+}
+
+/// <summary>
+/// The host part of the start, also used by the tests: the scenes' contents and the commands.
+/// </summary>
+public static class Host
+{
+	public const float FrameStep = 1f / 30f;
+
+	public static void Start(string dataFolder)
+	{
+		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Directory.CreateDirectory(dataFolder);
+		Engine.Reset();
+		Engine.Configure(dataFolder, null, 1280, 720, FrameStep);
+		Engine.sceneNames.Clear();
+		Engine.sceneNames.AddRange(new[] { "Boot", "Home" });
+		Engine.sceneBuilder = BuildScene;
+		Application.LoadLevel(0);
+		Engine.RunFrames(10);
+	}
+
+	/// <summary>Builds what a loaded scene must hold for the code to run.</summary>
+	static void BuildScene(string scene)
+	{
+		if (scene == "Boot")
+		{
+			Add<AutoLoader>("AutoLoader", a => a.LoadOtherScene = "Home");
+			return;
+		}
+		Add<AutoLoader>("AutoLoader", null);
+	}
+
+	/// <summary>A scene object: its fields are set before Awake, as a loaded scene's are.</summary>
+	static T Add<T>(string name, Action<T> setUp) where T : Component
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		if (setUp != null) setUp(c);
+		go.SetActive(true);
+		return c;
+	}
+
+	static NUIWindow[] Windows()
+	{
+		if (!Singleton.Exists() || Singleton.nui == null) return new NUIWindow[0];
+		return Singleton.nui.windowManager.activeWindows.Where(w => w != null && w.gameObject.activeInHierarchy).ToArray();
+	}
+
+	/// <summary>The renderer's stand-in: the open windows, their active labels' texts and buttons' paths.</summary>
+	public static string Screen()
+	{
+		var sb = new StringBuilder();
+		foreach (var w in Windows())
+		{
+			sb.AppendLine("[" + w.name + "]");
+			foreach (var t in w.GetComponentsInChildren<Transform>())
+			{
+				if (!t.gameObject.activeInHierarchy) continue;
+				var label = t.GetComponent<UILabel>();
+				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+					sb.AppendLine("  " + PathOf(t, w.transform) + ": " + label.text.Replace("\n", " / "));
+				if (t != w.transform && IsButton(t.gameObject))
+					sb.AppendLine("  (button) " + PathOf(t, w.transform));
+			}
+		}
+		return sb.ToString().TrimEnd();
+	}
+
+	static bool IsButton(GameObject go)
+	{
+		return go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(m =>
+			m.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
+	}
+
+	static string PathOf(Transform t, Transform root)
+	{
+		string path = t.name;
+		for (var p = t.parent; p != null && p != root; p = p.parent) path = p.name + "/" + path;
+		return t == root ? "." : path;
+	}
+
+	/// <summary>Taps the object at the path under the topmost open window that has it, then runs a few frames.</summary>
+	public static bool Tap(string path)
+	{
+		foreach (var w in Windows().Reverse())
+		{
+			var t = w.transform.Find(path);
+			if (t != null && t.gameObject.activeInHierarchy)
+			{
+				bool tapped = UICamera.Tap(t.gameObject);
+				Engine.RunFrames(10);
+				return tapped;
+			}
+		}
+		return false;
+	}
+
+	public static void Back()
+	{
+		Engine.PressKey(KeyCode.Escape);
+		Engine.RunFrames(10);
+	}
+
+	public static void Quit()
+	{
+		Engine.ApplicationQuit();
+	}
+}
