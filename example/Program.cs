@@ -126,6 +126,8 @@ public static class Host
 			var t = w.transform.Find(path);
 			if (t != null && t.gameObject.activeInHierarchy)
 			{
+				// The touch hits the collider under the point: a label's is its button's.
+				while (t.parent != null && t.GetComponent<Collider>() == null) t = t.parent;
 				bool tapped = UICamera.Tap(t.gameObject);
 				Engine.RunFrames(10);
 				return tapped;

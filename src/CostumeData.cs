@@ -5,7 +5,6 @@ using Zenmetor.Localization;
 /// upgradeSumNode by RefreshUpgrades.
 /// </summary>
 public class CostumeData : BaseDataWithDLC {
-	public string name;
 	public int level;
 	public string upgradeTreeId;
 	/// <summary>

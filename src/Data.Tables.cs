@@ -21,9 +21,6 @@ public class Data : MonoBehaviour {
 	public Dictionary<string, CostumeData> costumes;
 	public Dictionary<string, EnemyData> enemies;
 	public Dictionary<string, ColorData> colors;
-	public Dictionary<string, CustomModifierData> customModifiers;
-	public Dictionary<string, CoverTierData> coverTiers;
-	public Dictionary<string, IntensityData> intensities;
 	public Dictionary<string, LoadingTipData> loadingTips;
 	public Dictionary<string, UpgradeTreeData> upgradeTrees;
 	public Dictionary<string, ShopPackData> ftbPacks;
@@ -33,7 +30,6 @@ public class Data : MonoBehaviour {
 	public Dictionary<string, WaveData> waves;
 	public Dictionary<string, DailyDiscountData> dailyDiscounts;
 	public Dictionary<string, BoxData> boxes;
-	public Dictionary<string, EventData> events;
 
 	public CommonData common { get; private set; }
 	public MGMCodesData mgmCodes { get; private set; }
@@ -134,9 +130,6 @@ public class Data : MonoBehaviour {
 		costumes = Load<CostumeData>("costumes");
 		enemies = Load<EnemyData>("enemies");
 		colors = Load<ColorData>("colors");
-		customModifiers = Load<CustomModifierData>("customModifiers");
-		coverTiers = Load<CoverTierData>("coverTiers");
-		intensities = Load<IntensityData>("intensities");
 		loadingTips = Load<LoadingTipData>("loadingTips");
 		ftbPacks = Load<ShopPackData>("ftbPacks");
 		breakthroughText = Load<BreakthroughChancesText>("breakthroughText");
@@ -145,7 +138,7 @@ public class Data : MonoBehaviour {
 		waves = Load<WaveData>("waves");
 		dailyDiscounts = Load<DailyDiscountData>("dailyDiscounts");
 		boxes = Load<BoxData>("boxes");
-		events = Load<EventData>("events");
+		var events = Load<EventData>("events");
 		common = Load<CommonData>("common").Values.First();
 		mgmCodes = Load<MGMCodesData>("mgmCodes").Values.First();
 

@@ -96,11 +96,13 @@ public partial class Mission
 			}
 		}
 
+		// Enemies come while the task has a free enemy cover for them (or has no enemy covers).
 		private void SpawnMore()
 		{
 			MissionData mission = Scene.Mission.mission;
 			int onScreen = mission.enemiesOnScreen > 0 ? mission.enemiesOnScreen : 3;
-			while (_toSpawn > 0 && Scene.Enemies.Count < onScreen)
+			List<Cover> covers = _task.GetEnemyCovers();
+			while (_toSpawn > 0 && Scene.Enemies.Count < onScreen && (covers.Count == 0 || covers.Any(c => !IsCoverOccupied(c))))
 			{
 				_toSpawn--;
 				Spawn(PickEnemy(mission), _task.gameObject);
@@ -119,8 +121,8 @@ public partial class Mission
 			return Util.RandomFrom(ids);
 		}
 
-		// Spawns an enemy by its data id under parent, in a free enemy cover of the current task when
-		// there is one.
+		// Spawns an enemy by its data id under parent, in a free enemy cover of the current task, else
+		// in any of its enemy covers, else where parent is.
 		public Character Spawn(string enemyId, GameObject parent)
 		{
 			EnemyData data = Singleton.data.enemies[enemyId];
@@ -128,7 +130,8 @@ public partial class Mission
 			GameObject prefab = Resources.Load<GameObject>("Enemies/" + model);
 
 			Task task = Scene.Mission.GetCurrentTask();
-			Cover cover = task != null ? task.GetEnemyCovers().FirstOrDefault(c => !IsCoverOccupied(c)) : null;
+			List<Cover> covers = task != null ? task.GetEnemyCovers() : new List<Cover>();
+			Cover cover = covers.FirstOrDefault(c => !IsCoverOccupied(c)) ?? (covers.Count > 0 ? Util.RandomFrom(covers) : null);
 			Vector3 position = cover != null ? cover.inside.position : parent.transform.position;
 			Quaternion rotation = cover != null ? cover.inside.rotation : parent.transform.rotation;
 

@@ -69,16 +69,6 @@ public class WeaponShopItem : CommonShopItem
         return clone;
     }
 
-    public override int selectionPriority
-    {
-        get { return IsEquipped() ? 10 : 1; }
-    }
-
-    public override bool readyToShow
-    {
-        get { return IsBought() || base.readyToShow; }
-    }
-
     public override bool IsBought()
     {
         return Singleton.playerInfo.weapons.HasWeapon(weapon);
