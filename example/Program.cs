@@ -66,6 +66,42 @@ public static class Host
 			return;
 		}
 		Add<AutoLoader>("AutoLoader", null);
+		if (scene == "Home") BuildHome();
+	}
+
+	/// <summary>"Home": the character view and the map view (a "Tier&lt;n&gt;" per tier, with its camera
+	/// anchor, its label area and an area per mission class), as Home, HomeScreen and MissionsScreen look them up.</summary>
+	static void BuildHome()
+	{
+		var home = new GameObject("Home");
+		home.SetActive(false);
+		var robocop = Child(home, "RobocopView").AddComponent<HomeRobocopView>();
+		robocop.robocopCamera = Child(robocop.gameObject, "Camera", typeof(Camera)).AddComponent<HomeRobocopView.RobocopCamera>();
+		robocop.backPanel = Child(robocop.gameObject, "BackPanel").AddComponent<UIPanel>();
+		robocop.robocop = Child(robocop.gameObject, "Robocop");
+		robocop.normalCameraAnchor = Child(robocop.gameObject, "NormalCameraAnchor").transform;
+		robocop.fullCameraAnchor = Child(robocop.gameObject, "FullCameraAnchor").transform;
+		var map = Child(home, "MapView").AddComponent<HomeMapView>();
+		map.mapCamera = Child(map.gameObject, "MapCamera", typeof(Camera), typeof(PostProcessManager)).AddComponent<HomeMapCamera>();
+		for (int tier = Singleton.data.tierMin; tier <= Singleton.data.tierMax; tier++)
+		{
+			var area = Child(map.gameObject, "Tier" + tier);
+			Child(area, "Camera");
+			Child(area, "Text");
+			foreach (var c in Singleton.data.missions.Values.Where(m => m.tier == tier).Select(m => MissionData.GetPureMissionClass(m.missionClass)).Distinct())
+				Child(area, c);
+		}
+		var h = home.AddComponent<Home>();
+		h.robocopView = robocop;
+		h.mapView = map;
+		home.SetActive(true);
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		var go = new GameObject(name, components);
+		go.transform.parent = parent.transform;
+		return go;
 	}
 
 	/// <summary>A scene object: its fields are set before Awake, as a loaded scene's are.</summary>

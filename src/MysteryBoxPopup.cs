@@ -5,15 +5,13 @@ using Zenmetor.Localization;
 /// <summary>
 /// Mystery box opened from the shop. A spin already paid for (the stats' spin count for this box)
 /// starts at once; otherwise the popup shows what the box may hold and sells a spin for its rp or
-/// hard currency price. The reward of a spin comes from the box's stored seed and is granted when
-/// the 3 s shuffle ends.
+/// hard currency price. The spin itself is the BoxPopup.
 /// </summary>
 public class MysteryBoxPopup : BasePopup
 {
 	private string _boxId;
 	private int _rpPrice;
 	private int _hcPrice;
-	private CountdownTimer _timer;
 
 	private UIPopupTitle _title;
 	private UILabel _textLabel;
@@ -107,72 +105,16 @@ public class MysteryBoxPopup : BasePopup
 		StartSpin();
 	}
 
+	/// <summary>
+	/// Uses one paid spin: the box popup draws the reward from the spin's stored seed and grants it.
+	/// </summary>
 	private void StartSpin()
 	{
-		_spinButton.gameObject.SetActive(false);
-		_timer = new CountdownTimer(3f);
-	}
-
-	void Update()
-	{
-		if (_timer == null)
-		{
-			return;
-		}
-		if (_timer.IsRunning())
-		{
-			// The shuffle only shows; the reward is drawn from the stored seed at the end.
-			if (Util.DoRarely(this, "spin", _timer.Progress() / 3.0f))
-			{
-				_textLabel.text = GetContentText() + "\n\n" + BoxData.GetFromBox(_boxId).GetItemName();
-			}
-			return;
-		}
-		_timer = null;
-
 		var stats = Singleton.playerInfo.stats;
 		Random.seed = stats.GetMysteryBoxSpinSeed(_boxId);
-		BoxData item = BoxData.GetFromBox(_boxId);
 		stats.SubMysteryBoxSpinCount(_boxId, 1);
-		Give(item);
-
-		_textLabel.text = Strings.GetStringFormat("\n\nYou got: {0}", item.GetItemName());
-		ShowSpinButton(Strings.GetString("SPIN AGAIN"));
-	}
-
-	private void Give(BoxData item)
-	{
-		var stats = Singleton.playerInfo.stats;
-		string analyticsArg;
-		if (BoxData.numerics.Contains(item.item))
-		{
-			analyticsArg = item.item + "_" + item.amount;
-			switch (item.item)
-			{
-			case "xp":
-				stats.xp += item.amount;
-				break;
-			case "sc":
-				stats.EarnMoney("soft", item.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-				break;
-			case "hc":
-				stats.EarnMoney("hard", item.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-				break;
-			case "rp":
-				stats.EarnRP(item.amount, "MysteryBox", "Reward");
-				break;
-			}
-		}
-		else
-		{
-			var shopItem = Singleton.shopData.GetShopItem(item.GetItem()) as CommonShopItem;
-			analyticsArg = shopItem.nameId;
-			for (int i = 0; i < item.amount; i++)
-			{
-				shopItem.Give();
-			}
-		}
-		GameAnalytics.LogMysteryBoxContent(_boxId, "", analyticsArg);
 		Singleton.playerInfo.Save();
+		Close();
+		BoxPopup.Open().Init(_boxId);
 	}
 }
