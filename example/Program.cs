@@ -54,7 +54,20 @@ public static class Host
 		Engine.sceneNames.AddRange(new[] { "Boot", "Home" });
 		Engine.sceneBuilder = BuildScene;
 		Application.LoadLevel(0);
+		RunAndSettle();
+	}
+
+	/// <summary>
+	/// Runs 10 frames and then a long one: in Unity the frame after loading or opening a view is long,
+	/// its step capped at 1/3 s, and eased displays (the top bar's energy) settle on it instead of
+	/// creeping up forever just below their value.
+	/// </summary>
+	static void RunAndSettle()
+	{
 		Engine.RunFrames(10);
+		Engine.frameStep = 1f / 3f;
+		Engine.RunFrame();
+		Engine.frameStep = FrameStep;
 	}
 
 	/// <summary>Builds what a loaded scene must hold for the code to run.</summary>
@@ -165,7 +178,7 @@ public static class Host
 				// The touch hits the collider under the point: a label's is its button's.
 				while (t.parent != null && t.GetComponent<Collider>() == null) t = t.parent;
 				bool tapped = UICamera.Tap(t.gameObject);
-				Engine.RunFrames(10);
+				RunAndSettle();
 				return tapped;
 			}
 		}
@@ -175,7 +188,7 @@ public static class Host
 	public static void Back()
 	{
 		Engine.PressKey(KeyCode.Escape);
-		Engine.RunFrames(10);
+		RunAndSettle();
 	}
 
 	public static void Quit()
