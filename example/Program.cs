@@ -167,12 +167,13 @@ public static class Host
 		return t == root ? "." : path;
 	}
 
-	/// <summary>Taps the object at the path under the topmost open window that has it, then runs a few frames.</summary>
-	public static bool Tap(string path)
+	/// <summary>Taps the object at the path (or the label showing the text) under the topmost open window that has it, then runs a few frames.</summary>
+	public static bool Tap(string target)
 	{
 		foreach (var w in Windows().Reverse())
 		{
-			var t = w.transform.Find(path);
+			var t = w.transform.Find(target) ?? w.GetComponentsInChildren<UILabel>()
+				.Where(l => l.gameObject.activeInHierarchy && l.text == target).Select(l => l.transform).FirstOrDefault();
 			if (t != null && t.gameObject.activeInHierarchy)
 			{
 				// The touch hits the collider under the point: a label's is its button's.

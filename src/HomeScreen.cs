@@ -1066,7 +1066,7 @@ public class HomeScreen : BaseHomeScreen
         // Players who have already accepted never reach here. Each shown prompt raises
         // numRateMePrompts, so after two prompts this branch no longer passes.
         if ((storyMissionsCount >= 2 && statistics.numRateMePrompts == 0) ||
-            (storyMissionsCount >= 5 && statistics.numRateMePrompts == 1 || statistics.numRateMePrompts == 0))
+            (storyMissionsCount >= 5 && (statistics.numRateMePrompts == 1 || statistics.numRateMePrompts == 0)))
         {
             var popup = TutorialInfoPopup.Open();
             popup.Init(

@@ -87,24 +87,12 @@ public class StartTests : IDisposable
 		Assert.Contains("Quit?", screen);
 		Assert.Contains("NO", screen);
 
-		Assert.True(Host.Tap(ButtonPath(screen, "NO")));
+		Assert.True(Host.Tap("NO"));
 		Assert.DoesNotContain("[ExitPrompt]", Host.Screen());
 		Assert.False(Engine.quitRequested);
 
 		Host.Back();
-		Assert.True(Host.Tap(ButtonPath(Host.Screen(), "YES")));
+		Assert.True(Host.Tap("YES"));
 		Assert.True(Engine.quitRequested);
-	}
-
-	/// <summary>The path of the label that shows the text (a tap on it reaches its button).</summary>
-	static string ButtonPath(string screen, string text)
-	{
-		foreach (var line in screen.Split('\n'))
-		{
-			string l = line.Trim();
-			if (l.EndsWith(": " + text))
-				return l.Substring(0, l.Length - text.Length - 2);
-		}
-		return null;
 	}
 }
