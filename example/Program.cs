@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using UnityEngine;
 using UnityStandIn;
 
@@ -52,6 +53,9 @@ public static class Host
 		Engine.Configure(dataFolder, null, 1280, 720, FrameStep);
 		Engine.sceneNames.Clear();
 		Engine.sceneNames.AddRange(new[] { "Boot", "Home" });
+		// the mission scenes, as the missions table names them
+		var missions = XDocument.Parse(Resources.Load<TextAsset>("Data/missions").text).Root.Elements();
+		Engine.sceneNames.AddRange(missions.SelectMany(m => Util.HumanListToList((string)m.Attribute("scene") ?? "")).Distinct());
 		Engine.sceneBuilder = BuildScene;
 		Application.LoadLevel(0);
 		RunAndSettle();
@@ -80,6 +84,38 @@ public static class Host
 		}
 		Add<AutoLoader>("AutoLoader", null);
 		if (scene == "Home") BuildHome();
+		else BuildMission();
+	}
+
+	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
+	/// with a task per stage (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	static void BuildMission()
+	{
+		Add<Scene>("Scene", null);
+		var camera = new GameObject("Main Camera", typeof(Camera));
+		camera.transform.position = new Vector3(0.5f, 1.8f, -2.5f);
+		camera.AddComponent<GameCamera>();
+		new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+		var mission = new GameObject("Mission");
+		mission.SetActive(false);
+		for (int stage = 0; stage < Mathf.Max(1, Singleton.game.lastMission.stages); stage++)
+		{
+			var task = Child(mission, "Task" + (stage + 1), typeof(Task));
+			Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = stage == 0;
+			for (int i = 0; i < 3; i++)
+			{
+				var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
+				cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
+				cover.transform.forward = Vector3.back;
+			}
+		}
+		mission.AddComponent<Mission>();
+		mission.SetActive(true);
+		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));
+		player.layer = Const.LayerHitable;
+		foreach (var aim in new[] { "aim1", "aim2" })
+			Child(player, aim, typeof(AimRig)).transform.localPosition = new Vector3(aim == "aim1" ? 0.3f : -0.3f, 1.4f, 0.3f);
+		player.AddComponent<Player>();
 	}
 
 	/// <summary>"Home": the character view and the map view (a "Tier&lt;n&gt;" per tier, with its camera
@@ -195,5 +231,19 @@ public static class Host
 	public static void Quit()
 	{
 		Engine.ApplicationQuit();
+	}
+}
+
+/// <summary>
+/// Stands in for the aim animation that the missing rig plays: the player's aim dummy (aim1, aim2)
+/// is turned each frame so that its up axis points where the player aims, as the look blend would.
+/// </summary>
+public class AimRig : MonoBehaviour
+{
+	void LateUpdate()
+	{
+		var player = GetComponentInParent<Player>();
+		if (player != null && player.shootingTo != transform.position)
+			transform.rotation = Quaternion.FromToRotation(Vector3.up, player.shootingTo - transform.position);
 	}
 }

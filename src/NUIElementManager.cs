@@ -14,11 +14,11 @@ public class NUIElementManager
 	}
 
 	/// <summary>
-	/// An element without a view of that name is made on a new object.
+	/// An element without a view of that name (or without a name) is made on a new object.
 	/// </summary>
 	public T Create<T>(string prefabName) where T : NUIElement
 	{
-		Object prefab = Resources.Load(prefabName);
+		Object prefab = string.IsNullOrEmpty(prefabName) ? null : Resources.Load(prefabName);
 		GameObject go = prefab != null ? Object.Instantiate(prefab) as GameObject : new GameObject(prefabName);
 		Util.SetParentAndReset(go.transform, _root);
 

@@ -612,6 +612,7 @@ public class CostumeShopItem : CommonShopItem
         Singleton.playerInfo.costumes.EquipCostume(costume);
         // Marks the snapshot as saveable so the equip change is written out.
         SnapshotWrapper.Instance.CanSave = true;
+        onStateChange();
     }
 
     public override bool IsEquipped()

@@ -60,12 +60,18 @@ public abstract class UIAnimation : MonoBehaviour
 
 	/// <summary>
 	/// Jumps to the final value (a loop to its starting value) and ends the run without calling
-	/// onFinish. Does nothing when not playing.
+	/// onFinish. Does nothing when not playing. A run whose end falls in this frame (stopped by a
+	/// sibling that ended in the same frame) finishes as in its own Update, with onFinish.
 	/// </summary>
 	public void Stop()
 	{
 		if (!isPlaying)
 			return;
+		if (!loop && _time + Time.realtimeSinceStartup - _lastRealTime >= delayBeforeStart + duration)
+		{
+			Update();
+			return;
+		}
 
 		Begin();
 		OnUpdate(loop ? Ease(0f) : 1f);

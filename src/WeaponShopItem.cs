@@ -102,6 +102,8 @@ public class WeaponShopItem : CommonShopItem
     public override void Equip()
     {
         Singleton.playerInfo.weapons.EquipWeapon(weapon);
+        // The shop's plates and buttons follow the new equipped state.
+        onStateChange();
     }
 
     public override bool IsLockedByDLC()

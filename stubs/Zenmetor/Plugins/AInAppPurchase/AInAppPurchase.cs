@@ -1,6 +1,7 @@
 // Stand-in for the maker's billing plugin (Zenmetor.Plugins.AInAppPurchase): no store. Nothing is owned,
-// no localized prices, and every purchase request fails (onPurchaseFailed is raised). Only a test's own
-// call, SimulatePurchase(productId), puts a purchase through (onPurchaseSucceeded).
+// no localized prices, and every purchase request fails at once (onPurchaseFailed is raised). A test may
+// set holdRequests: requests then wait unanswered until the test's own SimulatePurchase(productId) puts
+// the purchase through (onPurchaseSucceeded).
 using System;
 using System.Collections.Generic;
 
@@ -33,8 +34,12 @@ namespace Zenmetor.Plugins.AInAppPurchase
 		// The store is never reached, so nothing owned is reported.
 		public static void QueryOwnedItems() { }
 
+		// Test hook: requests wait for the test's answer instead of failing at once.
+		public static bool holdRequests;
+
 		public static void Purchase(string productId)
 		{
+			if (holdRequests) return;
 			if (onPurchaseFailed != null) onPurchaseFailed(productId);
 		}
 
