@@ -88,7 +88,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with a task per stage (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	/// with its task (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -98,16 +98,13 @@ public static class Host
 		new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
-		for (int stage = 0; stage < Mathf.Max(1, Singleton.game.lastMission.stages); stage++)
+		var task = Child(mission, "Task", typeof(Task));
+		Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = true;
+		for (int i = 0; i < 3; i++)
 		{
-			var task = Child(mission, "Task" + (stage + 1), typeof(Task));
-			Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = stage == 0;
-			for (int i = 0; i < 3; i++)
-			{
-				var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
-				cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
-				cover.transform.forward = Vector3.back;
-			}
+			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
+			cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
+			cover.transform.forward = Vector3.back;
 		}
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
@@ -124,12 +121,12 @@ public static class Host
 	{
 		var home = new GameObject("Home");
 		home.SetActive(false);
-		var robocop = Child(home, "RobocopView").AddComponent<HomeRobocopView>();
-		robocop.robocopCamera = Child(robocop.gameObject, "Camera", typeof(Camera)).AddComponent<HomeRobocopView.RobocopCamera>();
-		robocop.backPanel = Child(robocop.gameObject, "BackPanel").AddComponent<UIPanel>();
-		robocop.robocop = Child(robocop.gameObject, "Robocop");
-		robocop.normalCameraAnchor = Child(robocop.gameObject, "NormalCameraAnchor").transform;
-		robocop.fullCameraAnchor = Child(robocop.gameObject, "FullCameraAnchor").transform;
+		var view = Child(home, "CharacterView").AddComponent<HomeRobocopView>();
+		view.robocopCamera = Child(view.gameObject, "Camera", typeof(Camera)).AddComponent<HomeRobocopView.RobocopCamera>();
+		view.backPanel = Child(view.gameObject, "BackPanel").AddComponent<UIPanel>();
+		view.model = Child(view.gameObject, "Model");
+		view.normalCameraAnchor = Child(view.gameObject, "NormalCameraAnchor").transform;
+		view.fullCameraAnchor = Child(view.gameObject, "FullCameraAnchor").transform;
 		var map = Child(home, "MapView").AddComponent<HomeMapView>();
 		map.mapCamera = Child(map.gameObject, "MapCamera", typeof(Camera), typeof(PostProcessManager)).AddComponent<HomeMapCamera>();
 		for (int tier = Singleton.data.tierMin; tier <= Singleton.data.tierMax; tier++)
@@ -141,7 +138,7 @@ public static class Host
 				Child(area, c);
 		}
 		var h = home.AddComponent<Home>();
-		h.robocopView = robocop;
+		h.robocopView = view;
 		h.mapView = map;
 		home.SetActive(true);
 	}

@@ -98,6 +98,8 @@ public class CVAPlacementData : BaseData {
 
 		// Register the trigger
 		controller.RegisterCVATriggered(id);
+		// Read again: a placement never triggered before was read above as a detached zeroed copy.
+		cva = controller.GetCVAInfo(this.id);
 
 		// Should I show the ad? Shuffle the shows all over the session
 		if(cva.triggered % showEveryNTriggers == 0) {

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The character view of the home scene: the robocop model, its camera and the back panel behind
+/// The character view of the home scene: the character model, its camera and the back panel behind
 /// it. The home screen slides its panels away by the shift vectors and moves the camera to the
 /// full-view anchor after TimeBeforeHideAll idle seconds (when enabledFullRobocop is set).
 /// </summary>
@@ -28,13 +28,13 @@ public class HomeRobocopView : MonoBehaviour
 
 	public RobocopCamera robocopCamera;
 	public UIPanel backPanel;
-	public GameObject robocop;
+	public GameObject model;
 	public Transform normalCameraAnchor;
 	public Transform fullCameraAnchor;
 
 	public void ShowRobocop(bool show)
 	{
-		robocop.SetActive(show);
+		model.SetActive(show);
 	}
 
 	/// <summary>

@@ -55,7 +55,7 @@ public class UIAnimationTypingText : UIAnimation
 
 		if(!string.IsNullOrEmpty(typingSound))
 		{
-			_typingSoundEffect = SoundManager.Instance.GetEffect(typingSound).SpawnInstance();
+			_typingSoundEffect = SoundManager.Instance.GetEffectInstance(typingSound);
 			_typingSoundEffect.Play();
 		}
 

@@ -32,11 +32,18 @@ public class ShopTests : IDisposable
 		return Host.Screen();
 	}
 
+	// The game writes what changed on its own within a few frames.
 	string SaveFile()
 	{
-		Singleton.playerInfo.Save();
-		Engine.RunFrames(2);
+		Engine.RunFrames(5);
 		return File.ReadAllText(Path.Combine(_data, Const.SaveFileName));
+	}
+
+	// The reward the spin popup names; the tests check that just this one was given.
+	static string Got()
+	{
+		string line = Host.Screen().Split('\n').Single(l => l.Contains("You got: "));
+		return line.Substring(line.IndexOf("You got: ") + 9).Trim();
 	}
 
 	void OpenShotguns()
@@ -84,7 +91,7 @@ public class ShopTests : IDisposable
 		Assert.Contains("Status/Label: Bought", screen);
 		Assert.Contains("Label: EQUIP", screen);
 		Assert.Contains("SCLabel: " + UIUtil.FormatScCurrencyString(soft - 1500, true), screen);
-		Assert.Contains("shotgun", SaveFile());
+		Assert.Contains("<key>shotgun</key>", SaveFile());
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -129,25 +136,25 @@ public class ShopTests : IDisposable
 		Assert.Contains("[BoxPopup(Clone)]", Host.Screen());
 		Engine.RunSeconds(4f);
 
-		screen = Host.Screen();
-		Assert.Contains("You got: ", screen);
-		bool given = Stats.xp == xp + 50 || Stats.rp == 5 || Singleton.playerInfo.consumables.GetConsumableCount("drone") == drones + 1
-			|| Singleton.playerInfo.weapons.HasWeapon("plasma");
-		Assert.True(given);
+		string got = Got();
+		if (got == "50 XP") Assert.Equal(xp + 50, Stats.xp);
+		else if (got == "5 RP") Assert.Equal(5, Stats.rp);
+		else if (got == "Drone") Assert.Equal(drones + 1, Singleton.playerInfo.consumables.GetConsumableCount("drone"));
+		else Assert.True(got == "Plasma Gun" && Singleton.playerInfo.weapons.HasWeapon("plasma"), got);
 		Tap("Get reward");
 		Assert.DoesNotContain("[BoxPopup(Clone)]", Host.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void TheCashBoxBoughtInTheShopSpinsAtOnce()
+	public void TheCashBoxBoughtInTheShopSpinsAtOnceAndGivesWhatItNames()
 	{
 		Host.Start(_data);
 		Tap("ITEMS");
 		Tap("Cash Mystery Box");
 		string screen = Screen();
 		Assert.Contains("Label: EXAMINE", screen);
-		int hard = Stats.hardCurrency;
+		int hard = Stats.hardCurrency, soft = Stats.softCurrency, medkits = Singleton.playerInfo.consumables.GetConsumableCount("medkit");
 
 		Tap("Right/MainButton(Clone)");
 
@@ -155,7 +162,12 @@ public class ShopTests : IDisposable
 		Assert.Contains("[BoxPopup(Clone)]", Host.Screen());
 		Assert.DoesNotContain("[MysteryBoxPopup(Clone)]", Host.Screen());
 		Engine.RunSeconds(4f);
-		Assert.Contains("You got: ", Host.Screen());
+		string got = Got();
+		if (got == "500 SC") Assert.Equal(soft + 500, Stats.softCurrency);
+		else if (got == "10 HC") Assert.Equal(hard - 10, Stats.hardCurrency);
+		else if (got == "2 x Medkit") Assert.Equal(medkits + 2, Singleton.playerInfo.consumables.GetConsumableCount("medkit"));
+		else Assert.True(got == "Railgun" && Singleton.playerInfo.weapons.HasWeapon("railgun"), got);
+		Assert.Equal(0, Stats.GetMysteryBoxSpinCount("box_hard"));
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -192,6 +204,16 @@ public class ShopTests : IDisposable
 
 		Assert.Contains("Your purchase failed. Please try again later.", Host.Screen());
 		Assert.Equal(hard, Stats.hardCurrency);
+
+		// Without a network the store is not asked at all.
+		Tap("Ok");
+		Engine.reachability = NetworkReachability.NotReachable;
+		AInAppPurchase.holdRequests = true;
+		Tap("Handful of Credits");
+		string screen2 = Host.Screen();
+		Assert.Contains("Unable to connect to store.", screen2);
+		Assert.DoesNotContain("Connecting to store...", screen2);
+		Assert.Equal(hard, Stats.hardCurrency);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -220,23 +242,28 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void TheHomeSaleBannerOpensTheShopAtTheSaleItem()
+	public void TheHomeSaleBannerTurnsToACreditsOfferThatBuysThroughTheStore()
 	{
 		Host.Start(_data);
 		Assert.Contains("SaleItemPlate/Button/SaleLabel: 33% OFF NOW!", Host.Screen());
+		int hard = Stats.hardCurrency;
+		AInAppPurchase.holdRequests = true;
 
-		Tap("Right/Objects/SaleItemPlate/Button");
+		Engine.RunSeconds(6f);
+		string screen = Host.Screen();
+		Assert.Contains("ButtonIAP/GetLabel: GET " + UIUtil.FormatHcCurrencyString(600), screen);
+		Assert.Contains("ButtonIAP/PriceLabel: for only $4.99", screen);
+		Tap("Right/Objects/SaleItemPlate/ButtonIAP");
+		Assert.Contains("Connecting to store...", Host.Screen());
+		AInAppPurchase.SimulatePurchase("hc_big");
+		Engine.RunFrames(5);
 
-		string screen = Screen();
-		Assert.Contains("[ShopScreen(Clone)]", screen);
-		Assert.Contains("Sale/Label: Sale! / 33%", screen);
-		Host.Back();
-		Assert.Contains("[HomeScreen(Clone)]", Host.Screen());
+		Assert.Equal(hard + 600, Stats.hardCurrency);
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void ThePackOnTheHomeBannerIsBoughtAtItsSalePriceAndGivesItsContent()
+	public void TheHomeSaleBannerOpensTheShopAtItsPackWhichSellsAtTheSalePrice()
 	{
 		Host.Start(_data);
 		int hard = Stats.hardCurrency, soft = Stats.softCurrency, medkits = Singleton.playerInfo.consumables.GetConsumableCount("medkit");
@@ -265,7 +292,7 @@ public class ShopTests : IDisposable
 		Singleton.game.TryGoToGameLevel(mission, Mission.Difficulty.Normal);
 		Engine.RunFrames(5);
 		Tap("Ok");
-		Assert.Contains("Hey, watch this FREE video and get:", Host.Screen());
+		Assert.Contains("Hey, watch this FREE video and restore 5 energy.", Host.Screen());
 
 		Tap("GET REWARD");
 		Assert.DoesNotContain("[WatchVideoPopup(Clone)]", Host.Screen());

@@ -87,6 +87,15 @@ public class UpgradeTests : IDisposable
 		Assert.Equal("player", Plate("health1").entityId);
 		Assert.Equal(UpgradeTreeNodePlate.State.Available, Plate("health1").state);
 		Assert.Equal(UpgradeTreeNodePlate.State.Locked, Plate("suit2").state);
+		Host.Back();
+
+		// A suit with its own tree opens that one.
+		Singleton.playerInfo.costumes.AddCostume("suit_assault");
+		Singleton.playerInfo.costumes.EquipCostume("suit_assault");
+		Assert.True(Host.Tap("Right/Objects/SuitItemPlate/Button1"));
+		Assert.Equal("suit_assault", Plate("charge").entityId);
+		Assert.Equal(UpgradeTreeNodePlate.State.Available, Plate("root").state);
+		Assert.Equal(UpgradeTreeNodePlate.State.Locked, Plate("charge").state);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -94,6 +103,7 @@ public class UpgradeTests : IDisposable
 	public void ATimedUpgradeSpendsRunsAndCompletesRaisingTheWeaponsStats()
 	{
 		OpenSmgTree();
+		// A one-second node: the timer runs on the server time, which is the machine's clock here.
 		Node("tree_smg", "dmg1").upgradeTime = 1;
 		int soft = Stats.softCurrency;
 		var smg = Singleton.data.weapons["smg"];
@@ -158,7 +168,7 @@ public class UpgradeTests : IDisposable
 	public void ABreakthroughAttemptThatSucceedsCompletesTheNodeAndAwardsHP()
 	{
 		OpenSmgTreeAtTheBreakthrough();
-		int rp = Stats.rp;
+		int rp = Stats.rp, soft = Stats.softCurrency;
 		float hp = Stats.hpFromBTNodes;
 
 		Assert.True(Host.Tap("Right/Button1"));
@@ -167,17 +177,20 @@ public class UpgradeTests : IDisposable
 		Assert.Contains("[ChanceUpgradePopup(Clone)]", popup);
 		Assert.Contains("BarBlock/LeftLabel: FAIR", popup);
 		Assert.Contains("CenterBlock/DescLabel: The odds are fair.", popup);
-		Assert.Contains("CostBlock/FormulaLabel: " + UIUtil.FormatRpCurrencyString(5, true) + " + " + UIUtil.FormatRpCurrencyString(0, true), popup);
+		Assert.Contains("CostBlock/FormulaLabel: " + UIUtil.FormatCurrencyString(500, "soft", true) + " + " + UIUtil.FormatRpCurrencyString(0, true), popup);
 		Assert.True(Host.Tap("CenterBlock/PlusButton"));
-		Assert.Contains("CostBlock/FormulaLabel: " + UIUtil.FormatRpCurrencyString(5, true) + " + " + UIUtil.FormatRpCurrencyString(1, true), Host.Screen());
+		Assert.Contains("CostBlock/FormulaLabel: " + UIUtil.FormatCurrencyString(500, "soft", true) + " + " + UIUtil.FormatRpCurrencyString(1, true), Host.Screen());
 
 		UnityEngine.Random.InitState(1); // rolls 24.9: under the 40.8% chance
 		Assert.True(Host.Tap("AttemptButton"));
 		Engine.RunSeconds(2);
 
-		Assert.Equal(rp - 6, Stats.rp);
+		Assert.Equal(rp - 1, Stats.rp);
+		Assert.Equal(soft - 500, Stats.softCurrency);
 		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
 		Assert.Equal(hp + 2, Stats.hpFromBTNodes);
+		var bt = (UpgradeTreeNodePlateBreakthrough)Plate("bt1");
+		Assert.Same(bt.lockFull, bt.transform.Find("Lock").GetComponent<UITexture>().material);
 		string screen = Host.Screen();
 		Assert.DoesNotContain("[ChanceUpgradePopup(Clone)]", screen);
 		Assert.Contains("Hooray!", screen);
@@ -190,7 +203,7 @@ public class UpgradeTests : IDisposable
 	public void ABreakthroughAttemptThatFailsCostsAndLeavesTheNodeOpen()
 	{
 		OpenSmgTreeAtTheBreakthrough();
-		int rp = Stats.rp;
+		int soft = Stats.softCurrency;
 		Assert.True(Host.Tap("Right/Button1"));
 		Assert.True(Host.Tap("OK"));
 
@@ -198,8 +211,10 @@ public class UpgradeTests : IDisposable
 		Assert.True(Host.Tap("AttemptButton"));
 		Engine.RunSeconds(3);
 
-		Assert.Equal(rp - 5, Stats.rp);
-		Assert.True(Plate("bt1").justFailed);
+		Assert.Equal(soft - 500, Stats.softCurrency);
+		var bt = (UpgradeTreeNodePlateBreakthrough)Plate("bt1");
+		Assert.True(bt.justFailed);
+		Assert.Same(bt.lockEmpty, bt.transform.Find("Lock").GetComponent<UITexture>().material);
 		Assert.Equal(UpgradeTreeNodePlate.State.Available, Plate("bt1").state);
 		Assert.Contains("Right/StateLabel: FAILED", Host.Screen());
 		Assert.Equal(1, Singleton.playerInfo.upgrades.GetUpgrade("smg", Node("tree_smg", "bt1")).numAttempts);
@@ -244,5 +259,114 @@ public class UpgradeTests : IDisposable
 		Engine.RunFrames(60);
 		Assert.DoesNotContain("Upgrade completed!", Host.Screen());
 		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void OnlyOneNodeOfAnEntityRunsAtATime()
+	{
+		OpenSmgTree();
+		Assert.True(Host.Tap("Right/Button1"));
+		int soft = Stats.softCurrency;
+
+		Assert.True(Host.Tap("+5%"));
+		Assert.True(Host.Tap("Right/Button1"));
+
+		Assert.Contains("You must finish researching other node.", Host.Screen());
+		Assert.Equal(soft, Stats.softCurrency);
+		Assert.Equal(UpgradeTreeNodePlate.State.Available, Plate("acc1").state);
+		// Another entity's tree is not held up.
+		Assert.True(Host.Tap("Ok"));
+		Host.Back();
+		Assert.True(Host.Tap("Right/Objects/SuitItemPlate/Button1"));
+		Assert.True(Host.Tap("Right/Button1"));
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgrading, Plate("health1").state);
+	}
+
+	[Fact]
+	public void FinishNowWithoutEnoughHardCurrencyOpensTheBankAndTheTimerGoesOn()
+	{
+		OpenSmgTree();
+		Assert.True(Host.Tap("Right/Button1"));
+		Stats.SpendMoney("hard", Stats.hardCurrency, "test", "test");
+
+		Assert.True(Host.Tap("FINISH NOW"));
+
+		Assert.Contains("[BankPopup(Clone)]", Host.Screen());
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgrading, Plate("dmg1").state);
+		Assert.Equal(0, Stats.hardCurrency);
+	}
+
+	[Fact]
+	public void TheChancePopupSpendsNothingWhenRpIsShortOrItIsClosed()
+	{
+		OpenSmgTreeAtTheBreakthrough();
+		Stats.SpendRP(Stats.rp, "test", "test");
+		int soft = Stats.softCurrency;
+		Assert.True(Host.Tap("Right/Button1"));
+		Assert.True(Host.Tap("OK"));
+		Assert.True(Host.Tap("CenterBlock/PlusButton"));
+
+		Assert.True(Host.Tap("AttemptButton"));
+		Assert.Contains("NOT ENOUGH", Host.Screen());
+		Assert.True(Host.Tap("NO"));
+		Assert.True(Host.Tap("CloseButton"));
+
+		Assert.DoesNotContain("[ChanceUpgradePopup(Clone)]", Host.Screen());
+		Assert.Equal(soft, Stats.softCurrency);
+		Assert.Null(Singleton.playerInfo.upgrades.GetUpgrade("smg", Node("tree_smg", "bt1")));
+		Assert.Equal(UpgradeTreeNodePlate.State.Available, Plate("bt1").state);
+	}
+
+	[Fact]
+	public void ABreakthroughWonOnALaterAttemptAwardsNoHP()
+	{
+		OpenSmgTreeAtTheBreakthrough();
+		float hp = Stats.hpFromBTNodes;
+		for (int seed = 8; seed >= 1; seed -= 7) // a failure, then a success
+		{
+			Assert.True(Host.Tap("Right/Button1"));
+			Host.Tap("OK");
+			UnityEngine.Random.InitState(seed);
+			Assert.True(Host.Tap("AttemptButton"));
+			Engine.RunSeconds(3);
+		}
+
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
+		Assert.Equal(2, Singleton.playerInfo.upgrades.GetUpgrade("smg", Node("tree_smg", "bt1")).numAttempts);
+		Assert.Equal(hp, Stats.hpFromBTNodes);
+		Assert.DoesNotContain("Hooray!", Host.Screen());
+	}
+
+	[Fact]
+	public void ARunningUpgradeIsKeptAcrossAStart()
+	{
+		OpenSmgTree();
+		Assert.True(Host.Tap("Right/Button1"));
+		Host.Quit();
+
+		Host.Start(_data);
+		Assert.True(Host.Tap("Right/Objects/WeaponShopItemPlate/Button1"));
+
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgrading, Plate("dmg1").state);
+		Assert.Equal(1, Singleton.playerInfo.upgrades.GetUpgradesInProcessCount("smg"));
+		Assert.True(Host.Tap("+2"));
+		Assert.Contains("Right/Button1/Label1: FINISH NOW", Host.Screen());
+	}
+
+	[Fact]
+	public void TheBreakthroughsHardPriceCompletesItWithoutAChance()
+	{
+		OpenSmgTreeAtTheBreakthrough();
+		int hard = Stats.hardCurrency;
+		float hp = Stats.hpFromBTNodes;
+
+		Assert.True(Host.Tap("Right/Button2"));
+		Engine.RunSeconds(2);
+
+		Assert.DoesNotContain("[ChanceUpgradePopup(Clone)]", Host.Screen());
+		Assert.Equal(hard - 10, Stats.hardCurrency);
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
+		Assert.Equal(hp + 2, Stats.hpFromBTNodes);
+		Assert.Contains("You've been awarded +2 HP.", Host.Screen());
 	}
 }

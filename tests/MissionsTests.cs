@@ -1,0 +1,197 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>Missions: the map and the start, the mission scene, playing it out, its end and the way home.</summary>
+public class MissionsTests : IDisposable
+{
+	readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(_data)) Directory.Delete(_data, true);
+	}
+
+	string SaveFile()
+	{
+		Engine.RunFrames(2);
+		return File.ReadAllText(Path.Combine(_data, Const.SaveFileName));
+	}
+
+	// Home → MISSIONS (the daily-missions tip is closed first)
+	void OpenMissions()
+	{
+		Host.Start(_data);
+		Assert.True(Host.Tap("Buttons/MissionsButton"));
+		Host.Tap("OK");
+	}
+
+	// the first story mission, through its briefing
+	void StartFirstMission()
+	{
+		OpenMissions();
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Engine.RunFrames(30);
+		Assert.True(Host.Tap("Center/StartButton"));
+		Engine.RunFrames(30);
+	}
+
+	// the player holds fire with the sight on the nearest enemy's head until the mission ends
+	static void ShootEverything()
+	{
+		Engine.HoldKey(KeyCode.Space, true);
+		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
+		{
+			var enemy = Scene.Enemies.FirstOrDefault();
+			if (enemy != null)
+				Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
+			Engine.RunFrame();
+		}
+		Engine.HoldKey(KeyCode.Space, false);
+	}
+
+	static string WaitFor(string window, int seconds = 10)
+	{
+		for (int i = 0; i < seconds * 30 && !Host.Screen().Contains("[" + window + "(Clone)]"); i++) Engine.RunFrame();
+		return Host.Screen();
+	}
+
+	[Fact]
+	public void TheMissionsMapStartsTheSelectedMissionAndSpendsItsEnergy()
+	{
+		OpenMissions();
+		string screen = Host.Screen();
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Clear the street of armed men.", screen);
+		Assert.Contains("Right/InfoPanel/EnergyLabel: " + UIUtil.EnSymbol + "-2", screen);
+		Assert.Contains("Center/Tier/Label: TIER 1", screen);
+		Assert.Contains(UIUtil.FormatScCurrencyString(300, true), screen);
+
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Engine.RunFrames(30);
+		screen = Host.Screen();
+		Assert.Contains("Center/Caption: TIER 1: First Patrol", screen);
+		Assert.Equal(8, (int)Singleton.playerInfo.stats.energy);
+		Assert.Contains("8", SaveFile());
+
+		Assert.True(Host.Tap("Center/StartButton"));
+		Engine.RunFrames(30);
+		Assert.Equal("Street01", Application.loadedLevelName);
+		Assert.Contains("[HudScreen(Clone)]", Host.Screen());
+		Assert.Equal(Singleton.data.missions["story_1_1"].enemiesOnScreen, Scene.Enemies.Count);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ShootingAllEnemiesCompletesTheMissionAndBringsTheRewardsHome()
+	{
+		StartFirstMission();
+		var stats = Singleton.playerInfo.stats;
+		int soft = stats.softCurrency, rp = stats.rp;
+
+		ShootEverything();
+
+		Assert.Equal(Singleton.data.missions["story_1_1"].enemiesPerStage, Singleton.statistics.missionStatistics.totalEnemyKills);
+		Assert.Contains("Label2: COMPLETE", WaitFor("MissionResultPopup"));
+		string screen = WaitFor("MissionFinalPopup");
+		Engine.RunSeconds(6);
+		screen = Host.Screen();
+		Assert.Contains("Target Neutralized", screen);
+		Assert.Contains("All/RewardsBlock/Reward1Label: " + UIUtil.FormatScCurrencyString(300, true), screen);
+		Assert.True(Host.Tap("CONTINUE"));
+		Engine.RunFrames(60);
+
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.Equal(soft + 300, stats.softCurrency);
+		Assert.Equal(rp + 2, stats.rp);
+		Assert.Contains(": " + UIUtil.FormatScCurrencyString(stats.softCurrency, true), Host.Screen());
+		Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
+		Assert.Contains("story_1_1", SaveFile());
+		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ThePlayerDyingFailsTheMissionAndPaysTheFailureReward()
+	{
+		StartFirstMission();
+		int soft = Singleton.playerInfo.stats.softCurrency;
+		var enemy = Scene.Enemies.First();
+
+		// an enemy's shot through the damage path
+		Scene.Player.OnDamage(new DamageInfo(Scene.Player.health + 1, DamageInfo.Type.Bullet, enemy, Vector3.zero));
+
+		Assert.Contains("Label2: FAILED", WaitFor("MissionResultPopup"));
+		Assert.Equal(Mission.ExitReason.FailurePlayerKilled, Singleton.game.lastMissionResult);
+		WaitFor("MissionFinalPopup");
+		Engine.RunSeconds(6);
+		Assert.True(Host.Tap("CONTINUE"));
+		Engine.RunFrames(60);
+		Assert.Equal("Home", Application.loadedLevelName);
+		// a third of the smallest tier-1 training reward (100), rounded up
+		Assert.Equal(soft + 34, Singleton.playerInfo.stats.softCurrency);
+		Assert.False(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheBackKeyInAMissionPausesAndQuitMissionGoesHome()
+	{
+		StartFirstMission();
+		Host.Back();
+		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
+		Assert.True(TimeControl.IsPaused());
+		Assert.True(Host.Tap("QUIT\nMISSION"));
+		Assert.Contains("Quit Mission?", Host.Screen());
+		Assert.True(Host.Tap("YES"));
+		Engine.RunFrames(60);
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.Equal(Mission.ExitReason.UserQuit, Singleton.game.lastMissionResult);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void WithTooLittleEnergyTheStartOpensNotEnoughEnergyAndSpendsNothing()
+	{
+		OpenMissions();
+		Singleton.playerInfo.stats.energy = 1;
+
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		string screen = Host.Screen();
+		Assert.Contains("[NotEnoughEnergyPopup]", screen);
+		Assert.Contains("INSUFFICIENT ENERGY", screen);
+		Assert.Equal(1, (int)Singleton.playerInfo.stats.energy);
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AMissionAboveTheLoadoutAsksFirstAndAcceptingStartsIt()
+	{
+		Host.Start(_data);
+		// the first escalation done, the second (power 110 against the SMG's 100) is rated hard
+		Singleton.data.missions["escalation_1_1"].Complete();
+		Assert.True(Host.Tap("Buttons/MissionsButton"));
+		Host.Tap("OK");
+		var icon = Home.instance.mapView.transform.Find("Tier1/escalation").GetComponentInChildren<MapIcon>();
+		Assert.True(UICamera.Tap(icon.gameObject));
+		Engine.RunFrames(10);
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Hold out a little longer.", Host.Screen());
+
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		string screen = Host.Screen();
+		Assert.Contains("[MissionRestrictionPopup(Clone)]", screen);
+		Assert.Contains("THIS MISSION WILL BE CHALLENGING!", screen);
+		Assert.Equal(10, (int)Singleton.playerInfo.stats.energy);
+
+		Assert.True(Host.Tap("ACCEPT THE CHALLENGE"));
+		Engine.RunFrames(60);
+		Assert.Equal("Street02", Application.loadedLevelName);
+		Assert.Equal("escalation_1_2", Singleton.game.lastMission.id);
+		Assert.Equal(8, (int)Singleton.playerInfo.stats.energy);
+		Assert.Empty(Engine.exceptions);
+	}
+}
