@@ -26,6 +26,7 @@ public abstract class UIAnimation : MonoBehaviour
 	private bool _backwards;
 	private float _time;
 	private float _lastRealTime;
+	private bool _restarting;
 
 	public UIAnimation Setup(float delay, float duration, Interpolators.EasingType easingType = Interpolators.EasingType.Linear)
 	{
@@ -40,7 +41,9 @@ public abstract class UIAnimation : MonoBehaviour
 	/// </summary>
 	public void Play()
 	{
+		_restarting = true;
 		Stop();
+		_restarting = false;
 		isPlaying = true;
 		_started = false;
 		_backwards = false;
@@ -138,8 +141,8 @@ public abstract class UIAnimation : MonoBehaviour
 		if (onFinish != null)
 			onFinish();
 
-		// onFinish may have restarted this animation.
-		if (destroyOnFinish && !isPlaying)
+		// onFinish may have restarted this animation, or Play is restarting it.
+		if (destroyOnFinish && !isPlaying && !_restarting)
 			Destroy(this);
 	}
 

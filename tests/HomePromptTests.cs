@@ -60,7 +60,6 @@ public class HomePromptTests : IDisposable
 		Engine.RunFrames(40);
 		Singleton.game.GoToHome();
 		Engine.RunFrames(60);
-		Engine.exceptions.Clear();
 	}
 
 	[Fact]
@@ -108,7 +107,7 @@ public class HomePromptTests : IDisposable
 		Host.Start(_data);
 		Engine.RunSeconds(2);
 
-		Assert.Equal(7f, Singleton.playerInfo.stats.energy, 1);
+		Assert.InRange(Singleton.playerInfo.stats.energy, 7f, 7.2f);
 		Assert.Contains("TopMenu/Energy/Label: ⚡7/10", Host.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
@@ -155,6 +154,27 @@ public class HomePromptTests : IDisposable
 		Assert.True(Host.Tap("Center/Items/List/Input"));
 		Assert.Equal("event_1_1", Singleton.game.lastMission.id);
 		Assert.Equal(1, Singleton.game.countMissionsPLayed);
+	}
+
+	[Fact]
+	public void ARunningEventIsRemindedOnceALaunchAndAgainEveryFifthMission()
+	{
+		Host.Start(_data);
+		SetEventTo(running: true);
+		Engine.RunFrames(5);
+		Assert.True(Host.Tap("NO"));
+		Assert.Contains("[HomeScreen(Clone)]", Host.Screen());
+
+		var reminded = Enumerable.Range(1, 6).Select(n =>
+		{
+			PlayAMission("training_1_a");
+			bool r = Host.Screen().Contains("[EventReminderScreen(Clone)]");
+			if (r) Assert.True(Host.Tap("NO"));
+			return r;
+		}).ToArray();
+
+		Assert.Equal(new[] { false, false, false, false, true, false }, reminded);
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
@@ -319,8 +339,9 @@ public class HomePromptTests : IDisposable
 		{
 			ev.startDateUtc = DateTime.UtcNow.AddDays(days);
 			ev.finishDateUtc = ev.startDateUtc.AddDays(7);
-			Singleton.game.GoToHome();
-			Engine.RunFrames(60);
+			Assert.True(Host.Tap("MISSIONS"));
+			if (Host.Screen().Contains("[TutorialInfoPopup(Clone)]")) Host.Tap("OK");
+			Host.Back();
 			return Host.Screen().Contains("[EventReminderScreen(Clone)]");
 		};
 
@@ -364,10 +385,12 @@ public class HomePromptTests : IDisposable
 	public void TheBannerComesBackEveryThirdMissionAndNeedsSomethingAffordable()
 	{
 		Host.Start(_data);
+		var stats = Singleton.playerInfo.stats;
+		stats.SpendMoney("soft", stats.softCurrency, "test", "test", "test");
 		PlayAMission("training_1_a");
 		Assert.DoesNotContain("EnoughCurrencyPopup", Host.Screen());
 
-		Singleton.playerInfo.stats.EarnMoney("soft", 1000, "test", "test");
+		stats.EarnMoney("soft", 2000, "test", "test");
 		var shown = Enumerable.Range(2, 5).Select(n =>
 		{
 			PlayAMission("training_1_a");

@@ -22,12 +22,15 @@ public class MissionsTests : IDisposable
 		return File.ReadAllText(Path.Combine(_data, Const.SaveFileName));
 	}
 
-	// Home → MISSIONS (the daily-missions tip is closed first)
-	void OpenMissions()
+	// Home → MISSIONS (the daily-missions tip is closed first) → the class's icon on the map
+	void OpenMissions(string missionClass = "story")
 	{
-		Host.Start(_data);
+		if (!Singleton.Exists()) Host.Start(_data);
 		Assert.True(Host.Tap("Buttons/MissionsButton"));
 		Host.Tap("OK");
+		var icon = Home.instance.mapView.transform.Find("Tier1/" + missionClass).GetComponentInChildren<MapIcon>();
+		Assert.True(UICamera.Tap(icon.gameObject));
+		Engine.RunFrames(30);
 	}
 
 	// the first story mission, through its briefing
@@ -99,7 +102,7 @@ public class MissionsTests : IDisposable
 		string screen = WaitFor("MissionFinalPopup");
 		Engine.RunSeconds(6);
 		screen = Host.Screen();
-		Assert.Contains("Target Neutralized", screen);
+		Assert.Contains("TOTAL SCORE\n  All/StatsBlock/Label: 200", screen);
 		Assert.Contains("All/RewardsBlock/Reward1Label: " + UIUtil.FormatScCurrencyString(300, true), screen);
 		Assert.True(Host.Tap("CONTINUE"));
 		Engine.RunFrames(60);
@@ -110,6 +113,7 @@ public class MissionsTests : IDisposable
 		Assert.Contains(": " + UIUtil.FormatScCurrencyString(stats.softCurrency, true), Host.Screen());
 		Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
 		Assert.Contains("story_1_1", SaveFile());
+		Assert.Equal(4 * 50, Singleton.statistics.globalStatistics.accumulatedTotalScore);
 		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
 		Assert.Empty(Engine.exceptions);
 	}
@@ -141,6 +145,7 @@ public class MissionsTests : IDisposable
 	public void TheBackKeyInAMissionPausesAndQuitMissionGoesHome()
 	{
 		StartFirstMission();
+		int soft = Singleton.playerInfo.stats.softCurrency;
 		Host.Back();
 		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
 		Assert.True(TimeControl.IsPaused());
@@ -150,6 +155,8 @@ public class MissionsTests : IDisposable
 		Engine.RunFrames(60);
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.Equal(Mission.ExitReason.UserQuit, Singleton.game.lastMissionResult);
+		Assert.Null(Singleton.game.lastMissionReward);
+		Assert.Equal(soft, Singleton.playerInfo.stats.softCurrency);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -174,24 +181,55 @@ public class MissionsTests : IDisposable
 		Host.Start(_data);
 		// the first escalation done, the second (power 110 against the SMG's 100) is rated hard
 		Singleton.data.missions["escalation_1_1"].Complete();
-		Assert.True(Host.Tap("Buttons/MissionsButton"));
-		Host.Tap("OK");
-		var icon = Home.instance.mapView.transform.Find("Tier1/escalation").GetComponentInChildren<MapIcon>();
-		Assert.True(UICamera.Tap(icon.gameObject));
-		Engine.RunFrames(10);
+		OpenMissions("escalation");
 		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Hold out a little longer.", Host.Screen());
 
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
 		string screen = Host.Screen();
 		Assert.Contains("[MissionRestrictionPopup(Clone)]", screen);
 		Assert.Contains("THIS MISSION WILL BE CHALLENGING!", screen);
+		Assert.True(Host.Tap("CANCEL"));
+		Assert.DoesNotContain("[MissionRestrictionPopup(Clone)]", Host.Screen());
 		Assert.Equal(10, (int)Singleton.playerInfo.stats.energy);
+
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
 
 		Assert.True(Host.Tap("ACCEPT THE CHALLENGE"));
 		Engine.RunFrames(60);
 		Assert.Equal("Street02", Application.loadedLevelName);
 		Assert.Equal("escalation_1_2", Singleton.game.lastMission.id);
 		Assert.Equal(8, (int)Singleton.playerInfo.stats.energy);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TrainingAtHardHasTougherEnemiesAndPaysTheHardReward()
+	{
+		Host.Start(_data);
+		int soft = Singleton.playerInfo.stats.softCurrency;
+		// what the difficulty selector and START lead to
+		Singleton.game.GoToGameLevel(Singleton.data.missions["training_1_a"], false, Mission.Difficulty.Hard);
+		Engine.RunFrames(60);
+		Assert.All(Scene.Enemies, e => Assert.Equal(40 * 1.5f, e.healthTotal));
+
+		ShootEverything();
+
+		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
+		Assert.Equal(30, Singleton.game.lastMissionReward.xp);
+		Assert.Equal(soft + 200, Singleton.playerInfo.stats.softCurrency);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void RunningOutOfTimeFailsTheMission()
+	{
+		StartFirstMission();
+		Scene.Mission.timeLimit = Scene.Mission.spentTime + 1;
+
+		Engine.RunSeconds(2);
+
+		Assert.Equal(Mission.ExitReason.FailureOutOfTime, Singleton.game.lastMissionResult);
+		Assert.Contains("Label2: FAILED", WaitFor("MissionResultPopup"));
 		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -77,6 +77,25 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void UpgradeLeadsToTheUpgradeScreenAndBackToTheItemShownAgain()
+	{
+		Host.Start(_data);
+		Tap("WEAPONS");
+		Tap("SMGS");
+
+		// Tapped while the name is still being typed.
+		Tap("UPGRADE");
+		Assert.Contains("[UpgradeScreen(Clone)]", Host.Screen());
+		Host.Back();
+
+		string screen = Screen();
+		Assert.Contains("[ShopScreen(Clone)]", screen);
+		Assert.Contains("NameLabel: TIER 1: SMG", screen);
+		Assert.Contains("Status/Label: Equipped", screen);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void BuyingAWeaponForSoftCurrencySpendsItAndSavesTheWeapon()
 	{
 		OpenShotguns();

@@ -53,7 +53,13 @@ namespace Zenmetor.Plugins.AAds
 
 		public static void SimulateRewardsForTest(RewardsReceivedEventArgs e)
 		{
-			if (RewardsReceived != null) RewardsReceived(null, e);
+			if (RewardsReceived == null) return;
+			// Only live receivers: a game object that an earlier test's reset destroyed is still subscribed.
+			foreach (EventHandler<RewardsReceivedEventArgs> h in RewardsReceived.GetInvocationList())
+			{
+				var o = h.Target as UnityEngine.Object;
+				if (ReferenceEquals(o, null) || o != null) h(null, e);
+			}
 		}
 	}
 
