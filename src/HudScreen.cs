@@ -41,6 +41,7 @@ public class HudScreen : NUIScreen
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
 		cursorInfo = score = leftTip = rightTip = centerTip = string.Empty;
+		Util.FindChildInHierarchy(gameObject, "FireButton").GetComponent<UIBaseButton>().onPress = pressed => firePressed = pressed;
 		_hiders.Clear();
 		gameObject.SetActive(true);
 	}

@@ -152,8 +152,10 @@ public class HomePromptTests : IDisposable
 
 		// A touch on the lowest fifth of the screen starts the mission.
 		Assert.True(Host.Tap("Center/Items/List/Input"));
+		Engine.RunFrames(30);
 		Assert.Equal("event_1_1", Singleton.game.lastMission.id);
-		Assert.Equal(1, Singleton.game.countMissionsPLayed);
+		Assert.Equal(Mission("event_1_1").scene, Application.loadedLevelName);
+		Assert.Contains("[HudScreen(Clone)]", Host.Screen());
 	}
 
 	[Fact]

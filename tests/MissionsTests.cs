@@ -43,10 +43,11 @@ public class MissionsTests : IDisposable
 		Engine.RunFrames(30);
 	}
 
-	// the player holds fire with the sight on the nearest enemy's head until the mission ends
+	// the player holds the HUD's fire button with the sight on the nearest enemy's head until the mission ends
 	static void ShootEverything()
 	{
-		Engine.HoldKey(KeyCode.Space, true);
+		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
+		UICamera.Notify(fire, "OnPress", true);
 		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
 		{
 			var enemy = Scene.Enemies.FirstOrDefault();
@@ -54,7 +55,7 @@ public class MissionsTests : IDisposable
 				Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
 			Engine.RunFrame();
 		}
-		Engine.HoldKey(KeyCode.Space, false);
+		UICamera.Notify(fire, "OnPress", false);
 	}
 
 	static string WaitFor(string window, int seconds = 10)
@@ -114,6 +115,10 @@ public class MissionsTests : IDisposable
 		Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
 		Assert.Contains("story_1_1", SaveFile());
 		Assert.Equal(4 * 50, Singleton.statistics.globalStatistics.accumulatedTotalScore);
+		// the next story mission is up on the map
+		Host.Tap("NO, THANKS");
+		OpenMissions();
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Stop the heavy machine in the warehouse.", Host.Screen());
 		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
 		Assert.Empty(Engine.exceptions);
 	}

@@ -303,16 +303,15 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void WithoutEnergyAMissionStartOffersAVideoWhoseRewardIsClaimedOnceWatched()
+	public void AnEnergyVideoOnceWatchedIsClaimedInTheVideoPopup()
 	{
 		Host.Start(_data);
 		Stats.energy = 0;
 		var mission = Singleton.data.missions.Values.First(m => m.energy > 0);
 		Singleton.game.TryGoToGameLevel(mission, Mission.Difficulty.Normal);
 		Engine.RunFrames(5);
+		// The offer itself is a job of the home area (HomePromptTests); here the claim after it.
 		Tap("Ok");
-		Assert.Contains("Hey, watch this FREE video and restore 5 energy.", Host.Screen());
-
 		Tap("GET REWARD");
 		Assert.DoesNotContain("[WatchVideoPopup(Clone)]", Host.Screen());
 		Assert.True(Stats.energy < 1f);
