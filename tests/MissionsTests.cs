@@ -79,7 +79,7 @@ public class MissionsTests : IDisposable
 		screen = Host.Screen();
 		Assert.Contains("Center/Caption: TIER 1: First Patrol", screen);
 		Assert.Equal(8, (int)Singleton.playerInfo.stats.energy);
-		Assert.Contains("8", SaveFile());
+		Assert.Contains("energy=\"8", SaveFile());
 
 		Assert.True(Host.Tap("Center/StartButton"));
 		Engine.RunFrames(30);
@@ -235,6 +235,20 @@ public class MissionsTests : IDisposable
 
 		Assert.Equal(Mission.ExitReason.FailureOutOfTime, Singleton.game.lastMissionResult);
 		Assert.Contains("Label2: FAILED", WaitFor("MissionResultPopup"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void HostageMissionsComeOnTheMapAfterFiveStoryMissions()
+	{
+		OpenMissions();
+		Assert.Null(Home.instance.mapView.transform.Find("Tier1/hostage").GetComponentInChildren<MapIcon>());
+		Host.Back();
+		Assert.Contains("[HomeScreen(Clone)]", Host.Screen());
+
+		Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
+		OpenMissions("hostage");
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Free the hostages unharmed.", Host.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
 }
