@@ -100,11 +100,15 @@ public class MissionsTests : IDisposable
 
 		Assert.Equal(Singleton.data.missions["story_1_1"].enemiesPerStage, Singleton.statistics.missionStatistics.totalEnemyKills);
 		Assert.Contains("Label2: COMPLETE", WaitFor("MissionResultPopup"));
-		string screen = WaitFor("MissionFinalPopup");
-		Engine.RunSeconds(6);
-		screen = Host.Screen();
-		Assert.Contains("TOTAL SCORE\n  All/StatsBlock/Label: 200", screen);
+		WaitFor("MissionFinalPopup");
+		Engine.RunFrames(10);
+		// the first OK skips the tally to the rewards, the second goes home
+		Assert.True(Host.Tap("CONTINUE"));
+		string screen = Host.Screen();
+		Assert.Contains("[MissionFinalPopup(Clone)]", screen);
 		Assert.Contains("All/RewardsBlock/Reward1Label: " + UIUtil.FormatScCurrencyString(300, true), screen);
+		Engine.RunSeconds(3);
+		Assert.Contains("TOTAL SCORE\n  All/StatsBlock/Label: 200", Host.Screen());
 		Assert.True(Host.Tap("CONTINUE"));
 		Engine.RunFrames(60);
 
