@@ -7,11 +7,9 @@ public class CharacterElementalShock : MonoBehaviour
 	public const float TickTime = 0.25f;
 
 	protected Character _target;
-	protected Vector3 _position;
 	protected float _duration;
 	protected float _dpsHumans;
 	protected float _dpsRobots;
-	protected float _dpsCovers;
 	protected WeaponData.AmmoType _ammo;
 	protected Character _source;
 	protected float _time;
@@ -20,11 +18,9 @@ public class CharacterElementalShock : MonoBehaviour
 	public virtual void Init(Vector3 position, float duration, float dpsHumans, float dpsRobots, float dpsCovers, WeaponData.AmmoType ammo, Character source)
 	{
 		_target = GetComponent<Character>();
-		_position = position;
 		_duration = duration;
 		_dpsHumans = dpsHumans;
 		_dpsRobots = dpsRobots;
-		_dpsCovers = dpsCovers;
 		_ammo = ammo;
 		_source = source;
 		_time = 0;

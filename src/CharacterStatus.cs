@@ -13,28 +13,12 @@ public class CharacterStatus : MonoBehaviour
 	public float reportDuration = 3;
 	public float quickReportDuration = 1;
 
-	private string _text = string.Empty;
+	private string _text;
 	private float _textUntil;
-	private string _statusText = string.Empty;
+	private string _statusText;
 	private float _statusTextUntil;
 	private Status _status;
 	private float _statusUntil;
-
-	// what is shown now: the latest report, else the status text
-	public string text
-	{
-		get
-		{
-			if (Time.time < _textUntil) return _text;
-			if (Time.time < _statusTextUntil) return _statusText;
-			return string.Empty;
-		}
-	}
-
-	public Status status
-	{
-		get { return Time.time < _statusUntil ? _status : Status.None; }
-	}
 
 	public void Report(string text)
 	{

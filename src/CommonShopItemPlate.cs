@@ -76,16 +76,13 @@ public class CommonShopItemPlate : BaseShopItemPlate
 	private GameObject _selection;
 	private Vector3 _imageScale;
 	private Vector3 _imagePos;
-	private bool _selected;
 
 	public CommonShopItem item { get; private set; }
 
 	public bool selected
 	{
-		get { return _selected; }
 		set
 		{
-			_selected = value;
 			if (_selection != null)
 			{
 				_selection.SetActive(value);

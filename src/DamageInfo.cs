@@ -18,7 +18,6 @@ public class DamageInfo
 	public Character source;
 	public Vector3 momentum;
 	public bool stunned;
-	public float stunTime;
 	public bool pained;
 
 	public DamageInfo(float damage, Type type, Character source, Vector3 momentum)

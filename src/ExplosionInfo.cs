@@ -4,12 +4,10 @@ using UnityEngine;
 public class ExplosionInfo : DamageInfo
 {
 	public Vector3 epicenter;
-	public Consumable consumable;
 
-	public ExplosionInfo(float damage, Character source, Vector3 momentum, Vector3 epicenter, Consumable consumable)
+	public ExplosionInfo(float damage, Character source, Vector3 momentum, Vector3 epicenter)
 		: base(damage, Type.Explosion, source, momentum)
 	{
 		this.epicenter = epicenter;
-		this.consumable = consumable;
 	}
 }

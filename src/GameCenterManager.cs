@@ -13,9 +13,6 @@ public class GameCenterManager : MonoBehaviour
 
 	public bool IsLoggingIn { get; private set; }
 
-	// The best score that waits for the player to sign in.
-	private int _pendingScore = -1;
-
 	public bool isAuthenticated
 	{
 		get { return AJavaTools.Properties.IsBuildAmazon() ? Amazon.IsSignedIn() : PlayGameServicesHelper.isSignedIn; }
@@ -47,30 +44,18 @@ public class GameCenterManager : MonoBehaviour
 	private void OnSignInFinished(object sender, EventArgs args)
 	{
 		IsLoggingIn = false;
-		if (isAuthenticated)
-		{
-			SendAchievements();
-		}
 	}
 
-	/// <summary>
-	/// Sends what waited for the sign-in; nothing while signed out.
-	/// </summary>
+	// No code of the game unlocks an achievement, so there is nothing kept here to send.
 	public void SendAchievements()
 	{
-		if (!isAuthenticated || _pendingScore < 0)
-			return;
-		PlayGameServices.SubmitScore(LeaderboardId, _pendingScore);
-		_pendingScore = -1;
 	}
 
-	/// <summary>
-	/// Submits a score; while signed out the best one is kept until the player signs in.
-	/// </summary>
+	// Nothing is sent while signed out; Home sends the total again each time it opens.
 	public void SendLeaderboardScore(int score)
 	{
-		_pendingScore = Mathf.Max(_pendingScore, score);
-		SendAchievements();
+		if (isAuthenticated)
+			PlayGameServices.SubmitScore(LeaderboardId, score);
 	}
 
 	public void ShowAchievements()

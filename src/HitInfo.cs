@@ -8,7 +8,6 @@ public class HitInfo : DamageInfo
 	public float criticalMod;
 	public Vector3 hitPoint;
 	public GameObject hitObject;
-	public float impulse;
 	public float weakSpotDistance;
 
 	public HitInfo(float damage, Type type, WeaponData.AmmoType ammoType, Character source, Vector3 momentum,
@@ -18,12 +17,10 @@ public class HitInfo : DamageInfo
 	{
 		this.ammoType = ammoType;
 		this.stunned = stunChance > 0 && Util.Chance(stunChance);
-		this.stunTime = stunTime;
 		this.pained = painChance > 0 && Util.Chance(painChance);
 		this.criticalMod = criticalMod;
 		this.hitPoint = hitPoint;
 		this.hitObject = hitObject;
-		this.impulse = impulse;
 		this.weakSpotDistance = weakSpotDistance;
 	}
 }

@@ -11,12 +11,6 @@ public class HudPointShooting : MonoBehaviour
 		public Character target;
 		public Vector3 localPoint;
 
-		public ShootingPoint(Character target, Vector3 worldPoint)
-		{
-			this.target = target;
-			localPoint = target.transform.InverseTransformPoint(worldPoint);
-		}
-
 		public Vector3 GetWorldPos()
 		{
 			return target.transform.TransformPoint(localPoint);
@@ -26,11 +20,6 @@ public class HudPointShooting : MonoBehaviour
 	public float damageModifier = 1;
 
 	private readonly List<ShootingPoint> _points = new List<ShootingPoint>();
-
-	public void AddPoint(Character target, Vector3 worldPoint)
-	{
-		_points.Add(new ShootingPoint(target, worldPoint));
-	}
 
 	public bool IsActive()
 	{

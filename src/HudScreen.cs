@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The in-mission HUD. It holds what the player reads each frame (fire button, aiming, the sight,
-// point shooting and scan modes), the cursor info, score and tip texts, and which buttons show.
+// point shooting and scan modes), and shows the cursor info, score and tip texts and the buttons.
 // Texts go to the labels of the same names when the view has them ("CursorInfo", "Score",
 // "LeftTip", "RightTip", "CenterTip"); each flag shows or hides the child object of its name.
 // Hiding is asked for by owners (popups, cut-scene cameras): it shows again once all have let go.
@@ -21,14 +21,8 @@ public class HudScreen : NUIScreen
 	public HudTouch hudTouch { get; private set; }
 
 	public Player player { get; private set; }
-	public string cursorInfo { get; private set; }
-	public string score { get; private set; }
-	public string leftTip { get; private set; }
-	public string rightTip { get; private set; }
-	public string centerTip { get; private set; }
 
 	private readonly HashSet<object> _hiders = new HashSet<object>();
-	private readonly Dictionary<string, bool> _visible = new Dictionary<string, bool>();
 
 	public static HudScreen Open()
 	{
@@ -40,7 +34,6 @@ public class HudScreen : NUIScreen
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
-		cursorInfo = score = leftTip = rightTip = centerTip = string.Empty;
 		Util.FindChildInHierarchy(gameObject, "FireButton").GetComponent<UIBaseButton>().onPress = pressed => firePressed = pressed;
 		_hiders.Clear();
 		gameObject.SetActive(true);
@@ -97,12 +90,12 @@ public class HudScreen : NUIScreen
 
 	// texts
 
-	public void ShowCursorInfo(string text) { cursorInfo = text; SetLabel("CursorInfo", text); }
+	public void ShowCursorInfo(string text) { SetLabel("CursorInfo", text); }
 	public void ClearCursorInfo() { ShowCursorInfo(string.Empty); }
-	public void ShowScore(string text) { score = text; SetLabel("Score", text); }
-	public void ShowLeftTip(string text) { leftTip = text; SetLabel("LeftTip", text); }
-	public void ShowRightTip(string text) { rightTip = text; SetLabel("RightTip", text); }
-	public void ShowCenterTip(string text) { centerTip = text; SetLabel("CenterTip", text); }
+	public void ShowScore(string text) { SetLabel("Score", text); }
+	public void ShowLeftTip(string text) { SetLabel("LeftTip", text); }
+	public void ShowRightTip(string text) { SetLabel("RightTip", text); }
+	public void ShowCenterTip(string text) { SetLabel("CenterTip", text); }
 
 	private void SetLabel(string name, string text)
 	{
@@ -116,24 +109,17 @@ public class HudScreen : NUIScreen
 
 	// buttons and tips shown
 
-	public bool isDroneButtonVisible { get { return IsVisible("DroneButton"); } set { SetVisible("DroneButton", value); } }
-	public bool isRepairButtonVisible { get { return IsVisible("RepairButton"); } set { SetVisible("RepairButton", value); } }
-	public bool isPointShootingButtonVisible { get { return IsVisible("PointShootingButton"); } set { SetVisible("PointShootingButton", value); } }
-	public bool isScanButtonVisible { get { return IsVisible("ScanButton"); } set { SetVisible("ScanButton", value); } }
-	public bool isChangeCoverLeftButtonVisible { get { return IsVisible("ChangeCoverLeftButton"); } set { SetVisible("ChangeCoverLeftButton", value); } }
-	public bool isChangeCoverRightButtonVisible { get { return IsVisible("ChangeCoverRightButton"); } set { SetVisible("ChangeCoverRightButton", value); } }
-	public bool isLeftTouchZoneTipVisible { get { return IsVisible("LeftTouchZoneTip"); } set { SetVisible("LeftTouchZoneTip", value); } }
-	public bool isRightTouchZoneTipVisible { get { return IsVisible("RightTouchZoneTip"); } set { SetVisible("RightTouchZoneTip", value); } }
-
-	private bool IsVisible(string name)
-	{
-		bool visible;
-		return !_visible.TryGetValue(name, out visible) || visible;
-	}
+	public bool isDroneButtonVisible { set { SetVisible("DroneButton", value); } }
+	public bool isRepairButtonVisible { set { SetVisible("RepairButton", value); } }
+	public bool isPointShootingButtonVisible { set { SetVisible("PointShootingButton", value); } }
+	public bool isScanButtonVisible { set { SetVisible("ScanButton", value); } }
+	public bool isChangeCoverLeftButtonVisible { set { SetVisible("ChangeCoverLeftButton", value); } }
+	public bool isChangeCoverRightButtonVisible { set { SetVisible("ChangeCoverRightButton", value); } }
+	public bool isLeftTouchZoneTipVisible { set { SetVisible("LeftTouchZoneTip", value); } }
+	public bool isRightTouchZoneTipVisible { set { SetVisible("RightTouchZoneTip", value); } }
 
 	private void SetVisible(string name, bool visible)
 	{
-		_visible[name] = visible;
 		GameObject go = Util.FindChildInHierarchy(gameObject, name);
 		if (go)
 		{

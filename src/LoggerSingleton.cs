@@ -1,13 +1,4 @@
-/// <summary>
-/// A log channel with one shared instance per logger class; the subclass names it and sets its
-/// level in its constructor.
-/// </summary>
-public class LoggerSingleton<T> : MonoBehaviourExt.Logger where T : LoggerSingleton<T>, new()
+// The base of a named log channel: the subclass names it and sets its level in its constructor.
+public class LoggerSingleton<T> : MonoBehaviourExt.Logger where T : LoggerSingleton<T>
 {
-	private static T _instance;
-
-	public static T Instance
-	{
-		get { return _instance ?? (_instance = new T()); }
-	}
 }

@@ -15,7 +15,6 @@ public class MapIcon : NUIElement
 	private UILabel _label;
 	private UILabel _progressLabel;
 	private Transform _selection;
-	private bool _selected;
 
 	public string missionClass { get; private set; }
 
@@ -29,10 +28,8 @@ public class MapIcon : NUIElement
 
 	public bool selected
 	{
-		get { return _selected; }
 		set
 		{
-			_selected = value;
 			_selection.gameObject.SetActive(value);
 		}
 	}

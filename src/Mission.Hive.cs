@@ -11,8 +11,6 @@ public partial class Mission
 		public class EnemyInfo
 		{
 			public EnemyData data;
-			public WaveData wave;
-			public Cover cover;
 
 			// A character placed in the scene rather than spawned: its data row has its object's name.
 			public static EnemyInfo PrePlaced(GameObject gameObject)
@@ -22,7 +20,7 @@ public partial class Mission
 				{
 					data = Singleton.data.enemies.Values.First(e => e.name == gameObject.name);
 				}
-				return new EnemyInfo { data = data, wave = Scene.Mission ? Scene.Mission.GetCurrentWave() : null };
+				return new EnemyInfo { data = data };
 			}
 		}
 
@@ -139,7 +137,7 @@ public partial class Mission
 			go.transform.parent = parent.transform;
 			go.name = enemyId;
 			Character character = go.GetComponent<Character>();
-			character.Init(new EnemyInfo { data = data, wave = Scene.Mission.GetCurrentWave(), cover = cover });
+			character.Init(new EnemyInfo { data = data });
 
 			if (cover != null)
 			{

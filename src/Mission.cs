@@ -40,7 +40,6 @@ public partial class Mission : MonoBehaviour
 	public float startTime { get; private set; }
 	public float spentTime { get; private set; }
 	public bool canQuit { get; private set; }
-	public int enemiesKilled { get; private set; }
 
 	private List<Task> _tasks;
 	private int _taskIndex = -1;
@@ -246,7 +245,6 @@ public partial class Mission : MonoBehaviour
 		}
 		else if (character.IsEnemy())
 		{
-			enemiesKilled++;
 			if (Scene.Hive.IsTaskCleared())
 			{
 				OnTaskCompleted();

@@ -6,13 +6,10 @@ using UnityEngine;
 /// </summary>
 public class MissionDifficultyButton : UIBaseButton
 {
-	public Mission.Difficulty difficulty;
-
 	private GameObject _selection;
 
 	public bool selected
 	{
-		get { return selection.activeSelf; }
 		set { selection.SetActive(value); }
 	}
 

@@ -24,7 +24,6 @@ public class MissionDifficultySelector : MonoBehaviour
 			}
 			var button = child.GetComponent<MissionDifficultyButton>();
 			var d = difficulty;
-			button.difficulty = d;
 			button.onClick += () =>
 			{
 				if (!button.isDisabled && onDifficultySelected != null)

@@ -5,22 +5,19 @@ using UnityEngine;
 /// distortion while any blast lives, short aberration and noise bursts fading out over their
 /// duration, two colour corrections (low health, boss cutscene; a negative factor switches the
 /// latter off) and the depth texture that the pulse wall samples while shouldRenderDepth is set.
-/// Disabling the component switches the effects off; it holds the values, drawing is the camera's.
+/// Disabling the component switches the effects off; it keeps the values, drawing is the camera's.
 /// </summary>
 public class PostProcessManager : MonoBehaviour
 {
 	public bool shouldRenderDepth;
 
-	public int blastsCount { get; private set; }
-	public float aberration { get; private set; }
-	public float noise { get; private set; }
-	public float lowHealthColorCorrectionFactor { get; private set; }
-	public float bossCutsceneColorCorrectionFactor { get; private set; }
-
-	private float _aberrationTime;
+	private int _blastsCount;
+	private float _aberrationUntil;
 	private float _aberrationDuration;
-	private float _noiseTime;
+	private float _noiseUntil;
 	private float _noiseDuration;
+	private float _lowHealthColorCorrectionFactor;
+	private float _bossCutsceneColorCorrectionFactor = -1f;
 	private RenderTexture _depthTexture;
 
 	public Texture DepthTexture
@@ -35,48 +32,35 @@ public class PostProcessManager : MonoBehaviour
 		}
 	}
 
-	void Awake()
-	{
-		bossCutsceneColorCorrectionFactor = -1f;
-	}
-
 	public void AddBlast()
 	{
-		blastsCount++;
+		_blastsCount++;
 	}
 
 	public void RemoveBlast()
 	{
-		blastsCount--;
+		_blastsCount--;
 	}
 
 	public void PlayAberration(float duration)
 	{
-		_aberrationTime = _aberrationDuration = duration;
-		aberration = 1f;
+		_aberrationDuration = duration;
+		_aberrationUntil = Time.time + duration;
 	}
 
 	public void PlayNoise(float duration)
 	{
-		_noiseTime = _noiseDuration = duration;
-		noise = 1f;
+		_noiseDuration = duration;
+		_noiseUntil = Time.time + duration;
 	}
 
 	public void SetLowHealthColorCorrectionFactor(float factor)
 	{
-		lowHealthColorCorrectionFactor = factor;
+		_lowHealthColorCorrectionFactor = factor;
 	}
 
 	public void SetBossCutsceneColorCorrectionFactor(float factor)
 	{
-		bossCutsceneColorCorrectionFactor = factor;
-	}
-
-	void Update()
-	{
-		_aberrationTime = Mathf.Max(0f, _aberrationTime - Time.deltaTime);
-		aberration = _aberrationDuration > 0f ? _aberrationTime / _aberrationDuration : 0f;
-		_noiseTime = Mathf.Max(0f, _noiseTime - Time.deltaTime);
-		noise = _noiseDuration > 0f ? _noiseTime / _noiseDuration : 0f;
+		_bossCutsceneColorCorrectionFactor = factor;
 	}
 }

@@ -10,7 +10,6 @@ public class ShaderHelperShopScreen : ShaderHelper
 	{
 		private ShaderHelperShopScreen _owner;
 		private string _property;
-		private Color _color = Color.white;
 
 		public ShaderLight(ShaderHelperShopScreen owner, string property)
 		{
@@ -20,10 +19,8 @@ public class ShaderHelperShopScreen : ShaderHelper
 
 		public Color color
 		{
-			get { return _color; }
 			set
 			{
-				_color = value;
 				_owner.RefreshMaterialsList();
 				foreach (var material in _owner._materials)
 				{

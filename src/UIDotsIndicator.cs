@@ -15,7 +15,6 @@ public class UIDotsIndicator : MonoBehaviour
 
 	public int dotsCount
 	{
-		get { return Dots.Count; }
 		set
 		{
 			List<UISprite> dots = Dots;
@@ -39,7 +38,6 @@ public class UIDotsIndicator : MonoBehaviour
 
 	public int currentDot
 	{
-		get { return _currentDot; }
 		set
 		{
 			_currentDot = value;

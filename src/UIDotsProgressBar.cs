@@ -8,18 +8,15 @@ public class UIDotsProgressBar : MonoBehaviour
 	public float dimAlpha = 0.3f;
 
 	private UISprite[] _dots;
-	private float _progressValue;
 
 	public float progressValue
 	{
-		get { return _progressValue; }
 		set
 		{
-			_progressValue = Mathf.Clamp01(value);
 			if (_dots == null)
 				_dots = GetComponentsInChildren<UISprite>(true);
 
-			int lit = Mathf.RoundToInt(_progressValue * _dots.Length);
+			int lit = Mathf.RoundToInt(Mathf.Clamp01(value) * _dots.Length);
 			for (int i = 0; i < _dots.Length; i++)
 				_dots[i].alpha = i < lit ? 1f : dimAlpha;
 		}

@@ -20,7 +20,6 @@ public class UIGridLayout : NUIElement
 
 	public float Width
 	{
-		get { return _width; }
 		set
 		{
 			_width = value;
@@ -30,7 +29,6 @@ public class UIGridLayout : NUIElement
 
 	public float Height
 	{
-		get { return _height; }
 		set
 		{
 			_height = value;

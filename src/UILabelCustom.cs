@@ -8,7 +8,6 @@ public class UILabelCustom : UILabel
 	public class LocalizedText
 	{
 		private UILabel _label;
-		private string _id;
 
 		public LocalizedText(UILabel label)
 		{
@@ -17,12 +16,7 @@ public class UILabelCustom : UILabel
 
 		public string Id
 		{
-			get { return _id; }
-			set
-			{
-				_id = value;
-				_label.text = Strings.GetString(value);
-			}
+			set { _label.text = Strings.GetString(value); }
 		}
 	}
 

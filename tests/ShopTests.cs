@@ -101,10 +101,12 @@ public class ShopTests : IDisposable
 		OpenShotguns();
 		Stats.EarnMoney("soft", 1000, "test", "test");
 		int soft = Stats.softCurrency;
+		AStats.Sent.Clear();
 
 		Tap("BUY");
 
 		Assert.Equal(soft - 1500, Stats.softCurrency);
+		Assert.Contains(AStats.Sent, l => l.StartsWith("Flurry.LogEvent") && l.Contains("SC_SINK") && l.Contains("\"amt\":\"1500\""));
 		Assert.True(Singleton.playerInfo.weapons.HasWeapon("shotgun"));
 		string screen = Screen();
 		Assert.Contains("Status/Label: Bought", screen);

@@ -1,7 +1,6 @@
 // Stand-in for the maker's Android device bridge (AJavaTools): a plain Android device of the Google
 // build (not Amazon, not T-Store), locale "en", signature fine, not rooted, not the first launch
-// unless a test says so. Alerts are not shown; they are kept in UI.Shown.
-using System.Collections.Generic;
+// unless a test says so. Alerts are not shown.
 using UnityEngine;
 
 public static class AJavaTools
@@ -37,12 +36,7 @@ public static class AJavaTools
 
 	public static class UI
 	{
-		public static readonly List<string> Shown = new List<string>();
-
 		// The answer would come back by SendMessage(objectName, method, "-1"/"-2"); no one answers here.
-		public static void ShowAlert(string objectName, string method, string title, string message, string ok, string cancel, string neutral)
-		{
-			Shown.Add(message);
-		}
+		public static void ShowAlert(string objectName, string method, string title, string message, string ok, string cancel, string neutral) { }
 	}
 }

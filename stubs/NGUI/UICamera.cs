@@ -10,9 +10,6 @@ public class UICamera : MonoBehaviour
 	public class MouseOrTouch
 	{
 		public Vector2 pos;
-		public Vector2 delta;
-		public Vector2 totalDelta;
-		public GameObject current;
 	}
 
 	static readonly List<UICamera> mList = new List<UICamera>();
@@ -60,7 +57,7 @@ public class UICamera : MonoBehaviour
 		UICamera cam = Receiver();
 		if (cam == null || !CanReceive(go)) return false;
 		currentCamera = cam.cachedCamera;
-		currentTouch = new MouseOrTouch { pos = screenPos, current = go };
+		currentTouch = new MouseOrTouch { pos = screenPos };
 		return true;
 	}
 
@@ -94,8 +91,6 @@ public class UICamera : MonoBehaviour
 		if (!Begin(go, screenPos)) return false;
 		Notify(go, "OnPress", true);
 		currentTouch.pos = screenPos + delta;
-		currentTouch.delta = delta;
-		currentTouch.totalDelta = delta;
 		Notify(go, "OnDrag", delta);
 		Notify(go, "OnPress", false);
 		currentTouch = null;

@@ -5,7 +5,6 @@ public class UIFont : MonoBehaviour
 {
 	[SerializeField] UIFont mReplacement;
 	[SerializeField] Material mMat;
-	[SerializeField] int mSize = 32;
 
 	public UIFont replacement
 	{
@@ -17,10 +16,5 @@ public class UIFont : MonoBehaviour
 	{
 		get { return mReplacement != null ? mReplacement.material : mMat; }
 		set { mMat = value; }
-	}
-
-	public int size
-	{
-		get { return mReplacement != null ? mReplacement.size : mSize; }
 	}
 }

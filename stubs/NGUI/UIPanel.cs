@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
-	public enum Clipping { None, HardClip, AlphaClip, SoftClip }
+	public enum Clipping { None, SoftClip }
 
 	[SerializeField] float mAlpha = 1f;
 	[SerializeField] Clipping mClipping = Clipping.None;
@@ -16,21 +16,8 @@ public class UIPanel : MonoBehaviour
 	public Vector4 clipRange { get { return mClipRange; } set { mClipRange = value; } }
 	public Vector2 clipSoftness { get { return mClipSoftness; } set { mClipSoftness = value; } }
 
-	// Counts refreshes; a drawing library would rebuild its draw calls here.
-	public int refreshCount { get; private set; }
-
-	public void Refresh()
-	{
-		refreshCount++;
-		foreach (UIWidget w in GetComponentsInChildren<UIWidget>()) w.MarkAsChanged();
-	}
-
-	// Whether a point in the panel's local space lies inside the clipping rectangle.
-	public bool IsVisible(Vector3 localPos)
-	{
-		if (mClipping == Clipping.None) return true;
-		return Mathf.Abs(localPos.x - mClipRange.x) <= mClipRange.z * 0.5f && Mathf.Abs(localPos.y - mClipRange.y) <= mClipRange.w * 0.5f;
-	}
+	// A drawing library would rebuild its draw calls here; nothing is drawn.
+	public void Refresh() { }
 
 	// The offset that moves the rectangle min..max (panel space) inside the clipping area.
 	public Vector3 CalculateConstrainOffset(Vector2 min, Vector2 max)

@@ -1,11 +1,10 @@
-// Stand-in for NGUI's UISprite: keeps its atlas, sprite name and fill amount.
+// Stand-in for NGUI's UISprite: keeps its atlas and sprite name.
 using UnityEngine;
 
 public class UISprite : UIWidget
 {
 	[SerializeField] UIAtlas mAtlas;
 	[SerializeField] string mSpriteName = "";
-	[SerializeField] float mFillAmount = 1f;
 
 	public UIAtlas atlas
 	{
@@ -17,12 +16,6 @@ public class UISprite : UIWidget
 	{
 		get { return mSpriteName; }
 		set { if (mSpriteName != value) { mSpriteName = value; MarkAsChanged(); } }
-	}
-
-	public float fillAmount
-	{
-		get { return mFillAmount; }
-		set { float v = Mathf.Clamp01(value); if (mFillAmount != v) { mFillAmount = v; MarkAsChanged(); } }
 	}
 
 	public UIAtlas.Sprite GetAtlasSprite()

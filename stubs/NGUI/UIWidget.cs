@@ -48,10 +48,8 @@ public class UIWidget : MonoBehaviour
 		get { if (mTrans == null) mTrans = transform; return mTrans; }
 	}
 
-	// Counts changes; a drawing library would rebuild the geometry here.
-	public int changeCount { get; private set; }
-
-	public virtual void MarkAsChanged() { changeCount++; }
+	// A drawing library would rebuild the geometry here; nothing is drawn.
+	public virtual void MarkAsChanged() { }
 
 	// The widget's size in its own units before its transform scale (one unit square by default).
 	public virtual Vector2 relativeSize { get { return Vector2.one; } }

@@ -7,27 +7,22 @@ namespace UnityEngine
 {
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
 	public class AnimationClip : Object
 	{
 		public float length = 1f;
-		public WrapMode wrapMode;
 	}
 
 	public class AnimationState
 	{
-		internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; }
+		internal AnimationState(AnimationClip clip) { this.clip = clip; }
 
 		public AnimationClip clip { get; }
-		public string name { get; }
 		public float length { get { return clip.length; } }
 		public float speed = 1f;
 		public float time;
 		public float weight;
 		public bool enabled;
-		public WrapMode wrapMode;
-		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
 
 		// Unity lets a state be tested like an object
 		public static implicit operator bool(AnimationState s) { return (object)s != null; }
@@ -37,7 +32,6 @@ namespace UnityEngine
 	{
 		public AnimationClip clip;
 		public bool playAutomatically = true;
-		public WrapMode wrapMode;
 		[SerializeField] AnimationClip[] _animations = new AnimationClip[0];
 
 		[NonSerialized] Dictionary<string, AnimationState> _states;
@@ -59,8 +53,7 @@ namespace UnityEngine
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
-			AnimationState s = new AnimationState(clip, newName);
-			s.wrapMode = clip.wrapMode != WrapMode.Default ? clip.wrapMode : wrapMode;
+			AnimationState s = new AnimationState(clip);
 			States[newName] = s;
 		}
 
@@ -70,7 +63,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying { get { foreach (AnimationState s in States.Values) if (s.enabled) return true; return false; } }
-		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
 		public bool Play() { return clip != null && Play(clip.name); }
 
@@ -104,8 +96,6 @@ namespace UnityEngine
 
 		static void Stop(AnimationState s) { s.enabled = false; s.time = 0f; s.weight = 0f; }
 
-		public void Stop() { foreach (AnimationState s in States.Values) Stop(s); _queue.Clear(); }
-		public void Stop(string name) { AnimationState s = this[name]; if (s != null) Stop(s); }
 		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 
 		void Start()
@@ -119,8 +109,8 @@ namespace UnityEngine
 			{
 				if (!s.enabled) continue;
 				s.time += Time.deltaTime * s.speed;
-				bool once = s.wrapMode == WrapMode.Default || s.wrapMode == WrapMode.Once;
-				if (once && (s.speed >= 0f ? s.time >= s.length : s.time <= 0f))
+				// no clip sets a wrap mode, so each plays once
+				if (s.speed >= 0f ? s.time >= s.length : s.time <= 0f)
 				{
 					Stop(s);
 					if (_queue.Count > 0 && !isPlaying)

@@ -7,12 +7,9 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
-	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+	public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
-	}
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
 
 	public static class Application
 	{
@@ -20,10 +17,8 @@ namespace UnityEngine
 
 		public static string loadedLevelName { get; internal set; } = "";
 		public static int loadedLevel { get; internal set; } = -1;
-		public static void LoadLevel(string name) { Engine.LoadLevel(name, null); }
+		public static void LoadLevel(string name) { Engine.LoadLevel(name); }
 		public static void LoadLevel(int index) { LoadLevel(Engine.sceneNames[index]); }
-		public static AsyncOperation LoadLevelAsync(string levelName) { var op = new AsyncOperation(); Engine.LoadLevel(levelName, op); return op; }
-		public static AsyncOperation LoadLevelAsync(int index) { return LoadLevelAsync(Engine.sceneNames[index]); }
 
 		/// <summary>Settable by the host and tests (Unity's is read-only).</summary>
 		public static string persistentDataPath
@@ -34,7 +29,6 @@ namespace UnityEngine
 
 		public static NetworkReachability internetReachability { get { return Engine.reachability; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static string unityVersion { get { return "4.6.9f1"; } }
 		public static int targetFrameRate { get; set; } = -1;

@@ -1,11 +1,10 @@
 // Stand-in for Unity's Camera (engine not rebuilt): holds its settings and maps points between the world,
 // the viewport and the screen from its transform and projection; nothing is rendered.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
 	public class Camera : Behaviour
 	{
@@ -22,11 +21,9 @@ namespace UnityEngine
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		[SerializeField] float _aspect = -1f;
 
-		// the old names of the clip planes
-		public float near { get { return nearClipPlane; } set { nearClipPlane = value; } }
+		// the old name of the far clip plane
 		public float far { get { return farClipPlane; } set { farClipPlane = value; } }
 
-		public int pixelWidth { get { return (int)PixelW; } }
 		public int pixelHeight { get { return (int)PixelH; } }
 		float PixelW { get { return (targetTexture != null ? targetTexture.width : Screen.width) * rect.width; } }
 		float PixelH { get { return (targetTexture != null ? targetTexture.height : Screen.height) * rect.height; } }
@@ -38,29 +35,6 @@ namespace UnityEngine
 		{
 			get { return _aspect > 0f ? _aspect : (PixelH > 0f ? PixelW / PixelH : 1f); }
 			set { _aspect = value; }
-		}
-
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> list = new List<Camera>();
-				foreach (Camera c in Object.FindObjectsOfType<Camera>())
-					if (c != null && c.enabled && c.gameObject.activeInHierarchy) list.Add(c);
-				list.Sort((a, b) => a.depth.CompareTo(b.depth));
-				return list.ToArray();
-			}
-		}
-
-		// the first enabled camera tagged MainCamera
-		public static Camera main
-		{
-			get
-			{
-				foreach (Camera c in allCameras)
-					if (c.gameObject.tag == "MainCamera") return c;
-				return null;
-			}
 		}
 
 		// nothing is drawn by this stand-in, so a manual render has no effect
@@ -103,22 +77,11 @@ namespace UnityEngine
 			return new Vector3(0.5f + p.x / (d * hw) * 0.5f, 0.5f + p.y / (d * hh) * 0.5f, p.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float hw, hh;
-			HalfExtents(out hw, out hh);
-			float d = orthographic ? 1f : position.z;
-			Vector3 p = new Vector3((position.x - 0.5f) * 2f * hw * d, (position.y - 0.5f) * 2f * hh * d, position.z);
-			return transform.position + transform.rotation * p;
-		}
-
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			Vector3 v = WorldToViewportPoint(position);
 			return ViewportToScreen(v);
 		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
@@ -144,7 +107,5 @@ namespace UnityEngine
 			Vector3 dir = r * new Vector3(x * hw, y * hh, 1f);
 			return new Ray(transform.position + dir * nearClipPlane, dir);
 		}
-
-		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 	}
 }

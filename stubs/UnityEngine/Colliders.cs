@@ -10,9 +10,7 @@ namespace UnityEngine
 		[SerializeField] PhysicMaterial _material;
 
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
-		public bool isTrigger;
 
-		public PhysicMaterial sharedMaterial { get { return _material; } set { _material = value; } }
 		// as in Unity, never null: a collider without one gets its own default material
 		public PhysicMaterial material
 		{

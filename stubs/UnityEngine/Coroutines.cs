@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string method;
 		internal object wait;       // what the routine yielded last
 		internal float until;       // for WaitForSeconds
 		internal int frame;         // frame of the last step
@@ -26,12 +25,5 @@ namespace UnityEngine
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-	public class AsyncOperation : YieldInstruction
-	{
-		internal bool _done;
-		public bool isDone { get { return _done; } }
-		public float progress { get { return _done ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
-	}
+	public class AsyncOperation : YieldInstruction { }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context = null) { Write("Warning: ", message, context); }
 		public static void LogError(object message, Object context = null) { Write("Error: ", message, context); }
 		public static void LogException(Exception exception, Object context = null) { Write("Exception: ", exception, context); }
-		public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed" + (message == null ? "" : ": " + message)); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's GameObject (engine not rebuilt): active state, layer, tag, components,
-// Find by path/name/tag, and SendMessage/SendMessageUpwards/BroadcastMessage by reflection.
+// Find by path/name, and SendMessage/SendMessageUpwards/BroadcastMessage by reflection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,8 +31,6 @@ namespace UnityEngine
 		public Transform transform { get { return _t; } }
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
-		public string tag { get; set; } = "Untagged";
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public bool activeSelf { get { return _active; } }
 		// Chain of activeSelf flags, also meaningful on a prefab asset.
@@ -61,9 +59,7 @@ namespace UnityEngine
 
 		static bool Is(Component c, Type t) { return !c.destroyed && t.IsInstanceOfType(c); }
 		public Component GetComponent(Type type) { return comps.FirstOrDefault(c => Is(c, type)); }
-		public Component GetComponent(string type) { return comps.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component[] GetComponents(Type type) { return comps.Where(c => Is(c, type)).ToArray(); }
 		public T[] GetComponents<T>() { return comps.Where(c => Is(c, typeof(T))).Cast<T>().ToArray(); }
 
 		internal IEnumerable<GameObject> Tree(bool includeInactive)
@@ -74,19 +70,17 @@ namespace UnityEngine
 				foreach (var g in k.go.Tree(includeInactive)) yield return g;
 		}
 		IEnumerable<Component> InChildren(Type t, bool inactive) { return Tree(inactive).SelectMany(g => g.comps.Where(c => Is(c, t)).ToArray()); }
-		IEnumerable<Component> InParent(Type t, bool inactive)
+		IEnumerable<Component> InParent(Type t)
 		{
 			for (var x = _t; x != null; x = x._parent)
-				if (inactive || x.go.activeChain)
+				if (x.go.activeChain)
 					foreach (var c in x.go.comps.Where(c => Is(c, t)).ToArray()) yield return c;
 		}
 		public Component GetComponentInChildren(Type type, bool includeInactive = false) { return InChildren(type, includeInactive).FirstOrDefault(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return InChildren(type, includeInactive).ToArray(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return InChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-		public Component GetComponentInParent(Type type) { return InParent(type, false).FirstOrDefault(); }
+		public Component GetComponentInParent(Type type) { return InParent(type).FirstOrDefault(); }
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return InParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
 
 		// Unity 4 shortcuts.
 		public Collider collider { get { return GetComponent<Collider>(); } }
@@ -104,9 +98,7 @@ namespace UnityEngine
 			for (var x = _t; x != null; x = x._parent) list.Add(x.go);
 			Messages.Send(list, methodName, value, options);
 		}
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Messages.Send(Tree(false).ToList(), methodName, parameter, options); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		// "/a/b" starts at a root; "a/b" starts at any object named a; "a" is any active object named a.
 		public static GameObject Find(string name)
@@ -122,7 +114,5 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Material and Shader (engine not rebuilt): they hold the values set on them; nothing is drawn.
+// Stand-in for Unity's Material and Shader (engine not rebuilt): a material holds the values set on it;
+// nothing is drawn, so keywords and shader globals go unread and are not kept.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,7 +7,6 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		Dictionary<string, object> _props = new Dictionary<string, object>();
-		List<string> _keywords = new List<string>();
 
 		public Shader shader;
 
@@ -17,7 +17,6 @@ namespace UnityEngine
 			name = source.name;
 			shader = source.shader;
 			_props = new Dictionary<string, object>(source._props);
-			_keywords = new List<string>(source._keywords);
 		}
 
 		T Get<T>(string key, T fallback) { object v; return _props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
@@ -28,15 +27,11 @@ namespace UnityEngine
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-		public bool HasProperty(string propertyName) { return _props.ContainsKey(propertyName); }
-
 		public void SetFloat(string propertyName, float value) { Set(propertyName, value); }
-		public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
 		public void SetColor(string propertyName, Color value) { Set(propertyName, value); }
 		// an unset colour reads as white, the usual default of a shader's colour
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
 		public void SetVector(string propertyName, Vector4 value) { Set(propertyName, value); }
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
 		public void SetTexture(string propertyName, Texture value) { Set(propertyName, value); }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { Set(propertyName + "\0offset", offset); }
@@ -44,19 +39,15 @@ namespace UnityEngine
 		public void SetTextureScale(string propertyName, Vector2 scale) { Set(propertyName + "\0scale", scale); }
 		public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "\0scale", Vector2.one); }
 
-		public void EnableKeyword(string keyword) { if (!_keywords.Contains(keyword)) _keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
+		public void EnableKeyword(string keyword) { }
+		public void DisableKeyword(string keyword) { }
 	}
 
 	public class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> _byName = new Dictionary<string, Shader>();
-		static readonly Dictionary<string, object> _globals = new Dictionary<string, object>();
-		static readonly HashSet<string> _globalKeywords = new HashSet<string>();
 
 		public static int globalMaximumLOD = int.MaxValue;
-		public int maximumLOD = int.MaxValue;
 
 		internal Shader() { }
 
@@ -76,13 +67,9 @@ namespace UnityEngine
 		// shaders are never compiled here, so there is nothing to load ahead of time
 		public static void WarmupAllShaders() { }
 
-		public static void SetGlobalFloat(string propertyName, float value) { _globals[propertyName] = value; }
-		public static float GetGlobalFloat(string propertyName) { object v; return _globals.TryGetValue(propertyName, out v) && v is float ? (float)v : 0f; }
-		public static void SetGlobalTexture(string propertyName, Texture value) { _globals[propertyName] = value; }
-		public static Texture GetGlobalTexture(string propertyName) { object v; return _globals.TryGetValue(propertyName, out v) ? v as Texture : null; }
-
-		public static void EnableKeyword(string keyword) { _globalKeywords.Add(keyword); }
-		public static void DisableKeyword(string keyword) { _globalKeywords.Remove(keyword); }
-		public static bool IsKeywordEnabled(string keyword) { return _globalKeywords.Contains(keyword); }
+		public static void SetGlobalFloat(string propertyName, float value) { }
+		public static void SetGlobalTexture(string propertyName, Texture value) { }
+		public static void EnableKeyword(string keyword) { }
+		public static void DisableKeyword(string keyword) { }
 	}
 }

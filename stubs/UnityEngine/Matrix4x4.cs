@@ -3,13 +3,9 @@ namespace UnityEngine
 {
 	public struct Matrix4x4
 	{
-		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+		public float m00, m10, m20, m01, m11, m21, m02, m12, m22;
 
-		public static Matrix4x4 identity
-		{
-			get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; }
-		}
-
+		// only directions are multiplied, so the translation column is not kept
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			Vector3 c0 = q * new Vector3(s.x, 0f, 0f), c1 = q * new Vector3(0f, s.y, 0f), c2 = q * new Vector3(0f, 0f, s.z);
@@ -17,7 +13,6 @@ namespace UnityEngine
 			m.m00 = c0.x; m.m10 = c0.y; m.m20 = c0.z;
 			m.m01 = c1.x; m.m11 = c1.y; m.m21 = c1.z;
 			m.m02 = c2.x; m.m12 = c2.y; m.m22 = c2.z;
-			m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z; m.m33 = 1f;
 			return m;
 		}
 

@@ -2,7 +2,6 @@
 // run by UnityStandIn.Engine's frame loop.
 using System;
 using System.Collections;
-using System.Linq;
 using UnityStandIn;
 
 namespace UnityEngine
@@ -19,29 +18,18 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;
 			}
-			return Engine.StartCo(this, routine, null);
+			return Engine.StartCo(this, routine);
 		}
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
 			var m = Messages.Find(GetType(), methodName, value, value != null);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var co = StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null));
-			if (co != null) co.method = methodName;
-			return co;
+			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null));
 		}
-		public void StopCoroutine(IEnumerator routine) { Engine.StopCo(this, c => c.routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.StopCo(this, c => c == routine); }
-		public void StopCoroutine(string methodName) { Engine.StopCo(this, c => c.method == methodName); }
-		public void StopAllCoroutines() { Engine.StopCo(this, c => true); }
-
 		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate });
 		}
-		public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == (object)this); }
-		public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.owner == (object)this && i.method == methodName); }
-		public bool IsInvoking() { return Engine.invokes.Any(i => i.owner == (object)this); }
-		public bool IsInvoking(string methodName) { return Engine.invokes.Any(i => i.owner == (object)this && i.method == methodName); }
 	}
 }

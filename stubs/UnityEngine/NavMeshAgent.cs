@@ -2,13 +2,9 @@
 // an agent heads straight for its destination at its speed, turning toward where it goes.
 namespace UnityEngine
 {
-	public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+	public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 
-	public enum ObstacleAvoidanceType
-	{
-		NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, MedQualityObstacleAvoidance = 2,
-		GoodQualityObstacleAvoidance = 3, HighQualityObstacleAvoidance = 4
-	}
+	public enum ObstacleAvoidanceType { NoObstacleAvoidance = 0, HighQualityObstacleAvoidance = 4 }
 
 	public class NavMeshAgent : Behaviour
 	{

@@ -13,14 +13,8 @@ namespace UnityEngine
 
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		// pairs set by IgnoreCollision; kept for contacts, which this stand-in never produces
-		static readonly HashSet<(Collider, Collider)> _ignored = new HashSet<(Collider, Collider)>();
-
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore) { _ignored.Add((collider1, collider2)); _ignored.Add((collider2, collider1)); }
-			else { _ignored.Remove((collider1, collider2)); _ignored.Remove((collider2, collider1)); }
-		}
+		// this stand-in never produces contacts, so there are none to ignore
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
 
 		static List<Collider> Candidates(int layerMask)
 		{
@@ -57,16 +51,6 @@ namespace UnityEngine
 			return hits.Length > 0;
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			return RaycastAll(origin, direction, maxDistance, layerMask).Length > 0;
-		}
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-		}
-
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
 		{
 			return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
@@ -89,27 +73,19 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		public ContactPoint(Vector3 point, Vector3 normal) { this.point = point; this.normal = normal; }
 		public Vector3 point { get; }
 		public Vector3 normal { get; }
 	}
 
-	// sent with OnCollisionEnter; only a host or test builds one here, as nothing collides by itself
+	// the game's collision handlers take these; nothing collides here, so none is ever built
 	public class Collision
 	{
-		public Collision(Collider collider, ContactPoint[] contacts) { this.collider = collider; this.contacts = contacts; }
 		public Collider collider { get; }
 		public ContactPoint[] contacts { get; }
-		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 	}
 
 	public class ControllerColliderHit
 	{
-		public ControllerColliderHit(CharacterController controller, Collider collider, Vector3 moveDirection)
-		{
-			this.controller = controller; this.collider = collider; this.moveDirection = moveDirection;
-		}
-		public CharacterController controller { get; }
 		public Collider collider { get; }
 		public Vector3 moveDirection { get; }
 	}
@@ -119,7 +95,6 @@ namespace UnityEngine
 	public class PhysicMaterial : Object
 	{
 		public float dynamicFriction = 0.6f;
-		public float staticFriction = 0.6f;
 		public float bounciness;
 		public PhysicMaterialCombine frictionCombine = PhysicMaterialCombine.Average;
 		public PhysicMaterialCombine bounceCombine = PhysicMaterialCombine.Average;

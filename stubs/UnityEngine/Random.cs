@@ -40,8 +40,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)System.Math.Pow(_rng.NextDouble(), 1.0 / 3.0); } }
-
 		public static Vector2 insideUnitCircle
 		{
 			get

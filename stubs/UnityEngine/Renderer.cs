@@ -19,12 +19,6 @@ namespace UnityEngine
 			set { _sharedMaterials = value != null ? (Material[])value.Clone() : new Material[0]; }
 		}
 
-		public Material sharedMaterial
-		{
-			get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
-			set { if (_sharedMaterials.Length == 0) _sharedMaterials = new Material[1]; _sharedMaterials[0] = value; }
-		}
-
 		Material Own(int i)
 		{
 			Material m = _sharedMaterials[i];
@@ -40,7 +34,12 @@ namespace UnityEngine
 		public Material material
 		{
 			get { return _sharedMaterials.Length > 0 ? Own(0) : null; }
-			set { sharedMaterial = value; if (value != null) _own.Add(value); }
+			set
+			{
+				if (_sharedMaterials.Length == 0) _sharedMaterials = new Material[1];
+				_sharedMaterials[0] = value;
+				if (value != null) _own.Add(value);
+			}
 		}
 
 		public Material[] materials
@@ -76,10 +75,7 @@ namespace UnityEngine
 
 	public class LineRenderer : Renderer
 	{
-		public bool useWorldSpace = true;
 		[SerializeField] Vector3[] _positions = new Vector3[0];
-		[SerializeField] float _startWidth = 1f, _endWidth = 1f;
-		[SerializeField] Color _startColor = Color.white, _endColor = Color.white;
 
 		public void SetVertexCount(int count) { Array.Resize(ref _positions, Math.Max(0, count)); }
 
@@ -93,15 +89,14 @@ namespace UnityEngine
 			_positions[index] = position;
 		}
 
-		public void SetWidth(float start, float end) { _startWidth = start; _endWidth = end; }
-		public void SetColors(Color start, Color end) { _startColor = start; _endColor = end; }
+		// nothing is drawn, so widths and colours are not kept
+		public void SetWidth(float start, float end) { }
+		public void SetColors(Color start, Color end) { }
 	}
 
 	public class TrailRenderer : Renderer
 	{
 		public float time = 5f;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
 	}
 
 	public class Projector : Behaviour

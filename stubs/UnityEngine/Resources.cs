@@ -14,7 +14,6 @@ namespace UnityEngine
 	{
 		internal byte[] _bytes = new byte[0];
 		public string text { get { return Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-		public byte[] bytes { get { return _bytes; } }
 	}
 
 	public static class Resources
@@ -71,7 +70,7 @@ namespace UnityEngine
 			return o;
 		}
 
-		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { _done = true }; }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 
 		// Every object of the type, inactive ones and loaded prefab assets included.
 		public static Object[] FindObjectsOfTypeAll(Type type)

@@ -11,9 +11,7 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0,
-		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeAll = 126
 	}
 
 	public class Rigidbody : Component
@@ -40,8 +38,6 @@ namespace UnityEngine
 		}
 
 		public void Sleep() { _sleeping = true; }
-		public void WakeUp() { _sleeping = false; }
-		public bool IsSleeping() { return _sleeping; }
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
@@ -102,14 +98,7 @@ namespace UnityEngine
 		public Vector3 relativeTorque;
 	}
 
-	public class Joint : Component
-	{
-		public Rigidbody connectedBody;
-		public float breakForce = Mathf.Infinity;
-		public float breakTorque = Mathf.Infinity;
-	}
+	public class CharacterJoint : Component { }
 
-	public class CharacterJoint : Joint { }
-
-	public class FixedJoint : Joint { }
+	public class FixedJoint : Component { }
 }

@@ -50,7 +50,7 @@ namespace UnityStandIn
 
 		static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
 		{
-			var g = new GameObject(src._name, true) { _active = src._active, layer = src.layer, tag = src.tag };
+			var g = new GameObject(src._name, true) { _active = src._active, layer = src.layer };
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.lp = src.transform.lp;

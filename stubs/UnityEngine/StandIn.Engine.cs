@@ -41,19 +41,11 @@ namespace UnityStandIn
 			frameStep = step;
 		}
 
-		public static IEnumerable<GameObject> RootObjects { get { return roots.ToArray(); } }
-
 		// ---- input feeding ----
-		internal static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		internal static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static readonly List<KeyCode> queuedPress = new List<KeyCode>();
-		internal static List<Touch> touches = new List<Touch>();
-		static readonly List<Touch> queuedTouches = new List<Touch>();
 		/// <summary>The key goes down and up during the next frame (GetKeyDown, GetKey and GetKeyUp all true).</summary>
 		public static void PressKey(KeyCode key) { queuedPress.Add(key); }
-		/// <summary>Holds a key down (or releases it) from the next frame on.</summary>
-		public static void HoldKey(KeyCode key, bool pressed) { if (pressed) { held.Add(key); down.Add(key); } else { held.Remove(key); up.Add(key); } }
-		/// <summary>A touch seen by Input during the next frame.</summary>
-		public static void AddTouch(Touch touch) { queuedTouches.Add(touch); }
 
 		// ---- application events ----
 		public static void ApplicationPause(bool paused) { SendAll("OnApplicationPause", paused, true); }
@@ -123,7 +115,7 @@ namespace UnityStandIn
 					else
 					{
 						Deactivate(c);
-						if (c is MonoBehaviour) StopCo((MonoBehaviour)c, x => true);
+						if (c is MonoBehaviour) StopCo((MonoBehaviour)c);
 					}
 				}
 		}
@@ -171,7 +163,7 @@ namespace UnityStandIn
 		{
 			c.destroyed = true;
 			var m = c as MonoBehaviour;
-			if (m != null) { StopCo(m, x => true); invokes.RemoveAll(i => i.owner == (object)m); }
+			if (m != null) { StopCo(m); invokes.RemoveAll(i => i.owner == (object)m); }
 		}
 
 		// ---- coroutines and invokes ----
@@ -179,16 +171,16 @@ namespace UnityStandIn
 		internal class Invocation { public MonoBehaviour owner; public string method; public float due, rate; }
 		internal static List<Invocation> invokes = new List<Invocation>();
 
-		internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine, string method)
+		internal static Coroutine StartCo(MonoBehaviour owner, IEnumerator routine)
 		{
-			var co = new Coroutine { owner = owner, routine = routine, method = method };
+			var co = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(co);
 			Step(co);
 			return co;
 		}
-		internal static void StopCo(MonoBehaviour owner, Predicate<Coroutine> which)
+		internal static void StopCo(MonoBehaviour owner)
 		{
-			foreach (var co in coroutines.Where(c => c.owner == (object)owner && which(c)).ToArray()) { co.done = true; coroutines.Remove(co); }
+			foreach (var co in coroutines.Where(c => c.owner == (object)owner).ToArray()) { co.done = true; coroutines.Remove(co); }
 		}
 		static void Step(Coroutine co)
 		{
@@ -200,7 +192,7 @@ namespace UnityStandIn
 			co.frame = Time.frameCount;
 			co.wait = co.routine.Current;
 			if (co.wait is WaitForSeconds) co.until = Time.time + ((WaitForSeconds)co.wait).seconds;
-			else if (co.wait is IEnumerator) co.wait = StartCo(co.owner, (IEnumerator)co.wait, null);
+			else if (co.wait is IEnumerator) co.wait = StartCo(co.owner, (IEnumerator)co.wait);
 		}
 		enum Phase { Update, Fixed, EndOfFrame }
 		static void RunCoroutines(Phase phase)
@@ -215,7 +207,6 @@ namespace UnityStandIn
 				else if (phase != Phase.Update || co.frame >= Time.frameCount) ready = false;
 				else if (w is WaitForSeconds) ready = Time.time >= co.until;
 				else if (w is Coroutine) ready = ((Coroutine)w).done;
-				else if (w is AsyncOperation) ready = ((AsyncOperation)w).isDone;
 				else ready = true;
 				if (ready) Step(co);
 			}
@@ -244,8 +235,6 @@ namespace UnityStandIn
 				Time.Advance(frameStep);
 				foreach (var k in queuedPress) { down.Add(k); up.Add(k); }
 				queuedPress.Clear();
-				touches = new List<Touch>(queuedTouches);
-				queuedTouches.Clear();
 
 				foreach (var c in Live()) EnsureStarted(c);
 				fixedAccum += Time.deltaTime;
@@ -254,7 +243,6 @@ namespace UnityStandIn
 				{
 					fixedAccum -= Time.fixedDeltaTime;
 					Time.inFixed = true;
-					Time.fixedTime += Time.fixedDeltaTime;
 					foreach (var c in Live()) if (IsLive(c) && EnsureStarted(c)) Messages.Call(c, "FixedUpdate");
 					Time.inFixed = false;
 					RunCoroutines(Phase.Fixed);
@@ -285,15 +273,13 @@ namespace UnityStandIn
 
 		// ---- levels ----
 		internal static string pendingLevel;
-		internal static AsyncOperation pendingLevelOp;
-		internal static void LoadLevel(string name, AsyncOperation op)
+		internal static void LoadLevel(string name)
 		{
 			if (sceneNames.Count > 0 && !sceneNames.Contains(name))
 			{
 				Debug.LogError("Level '" + name + "' (-1) couldn't be loaded because it has not been added to the build settings.");
 				return;
 			}
-			if (op != null) pendingLevelOp = op;
 			if (inFrame || loading) pendingLevel = name; else LoadLevelNow(name);
 		}
 		static bool loading;
@@ -311,7 +297,6 @@ namespace UnityStandIn
 			Application.loadedLevel = sceneNames.IndexOf(name);
 			Time.timeSinceLevelLoad = 0f;
 			if (sceneBuilder != null) sceneBuilder(name);
-			if (pendingLevelOp != null) { pendingLevelOp._done = true; pendingLevelOp = null; }
 			SendAll("OnLevelWasLoaded", Application.loadedLevel, true);
 		}
 
@@ -337,8 +322,7 @@ namespace UnityStandIn
 			invokes.Clear();
 			pendingDestroy.Clear();
 			pendingLevel = null;
-			pendingLevelOp = null;
-			held.Clear(); down.Clear(); up.Clear(); queuedPress.Clear(); touches.Clear(); queuedTouches.Clear();
+			down.Clear(); up.Clear(); queuedPress.Clear();
 			exceptions.Clear();
 			openedUrls.Clear();
 			quitRequested = quitSent = false;

@@ -41,7 +41,7 @@ namespace UnityStandIn
 			try
 			{
 				var r = m.Invoke(c, m.GetParameters().Length == 1 ? new[] { arg } : null);
-				if (r is System.Collections.IEnumerator && name == "Start") Engine.StartCo((MonoBehaviour)c, (System.Collections.IEnumerator)r, null);
+				if (r is System.Collections.IEnumerator && name == "Start") Engine.StartCo((MonoBehaviour)c, (System.Collections.IEnumerator)r);
 			}
 			catch (TargetInvocationException e) { Engine.Report(e.InnerException ?? e); }
 			return true;

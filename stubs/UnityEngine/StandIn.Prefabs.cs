@@ -1,5 +1,5 @@
 // Part of the Unity stand-in (engine not rebuilt): reads a view (prefab) from XML.
-//   <GameObject name="Root" [active="false"] [layer="5"] [tag="T"] [position|localPosition|localScale|localEulerAngles="x,y,z"]>
+//   <GameObject name="Root" [active="false"] [layer="5"] [position|localPosition|localScale|localEulerAngles="x,y,z"]>
 //     <SomeComponent field="value" .../>     a component, by type name (global namespace, then UnityEngine, then any)
 //     <GameObject name="Child"> ... </GameObject>
 //   </GameObject>
@@ -51,7 +51,6 @@ namespace UnityStandIn
 				if (n == "name") continue;
 				else if (n == "active") go._active = bool.Parse(a.Value);
 				else if (n == "layer") go.layer = int.Parse(a.Value, CultureInfo.InvariantCulture);
-				else if (n == "tag") go.tag = a.Value;
 				else if (poseAttrs.Contains(n)) Assign(go.transform, n, a.Value, fixups);
 				else throw new FormatException("unknown GameObject attribute " + n);
 			}

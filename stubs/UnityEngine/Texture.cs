@@ -15,7 +15,6 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		internal Texture2D() { }
-		public Texture2D(int width, int height) : base(width, height) { }
 	}
 
 	public class RenderTexture : Texture

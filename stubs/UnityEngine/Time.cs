@@ -10,7 +10,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get; internal set; }
-		public static float fixedTime { get; internal set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float deltaTime { get { return inFixed ? _fixedDeltaTime : _deltaTime; } }
@@ -29,7 +28,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			time = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+			time = realtimeSinceStartup = timeSinceLevelLoad = 0f;
 			_deltaTime = _unscaledDeltaTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;

@@ -50,11 +50,8 @@ namespace UnityEngine
 			return new Vector3(Div(q.x, ls.x), Div(q.y, ls.y), Div(q.z, ls.z));
 		}
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) { position += relativeTo == Space.Self ? TransformDirection(translation) : translation; }
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
 		public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
 		{
 			var q = Quaternion.Euler(eulerAngles);
@@ -66,17 +63,8 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) lr = lr * Quaternion.AngleAxis(angle, axis);
 			else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
 		}
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			var d = worldPosition - position;
-			if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
-		}
 
 		public Transform parent { get { return _parent; } set { SetParent(value, true); } }
-		public void SetParent(Transform parent) { SetParent(parent, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if ((object)p != null && p.destroyed) p = null;
@@ -102,12 +90,6 @@ namespace UnityEngine
 		public int childCount { get { return kids.Count; } }
 		public int GetChildCount() { return kids.Count; }
 		public Transform GetChild(int index) { return kids[index]; }
-		public void DetachChildren() { foreach (var k in kids.ToArray()) k.parent = null; }
-		public bool IsChildOf(Transform parent)
-		{
-			for (var t = this; t != null; t = t._parent) if (t == parent) return true;
-			return false;
-		}
 
 		// Path of child names separated by '/', relative to this transform.
 		public Transform Find(string name)
@@ -121,7 +103,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 
 		public IEnumerator GetEnumerator() { return kids.ToArray().GetEnumerator(); }
 	}

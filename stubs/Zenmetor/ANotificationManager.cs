@@ -8,18 +8,16 @@ public static class ANotificationManager
 	{
 		public int seconds;
 		public string message;
-		public string sound;
 	}
 
-	public static bool Enabled = true;
 	public static readonly List<Notification> Scheduled = new List<Notification>();
 
 	public static void Init(string iconName) { }
-	public static void SetEnabled(bool enabled) { Enabled = enabled; }
+	public static void SetEnabled(bool enabled) { }
 
 	public static void ScheduleNotificationSecFromNow(int seconds, string message, string sound)
 	{
-		Scheduled.Add(new Notification { seconds = seconds, message = message, sound = sound });
+		Scheduled.Add(new Notification { seconds = seconds, message = message });
 	}
 
 	public static void ClearScheduledNotifications() { Scheduled.Clear(); }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's sound framework (Zenmetor.SoundManager): the manager hands out named effects
-// and their instances, which keep their state and volume. Nothing is heard.
+// and their instances, which keep their state. Nothing is heard.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,7 +12,6 @@ namespace Zenmetor.SoundManager
 
 	public interface ISoundEffect : IDisposable
 	{
-		string Name { get; }
 		void Play();
 		void Play(Vector3 position);
 		ISoundEffectInstance SpawnInstance();
@@ -22,7 +21,6 @@ namespace Zenmetor.SoundManager
 	{
 		string Name { get; }
 		SoundState State { get; }
-		float Volume { get; set; }
 		Vector3 position { get; set; }
 		void Play();
 		void Pause();
@@ -40,15 +38,11 @@ namespace Zenmetor.SoundManager
 
 		public float VolumeMusic = 1f;
 		public float VolumeSounds = 1f;
-		public bool IsPaused { get; private set; }
-		public readonly List<ISoundEffect> Effects = new List<ISoundEffect>();
 		public readonly List<ISoundEffectInstance> Instances = new List<ISoundEffectInstance>();
 
 		public ISoundEffect GetEffect(string name)
 		{
-			SoundEffect effect = new SoundEffect(this, name);
-			Effects.Add(effect);
-			return effect;
+			return new SoundEffect(this, name);
 		}
 
 		public ISoundEffectInstance GetEffectInstance(string name)
@@ -59,14 +53,12 @@ namespace Zenmetor.SoundManager
 
 		public void PauseSoundSystem(float fadeTime, AudioType except)
 		{
-			IsPaused = true;
 			foreach (ISoundEffectInstance i in Instances)
 				if (i.State == SoundState.Playing) i.Pause();
 		}
 
 		public void ResumeSoundSystem(float fadeTime, AudioType except)
 		{
-			IsPaused = false;
 			foreach (ISoundEffectInstance i in Instances)
 				if (i.State == SoundState.Paused) i.Play();
 		}
@@ -75,12 +67,11 @@ namespace Zenmetor.SoundManager
 		{
 			readonly SoundManager _owner;
 			public string Name { get; private set; }
-			public int PlayCount;
 
 			public SoundEffect(SoundManager owner, string name) { _owner = owner; Name = name; }
 
-			public void Play() { PlayCount++; }
-			public void Play(Vector3 position) { PlayCount++; }
+			public void Play() { }
+			public void Play(Vector3 position) { }
 
 			public ISoundEffectInstance SpawnInstance()
 			{
@@ -89,7 +80,7 @@ namespace Zenmetor.SoundManager
 				return instance;
 			}
 
-			public void Dispose() { _owner.Effects.Remove(this); }
+			public void Dispose() { }
 		}
 
 		class SoundEffectInstance : ISoundEffectInstance
@@ -97,10 +88,9 @@ namespace Zenmetor.SoundManager
 			readonly SoundManager _owner;
 			public string Name { get; private set; }
 			public SoundState State { get; private set; }
-			public float Volume { get; set; }
 			public Vector3 position { get; set; }
 
-			public SoundEffectInstance(SoundManager owner, string name) { _owner = owner; Name = name; Volume = 1f; }
+			public SoundEffectInstance(SoundManager owner, string name) { _owner = owner; Name = name; }
 
 			public void Play() { State = SoundState.Playing; }
 			public void Pause() { if (State == SoundState.Playing) State = SoundState.Paused; }

@@ -1,6 +1,6 @@
 // Stand-in for the maker's ad plugins (Zenmetor.Plugins.AAds: interstitials, offer walls, video ads,
 // sponsor rewards, gifting): nothing is shown, no reward comes unless a test raises one with
-// VideoAds/SponsorPay/Gifting.SimulateRewardsForTest. Requests made are kept in AdsLog.Requests.
+// VideoAds.SimulateRewardsForTest. Requests made are kept in AdsLog.Requests.
 using System;
 using System.Collections.Generic;
 
@@ -92,11 +92,6 @@ namespace Zenmetor.Plugins.AAds
 		public static void Init() { }
 		// The query finds no rewards.
 		public static void QueryRewards() { }
-
-		public static void SimulateRewardsForTest(RewardsReceivedEventArgs e)
-		{
-			if (RewardsReceived != null) RewardsReceived(null, e);
-		}
 	}
 
 	public static class Gifting
@@ -105,11 +100,6 @@ namespace Zenmetor.Plugins.AAds
 		public static bool Supported = false;
 		public static void Init() { }
 		public static void Launch() { }
-
-		public static void SimulateRewardsForTest(RewardsReceivedEventArgs e)
-		{
-			if (RewardsReceived != null) RewardsReceived(null, e);
-		}
 	}
 
 	public static class Advertising

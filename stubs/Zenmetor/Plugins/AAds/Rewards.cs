@@ -17,21 +17,5 @@ namespace Zenmetor.Plugins.AAds
 	{
 		public bool Successful;
 		public List<IReward> Rewards = new List<IReward>();
-
-		class Reward : IReward
-		{
-			public int Amount { get; set; }
-			public string Source { get; set; }
-			public string Type { get; set; }
-			public void Confirm() { }
-		}
-
-		// Test hook: one successful reward of the given amount, source and currency type.
-		public static RewardsReceivedEventArgs ForTest(int amount, string source, string type)
-		{
-			RewardsReceivedEventArgs e = new RewardsReceivedEventArgs { Successful = true };
-			e.Rewards.Add(new Reward { Amount = amount, Source = source, Type = type });
-			return e;
-		}
 	}
 }

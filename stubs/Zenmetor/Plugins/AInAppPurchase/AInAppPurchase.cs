@@ -16,7 +16,6 @@ namespace Zenmetor.Plugins.AInAppPurchase
 
 	public class ItemDescription
 	{
-		public string ProductId;
 		public string Price;
 	}
 

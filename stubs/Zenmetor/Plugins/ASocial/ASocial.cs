@@ -33,11 +33,6 @@ namespace Zenmetor.Plugins.ASocial
 		// Cloud snapshots: nothing is saved, and a load answers null (no snapshot).
 		public static void SaveSnapshot(string name, string data, bool force) { }
 		public static void LoadSnapshot(string name, Action<string> onLoaded) { if (onLoaded != null) onLoaded(null); }
-
-		public static void SignOut()
-		{
-			if (onDisconnectedFromPGSHandler != null) onDisconnectedFromPGSHandler(null, EventArgs.Empty);
-		}
 	}
 
 	public static class Amazon
