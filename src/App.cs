@@ -143,6 +143,7 @@ public class App : MonoBehaviour
 
         AJavaTools.Util.VerifySignature();
         AJavaTools.Util.LogEventOBB();
+        StartCoroutine(SendPushTokenWhenCreateSingleton());
     }
 
     void OnSocialAuthentication(bool success)

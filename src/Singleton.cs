@@ -474,6 +474,7 @@ public class Singleton : MonoBehaviour
 		j = AJavaTools.DeviceInfo.IsDeviceRooted();
 		GameAnalytics.LogAppStart(j);
 		GameAnalytics.LogSessionStart();
+		instance.StartCoroutine(instance.PresentSignInAndLoadCloudSave());
 	}
 
 	public void PreLoad()
