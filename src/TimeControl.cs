@@ -221,12 +221,12 @@ public class TimeControl : MonoBehaviour
 
 	public void RunBulletTime(float duration, float timeScale, float fadeInDuration, float fadeOutDuration)
 	{
-		RunBulletTime(duration, timeScale, defaultBulletTimeFadeInDuration, defaultBulletTimeFadeOutDuration, _timeScale, defaultTimeScale, defaultSounding);
+		RunBulletTime(duration, timeScale, fadeInDuration, fadeOutDuration, _timeScale, defaultTimeScale, defaultSounding);
 	}
 
 	public void RunBulletTime(float duration, float timeScale, float fadeInDuration, float fadeOutDuration, bool playSound)
 	{
-		RunBulletTime(duration, timeScale, defaultBulletTimeFadeInDuration, defaultBulletTimeFadeOutDuration, _timeScale, defaultTimeScale, playSound);
+		RunBulletTime(duration, timeScale, fadeInDuration, fadeOutDuration, _timeScale, defaultTimeScale, playSound);
 	}
 
 	public void RunBulletTime(float duration, float timeScale, float fadeInDuration, float fadeOutDuration, float startTimeScale, float endTimeScale, bool playSound)

@@ -255,4 +255,16 @@ public class MissionsTests : IDisposable
 		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Free the hostages unharmed.", Host.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void BulletTimeEasesInOverTheFadeItIsGiven()
+	{
+		Host.Start(_data);
+
+		Singleton.timeControl.RunBulletTime(1f, 0.1f, 1f, 1f);
+		Engine.RunSeconds(0.5f);
+
+		// halfway through a 1 s fade-in the scale is still well above the slow-motion 0.1
+		Assert.InRange(Time.timeScale, 0.4f, 0.7f);
+	}
 }
