@@ -197,21 +197,23 @@ namespace UnityEngine
 		}
 	}
 
-	public class CapsuleCollider : Collider
+	// the shape CapsuleCollider and CharacterController share: a segment along one local axis, swept by a radius
+	public abstract class CapsuleShape : Collider
 	{
 		public Vector3 center;
 		public float radius = 0.5f;
 		public float height = 2f;
-		// 0, 1, 2: the local x, y or z axis
-		public int direction = 1;
 
-		internal void Segment(out Vector3 p1, out Vector3 p2, out float r)
+		// 0, 1, 2: the local x, y or z axis the capsule stands along
+		internal abstract int Axis { get; }
+
+		void Segment(out Vector3 p1, out Vector3 p2, out float r)
 		{
 			Vector3 axis = Vector3.zero, s = LossyScale();
-			axis[direction] = Math.Max(0f, height * 0.5f - radius);
+			axis[Axis] = Math.Max(0f, height * 0.5f - radius);
 			p1 = transform.TransformPoint(center + axis);
 			p2 = transform.TransformPoint(center - axis);
-			r = radius * Math.Max(s[(direction + 1) % 3], s[(direction + 2) % 3]);
+			r = radius * Math.Max(s[(Axis + 1) % 3], s[(Axis + 2) % 3]);
 		}
 
 		internal override bool RaycastShape(Vector3 origin, Vector3 dir, out float t, out Vector3 normal)
@@ -237,41 +239,17 @@ namespace UnityEngine
 		}
 	}
 
-	// an upright capsule, as Unity's
-	public class CharacterController : Collider
+	public class CapsuleCollider : CapsuleShape
 	{
-		public Vector3 center;
-		public float radius = 0.5f;
-		public float height = 2f;
+		// 0, 1, 2: the local x, y or z axis
+		public int direction = 1;
 
-		void Segment(out Vector3 p1, out Vector3 p2, out float r)
-		{
-			Vector3 s = LossyScale(), axis = new Vector3(0f, Math.Max(0f, height * 0.5f - radius), 0f);
-			p1 = transform.TransformPoint(center + axis);
-			p2 = transform.TransformPoint(center - axis);
-			r = radius * Math.Max(s.x, s.z);
-		}
+		internal override int Axis { get { return direction; } }
+	}
 
-		internal override bool RaycastShape(Vector3 origin, Vector3 dir, out float t, out Vector3 normal)
-		{
-			Vector3 p1, p2; float r;
-			Segment(out p1, out p2, out r);
-			return RayCapsule(origin, dir, p1, p2, r, out t, out normal);
-		}
-
-		internal override Vector3 ClosestPoint(Vector3 p)
-		{
-			Vector3 p1, p2; float r;
-			Segment(out p1, out p2, out r);
-			Vector3 q = ClosestOnSegment(p, p1, p2);
-			return (p - q).sqrMagnitude <= r * r ? p : q + (p - q).normalized * r;
-		}
-
-		internal override Bounds WorldBounds()
-		{
-			Vector3 p1, p2; float r;
-			Segment(out p1, out p2, out r);
-			return CapsuleBounds(p1, p2, r);
-		}
+	// an upright capsule, as Unity's
+	public class CharacterController : CapsuleShape
+	{
+		internal override int Axis { get { return 1; } }
 	}
 }
