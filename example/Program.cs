@@ -106,6 +106,7 @@ public static class Host
 			cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
 			cover.transform.forward = Vector3.back;
 		}
+		BuildBossPlaces(task);
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
 		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));
@@ -113,6 +114,39 @@ public static class Host
 		foreach (var aim in new[] { "aim1", "aim2" })
 			Child(player, aim, typeof(AimRig)).transform.localPosition = new Vector3(aim == "aim1" ? 0.3f : -0.3f, 1.4f, 0.3f);
 		player.AddComponent<Player>();
+	}
+
+	/// <summary>The places under the task that the mission's boss moves between, where its code looks them up:
+	/// a ChickenPlace ring beyond the enemy covers for a tank, a HelicopterPlace route for a helicopter.</summary>
+	static void BuildBossPlaces(GameObject task)
+	{
+		EnemyData boss;
+		if (!Singleton.data.enemies.TryGetValue(Singleton.game.lastMission.storyBoss ?? "", out boss)) return;
+		var model = Resources.Load<GameObject>("Enemies/" + boss.models);
+		if (model.GetComponent<Tank>() != null)
+		{
+			var ring = new[] { new Vector3(-6, 0, 18), new Vector3(6, 0, 18), new Vector3(6, 0, 26), new Vector3(-6, 0, 26) }
+				.Select((p, i) => Place<ChickenPlace>(task, "ChickenPlace" + (i + 1), p)).ToArray();
+			for (int i = 0; i < ring.Length; i++)
+				ring[i].AdjacentPoints = new[] { ring[(i + 1) % ring.Length], ring[(i + ring.Length - 1) % ring.Length] };
+		}
+		else if (model.GetComponent<Helicopter>() != null)
+		{
+			// in from afar, an attack point 22 m ahead of the player, away to the side, then round again
+			var start = Place<HelicopterPlace>(task, "HelicopterPlace", new Vector3(0, 10, 40));
+			var attack = Place<HelicopterPlace>(start.gameObject, "Attack", new Vector3(0, 7, 22));
+			attack.attackPoint = true;
+			attack.precision = 2;
+			Place<HelicopterPlace>(attack.gameObject, "Away", new Vector3(15, 10, 30));
+			start.loopPlace = start;
+		}
+	}
+
+	static T Place<T>(GameObject parent, string name, Vector3 position) where T : Component
+	{
+		var place = Child(parent, name);
+		place.transform.position = position;
+		return place.AddComponent<T>();
 	}
 
 	/// <summary>"Home": the character view and the map view (a "Tier&lt;n&gt;" per tier, with its camera

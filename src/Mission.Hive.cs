@@ -77,6 +77,17 @@ public partial class Mission
 		{
 			_task = task;
 			_toSpawn = count;
+			// the story boss comes in the last stage, hostagesPerStage hostages in every stage
+			MissionData mission = Scene.Mission.mission;
+			if (!string.IsNullOrEmpty(mission.storyBoss) && Scene.Mission._taskIndex == Scene.Mission._tasks.Count - 1)
+			{
+				Spawn(mission.storyBoss, task.gameObject);
+			}
+			var hostages = Singleton.data.enemies.Values.Where(e => e.HasMod("hostage")).Select(e => e.id).ToList();
+			for (int i = 0; i < mission.hostagesPerStage; i++)
+			{
+				Spawn(Util.RandomFrom(hostages), task.gameObject);
+			}
 			SpawnMore();
 		}
 
@@ -129,8 +140,10 @@ public partial class Mission
 
 			Task task = Scene.Mission.GetCurrentTask();
 			List<Cover> covers = task != null ? task.GetEnemyCovers() : new List<Cover>();
-			Cover cover = covers.FirstOrDefault(c => !IsCoverOccupied(c)) ?? (covers.Count > 0 ? Util.RandomFrom(covers) : null);
-			Vector3 position = cover != null ? cover.inside.position : parent.transform.position;
+			// a hostage takes no cover: it is held 2 m behind one of the enemies' covers
+			bool hostage = data.HasMod("hostage");
+			Cover cover = (hostage ? null : covers.FirstOrDefault(c => !IsCoverOccupied(c))) ?? Util.RandomFrom(covers);
+			Vector3 position = cover != null ? cover.inside.position - (hostage ? 2 * cover.transform.forward : Vector3.zero) : parent.transform.position;
 			Quaternion rotation = cover != null ? cover.inside.rotation : parent.transform.rotation;
 
 			GameObject go = Instantiate(prefab, position, rotation) as GameObject;
@@ -139,7 +152,7 @@ public partial class Mission
 			Character character = go.GetComponent<Character>();
 			character.Init(new EnemyInfo { data = data });
 
-			if (cover != null)
+			if (cover != null && !hostage)
 			{
 				_covers[character] = cover;
 				if (character is Human)

@@ -224,6 +224,14 @@ public partial class Mission : MonoBehaviour
 		{
 			return;
 		}
+		// the stage is won: its living hostages are free
+		foreach (Hostage hostage in GetCurrentTask().GetComponentsInChildren<Hostage>())
+		{
+			if (hostage.IsAlive())
+			{
+				hostage.OnWasRescued();
+			}
+		}
 		Singleton.events.onStageCompleted(_taskIndex + 1);
 		NextTask();
 	}
