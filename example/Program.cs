@@ -116,13 +116,17 @@ public static class Host
 		player.AddComponent<Player>();
 	}
 
-	/// <summary>The places under the task that the mission's boss moves between, where its code looks them up:
-	/// a ChickenPlace ring beyond the enemy covers for a tank, a HelicopterPlace route for a helicopter.</summary>
+	/// <summary>What the mission's boss needs of the scene: for a tank or a helicopter the projectiles' explosive
+	/// round, and the places under the task it moves between, where its code looks them up: a ChickenPlace ring
+	/// beyond the enemy covers for a tank, a HelicopterPlace route for a helicopter.</summary>
 	static void BuildBossPlaces(GameObject task)
 	{
 		EnemyData boss;
 		if (!Singleton.data.enemies.TryGetValue(Singleton.game.lastMission.storyBoss ?? "", out boss)) return;
 		var model = Resources.Load<GameObject>("Enemies/" + boss.models);
+		// the shells and rockets of their launcher-type guns
+		if (model.GetComponent<Tank>() != null || model.GetComponent<Helicopter>() != null)
+			UnityEngine.Object.FindObjectOfType<ProjectileManager>().AmmoObjects = new[] { new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") } };
 		if (model.GetComponent<Tank>() != null)
 		{
 			var ring = new[] { new Vector3(-6, 0, 18), new Vector3(6, 0, 18), new Vector3(6, 0, 26), new Vector3(-6, 0, 26) }

@@ -730,7 +730,7 @@ public class Tank : Character, IShooter
 						}
 					}
 				}
-				else
+				else if (target != null)
 				{
 					shootingTo = target.Center();
 					if (target is Player)

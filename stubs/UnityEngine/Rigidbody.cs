@@ -1,6 +1,6 @@
 // Stand-in for Unity's Rigidbody, ConstantForce and joints (engine not rebuilt). A body integrates its
 // velocity, gravity, drag and the ConstantForce on its object on each fixed step; it does not collide.
-// Angular velocity and torques are held, not turned into rotation.
+// Torques (by mass, there is no inertia tensor) change the angular velocity, which turns the body.
 using System;
 
 namespace UnityEngine
@@ -78,11 +78,14 @@ namespace UnityEngine
 			{
 				if (!cf.enabled) continue;
 				force += cf.force + transform.rotation * cf.relativeForce;
+				angularVelocity += (cf.torque + transform.rotation * cf.relativeTorque) / mass * dt;
 			}
 			if (useGravity) accel += Physics.gravity;
 			_velocity += (accel + force / mass) * dt;
 			_velocity *= Mathf.Clamp01(1f - drag * dt);
 			_angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+			if (_angularVelocity.sqrMagnitude > 0f)
+				transform.rotation = Quaternion.AngleAxis(_angularVelocity.magnitude * dt * Mathf.Rad2Deg, _angularVelocity.normalized) * transform.rotation;
 			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) _velocity.x = 0f;
 			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) _velocity.y = 0f;
 			if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) _velocity.z = 0f;
