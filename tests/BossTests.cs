@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>Story bosses (the mech, the tank, the helicopter) and hostages: their missions from the map, the
+/// cut scene, the fight and its end; a hostage mission's rescue.</summary>
+public class BossTests : IDisposable
+{
+	readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+	readonly List<string> _shots = new List<string>();
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(_data)) Directory.Delete(_data, true);
+	}
+
+	// the mission as the map offers it once the missions before it are won, then what START and the
+	// briefing lead to (tier 2 asks for a better loadout first); the weapons fired are recorded
+	Character StartMission(string id, params string[] before)
+	{
+		Host.Start(_data);
+		foreach (var m in before) Singleton.data.missions[m].Complete();
+		// hostage missions come on the map after five story missions
+		if (id.StartsWith("hostage")) Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
+		var mission = Singleton.data.missions[id];
+		Assert.True(Host.Tap("Buttons/MissionsButton"), Host.Screen());
+		Host.Tap("OK");
+		// the map keeps the tier it showed last
+		for (int i = 0; i < 2 && !Host.Screen().Contains("TIER " + mission.tier); i++) Host.Tap(mission.tier == 1 ? "Center/Tier/PrevButton" : "Center/Tier/NextButton");
+		var icon = Home.instance.mapView.transform.Find("Tier" + mission.tier + "/" + mission.missionClass).GetComponentInChildren<MapIcon>();
+		Assert.True(UICamera.Tap(icon.gameObject));
+		Engine.RunFrames(30);
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: " + mission.description, Host.Screen());
+		Singleton.game.GoToGameLevel(mission, false, Mission.Difficulty.Normal);
+		Engine.RunFrames(30);
+		Singleton.events.onWeaponShot += (c, w) => _shots.Add(w.name);
+		return Scene.Enemies.FirstOrDefault(e => e.IsBoss());
+	}
+
+	// the boss's cut scene popup: its name, portrait and the poster's text; the boss cannot be hurt meanwhile
+	static void SeeCutScene(Character boss, string name, string image)
+	{
+		for (int i = 0; i < 300 && !Host.Screen().Contains("NameLabel: " + name); i++) Engine.RunFrame();
+		Assert.Contains("[BossCutscenePopup(Clone)]\n  Title/Label: WANTED\n  NameLabel: " + name, Host.Screen());
+		Assert.Equal(image, Singleton.nui.windowManager.FindActiveWindowOfType<BossCutscenePopup>().transform.Find("Portrait").GetComponent<UITexture>().mainTexture.name);
+		Assert.True(boss.isInvulnerable);
+		Engine.RunSeconds(6);
+		Assert.DoesNotContain("BossCutscenePopup", Host.Screen());
+		Assert.False(boss.isInvulnerable);
+	}
+
+	// the player holds the HUD's fire button with the sight on the boss's hit box until the mission ends;
+	// the kill camera is seen when it runs
+	static bool ShootUntilWon(Character boss, string hitBox)
+	{
+		bool killCam = false;
+		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
+		UICamera.Notify(fire, "OnPress", true);
+		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
+		{
+			if (boss) Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(boss.transform.Find(hitBox).position);
+			Engine.RunFrame();
+			killCam |= BulletCamera.isBulletCameraExists;
+		}
+		UICamera.Notify(fire, "OnPress", false);
+		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
+		Assert.False(boss.IsAlive());
+		// the slow motion of the kill camera ends
+		Engine.RunSeconds(5);
+		return killCam;
+	}
+
+	[Fact]
+	public void TheMechBossShowsItsCutSceneAndDiesToTheKillCamera()
+	{
+		var boss = StartMission("story_1_2", "story_1_1");
+		Assert.Equal("mech_boss", boss.data.id);
+		SeeCutScene(boss, "Heavy Mech", "mech");
+		Assert.True(ShootUntilWon(boss, "Hitbox"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheTankWalksItsPlacesFiresAndHurtsThePlayerAndItsDeathWinsTheMission()
+	{
+		var tank = StartMission("story_2_2", "story_1_1", "story_1_2", "story_2_1");
+		var places = Scene.Mission.GetCurrentTask().GetComponentsInChildren<ChickenPlace>().Select(p => p.transform.position).ToList();
+		for (int i = 0; i < 60 * 30 && !(_shots.Contains("TankMachinegun") && _shots.Contains("TankCannon")); i++) Engine.RunFrame();
+		Assert.Contains("TankCannon", _shots);
+		Assert.Contains(places, p => Vector3.Distance(p, tank.transform.position) <= 2.5f);
+		Assert.True(Scene.Player.health < Scene.Player.healthTotal);
+		Assert.False(ShootUntilWon(tank, "Chassis/MainTurret"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheHelicopterShowsItsCutSceneFliesToAttackAndItsDeathWinsTheMission()
+	{
+		var helicopter = StartMission("story_2_3", "story_1_1", "story_1_2", "story_2_1", "story_2_2");
+		SeeCutScene(helicopter, "Gunship", "helicopter");
+		for (int i = 0; i < 60 * 30 && Scene.Player.health == Scene.Player.healthTotal; i++) Engine.RunFrame();
+		Assert.True(helicopter.transform.position.y > 3);
+		Assert.Contains(_shots, s => s.StartsWith("Helicopter"));
+		Assert.True(Scene.Player.health < Scene.Player.healthTotal);
+		ShootUntilWon(helicopter, "Body");
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AHostageMissionBringsItsHostagesAndWinningTheStageRescuesThem()
+	{
+		StartMission("hostage_1_1");
+		var hostages = Scene.CharsAll.OfType<Hostage>().ToList();
+		Assert.Equal(2, hostages.Count);
+		Assert.All(hostages, h => Assert.True(h.IsFriend()));
+
+		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
+		UICamera.Notify(fire, "OnPress", true);
+		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
+		{
+			var enemy = Scene.Enemies.FirstOrDefault();
+			if (enemy != null) Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
+			Engine.RunFrame();
+		}
+
+		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
+		Assert.Equal(2, Scene.Score.GetScoreHistory().Count(r => r.message == "hostage rescued" && r.score == 150));
+		Assert.Empty(Engine.exceptions);
+	}
+}
