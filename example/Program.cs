@@ -26,10 +26,20 @@ public static class Program
 				case "": break;
 				case "screen": Console.WriteLine(Host.Screen()); break;
 				case "tap": Console.WriteLine(Host.Tap(arg) ? "tapped " + arg : "nothing to tap at " + arg); break;
+				case "press": Console.WriteLine(Host.Press(arg) ? "pressed " + arg : "nothing to press at " + arg); break;
+				case "release": Console.WriteLine(Host.Release(arg) ? "released " + arg : "nothing held at " + arg); break;
+				case "drag":
+					string[] d = arg.Split(' ');
+					bool dragged = d.Length == 3 && Host.Drag(d[0], float.Parse(d[1], CultureInfo.InvariantCulture), float.Parse(d[2], CultureInfo.InvariantCulture));
+					Console.WriteLine(dragged ? "dragged " + arg : "nothing to drag at " + arg);
+					break;
+				case "type": Console.WriteLine(Host.Type(arg) ? "typed " + arg : "no input field"); break;
+				case "pause": Console.WriteLine(Host.Pause()); break;
+				case "resume": Host.Resume(); Console.WriteLine(Host.Screen()); break;
 				case "back": Host.Back(); break;
 				case "frames": Engine.RunFrames(int.Parse(arg, CultureInfo.InvariantCulture)); break;
 				case "quit": Host.Quit(); return 0;
-				default: Console.WriteLine("commands: screen | tap PATH | back | frames N | quit"); break;
+				default: Console.WriteLine("commands: screen | tap PATH | press PATH | release PATH | drag PATH DX DY | type TEXT | pause | resume | back | frames N | quit"); break;
 			}
 		}
 		Host.Quit();
@@ -172,25 +182,60 @@ public static class Host
 	{
 		var sb = new StringBuilder();
 		foreach (var w in Windows())
+			AppendView(sb, "[" + w.name + "]", w.transform);
+		// the map's icons and labels, while the map camera shows them
+		if (MapShown())
+			AppendView(sb, "[Map]", Home.instance.mapView.transform);
+		// in a mission, what the main camera sees: the living characters and the HUD's sight
+		if (Loader.IsGameScene() && Scene.Exists() && Scene.MainCamera != null)
 		{
-			sb.AppendLine("[" + w.name + "]");
-			foreach (var t in w.GetComponentsInChildren<Transform>())
+			sb.AppendLine("[Camera]");
+			foreach (var c in Scene.CharsAll.Where(c => c != null && c.IsAlive()))
 			{
-				if (!t.gameObject.activeInHierarchy) continue;
-				var label = t.GetComponent<UILabel>();
-				if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
-					sb.AppendLine("  " + PathOf(t, w.transform) + ": " + label.text.Replace("\n", " / "));
-				if (t != w.transform && IsButton(t.gameObject))
-					sb.AppendLine("  (button) " + PathOf(t, w.transform));
+				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ") at " + Viewport(c.transform.position));
+				foreach (var col in c.GetComponentsInChildren<Collider>().Where(col => col.gameObject != c.gameObject && col.enabled))
+					sb.AppendLine("    " + PathOf(col.transform, c.transform) + " at " + Viewport(col.bounds.center));
 			}
+			if (Singleton.nui.hud != null && Singleton.nui.hud.gameObject.activeInHierarchy)
+				sb.AppendLine("  sight at " + Viewport(Singleton.nui.hud.GetSightViewportPosition(), false));
 		}
 		return sb.ToString().TrimEnd();
 	}
 
-	static bool IsButton(GameObject go)
+	/// <summary>The missions map with its icons, while the map camera shows it (no popup over it).</summary>
+	static bool MapShown()
 	{
-		return go.GetComponent<Collider>() != null && go.GetComponents<MonoBehaviour>().Any(m =>
-			m.GetType().GetMethod("OnClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
+		return Home.instance != null && Home.instance.mapView.mapCamera.enabled && Home.instance.mapView.GetComponentInChildren<MapIcon>() != null;
+	}
+
+	static string Viewport(Vector3 p, bool world = true)
+	{
+		if (world) p = Scene.MainCamera.WorldToViewportPoint(p);
+		return p.z < 0 ? "(behind the camera)" : string.Format(CultureInfo.InvariantCulture, "{0:0.000}, {1:0.000}", p.x, p.y);
+	}
+
+	static void AppendView(StringBuilder sb, string title, Transform root)
+	{
+		sb.AppendLine(title);
+		foreach (var t in root.GetComponentsInChildren<Transform>())
+		{
+			if (!t.gameObject.activeInHierarchy) continue;
+			var label = t.GetComponent<UILabel>();
+			if (label != null && label.enabled && !string.IsNullOrEmpty(label.text))
+				sb.AppendLine("  " + PathOf(t, root) + ": " + label.text.Replace("\n", " / "));
+			string kind = t != root ? TouchKind(t.gameObject) : null;
+			if (kind != null)
+				sb.AppendLine("  (" + kind + ") " + PathOf(t, root));
+		}
+	}
+
+	/// <summary>What a touch does on the object: "button" (a click), "drag" (only a drag) or nothing.</summary>
+	static string TouchKind(GameObject go)
+	{
+		if (go.GetComponent<Collider>() == null) return null;
+		var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+		var types = go.GetComponents<MonoBehaviour>().Select(m => m.GetType()).ToList();
+		return types.Any(t => t.GetMethod("OnClick", flags) != null) ? "button" : types.Any(t => t.GetMethod("OnDrag", flags) != null) ? "drag" : null;
 	}
 
 	static string PathOf(Transform t, Transform root)
@@ -200,23 +245,103 @@ public static class Host
 		return t == root ? "." : path;
 	}
 
-	/// <summary>Taps the object at the path (or the label showing the text) under the topmost open window that has it, then runs a few frames.</summary>
+	/// <summary>The views a touch can reach, the topmost first: the open windows, then the map while its camera shows it.</summary>
+	static Transform[] TouchRoots()
+	{
+		var roots = Windows().Reverse().Select(w => w.transform).ToList();
+		if (MapShown())
+			roots.Add(Home.instance.mapView.transform);
+		return roots.ToArray();
+	}
+
+	/// <summary>The first active object at the path (or showing the text) under the topmost view that has
+	/// it; the touch hits the collider under that point, so a label's is its button's.</summary>
+	static GameObject Target(string target)
+	{
+		foreach (var root in TouchRoots())
+		{
+			var t = FindActive(root, target.Split('/'), 0) ?? root.GetComponentsInChildren<UILabel>()
+				.Where(l => l.gameObject.activeInHierarchy && l.text == target).Select(l => l.transform).FirstOrDefault();
+			if (t == null) continue;
+			while (t.parent != null && t.GetComponent<Collider>() == null) t = t.parent;
+			return t.gameObject;
+		}
+		return null;
+	}
+
+	static Transform FindActive(Transform parent, string[] path, int i)
+	{
+		if (i == path.Length) return parent;
+		foreach (Transform child in parent)
+		{
+			Transform found = child.name == path[i] && child.gameObject.activeInHierarchy ? FindActive(child, path, i + 1) : null;
+			if (found != null) return found;
+		}
+		return null;
+	}
+
+	/// <summary>Taps the object at the path (or the label showing the text), then runs a few frames.</summary>
 	public static bool Tap(string target)
 	{
-		foreach (var w in Windows().Reverse())
-		{
-			var t = w.transform.Find(target) ?? w.GetComponentsInChildren<UILabel>()
-				.Where(l => l.gameObject.activeInHierarchy && l.text == target).Select(l => l.transform).FirstOrDefault();
-			if (t != null && t.gameObject.activeInHierarchy)
-			{
-				// The touch hits the collider under the point: a label's is its button's.
-				while (t.parent != null && t.GetComponent<Collider>() == null) t = t.parent;
-				bool tapped = UICamera.Tap(t.gameObject);
-				RunAndSettle();
-				return tapped;
-			}
-		}
-		return false;
+		var go = Target(target);
+		if (go == null) return false;
+		bool tapped = UICamera.Tap(go);
+		RunAndSettle();
+		return tapped;
+	}
+
+	/// <summary>Puts a touch down on the object at the path and holds it (no click), then runs a few frames.</summary>
+	public static bool Press(string target)
+	{
+		var go = Target(target);
+		bool pressed = go != null && UICamera.Press(go, true);
+		RunAndSettle();
+		return pressed;
+	}
+
+	/// <summary>Lifts the touch held on the object at the path, then runs a few frames.</summary>
+	public static bool Release(string target)
+	{
+		var go = Target(target);
+		bool released = go != null && UICamera.Press(go, false);
+		RunAndSettle();
+		return released;
+	}
+
+	/// <summary>Drags a touch across the object at the path by dx, dy screen pixels (a held touch moves on;
+	/// else one is put down, moved and lifted), then runs a few frames.</summary>
+	public static bool Drag(string target, float dx, float dy)
+	{
+		var go = Target(target);
+		bool dragged = go != null && UICamera.Drag(go, new Vector2(dx, dy));
+		RunAndSettle();
+		return dragged;
+	}
+
+	/// <summary>Types the text into the input field of the topmost window that has one.</summary>
+	public static bool Type(string text)
+	{
+		var input = Windows().Reverse().Select(w => w.GetComponentsInChildren<UIInput>().FirstOrDefault(i => i.gameObject.activeInHierarchy)).FirstOrDefault(i => i != null);
+		if (input == null) return false;
+		input.text = text;
+		RunAndSettle();
+		return true;
+	}
+
+	/// <summary>The application sent to the background, as a phone does; returns what the phone then
+	/// shows: the notifications the game scheduled.</summary>
+	public static string Pause()
+	{
+		Engine.ApplicationPause(true);
+		return "in the background; notifications scheduled:" + string.Concat(ANotificationManager.Scheduled
+			.Select(n => "\n  in " + TimeSpan.FromSeconds(n.seconds) + ": " + n.message));
+	}
+
+	/// <summary>The application brought back from the background, then a few frames.</summary>
+	public static void Resume()
+	{
+		Engine.ApplicationPause(false);
+		RunAndSettle();
 	}
 
 	public static void Back()

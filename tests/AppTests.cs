@@ -33,11 +33,10 @@ public class AppTests : IDisposable
 		return Singleton.nui.windowManager.FindActiveWindowOfType<PausePopup>().transform.Find(path);
 	}
 
-	/// <summary>Drags a slider by screen pixels, as a finger would.</summary>
+	/// <summary>Drags a slider by screen pixels, as a finger would (the start's drag command).</summary>
 	static void DragSlider(int row, float dx)
 	{
-		Assert.True(UICamera.Drag(InPause(Settings + "setting" + row + "/SettingSlider(Clone)").gameObject, new Vector2(dx, 0)));
-		Engine.RunFrames(3);
+		Assert.True(Host.Drag(Settings + "setting" + row + "/SettingSlider(Clone)", dx, 0));
 	}
 
 	static float Slider(int row)
@@ -140,11 +139,10 @@ public class AppTests : IDisposable
 		Singleton.playerInfo.stats.energy -= 3;
 		int session = Singleton.playerInfo.statistics.globalStatistics.sessionId;
 
-		Engine.ApplicationPause(true);
+		Assert.Contains(": Energy level restored!", Host.Pause());
 		Assert.Contains(ANotificationManager.Scheduled, n => n.message == "Energy level restored!" && n.seconds > 0);
-		Engine.ApplicationPause(false);
+		Host.Resume();
 		Assert.Empty(ANotificationManager.Scheduled);
-		Engine.RunFrames(1);
 		string save = File.ReadAllText(Path.Combine(_data, Const.SaveFileName));
 		Assert.Contains("<sessionId>" + (session + 1) + "</sessionId>", save);
 
@@ -234,17 +232,13 @@ public class AppTests : IDisposable
 	{
 		Host.Start(_data);
 		OpenPause();
-		var close = InPause("CloseButton(Clone)").gameObject;
-		Vector3 at = Singleton.nui.GetComponentInChildren<UICamera>().cachedCamera.WorldToScreenPoint(close.transform.position);
-		var start = new Vector2(at.x, at.y);
-		Vector2 toCorner = new Vector2(UnityEngine.Screen.width - 10, 10) - start;
+		Vector3 at = Singleton.nui.GetComponentInChildren<UICamera>().cachedCamera.WorldToScreenPoint(InPause("CloseButton(Clone)").position);
+		Vector2 toCorner = new Vector2(UnityEngine.Screen.width - 10, 10) - new Vector2(at.x, at.y);
 
-		Assert.True(UICamera.Drag(close, start, toCorner));
-		Assert.True(UICamera.Drag(close, start, new Vector2(-300, -300)));
-		Engine.RunFrames(3);
+		Assert.True(Host.Drag("CloseButton(Clone)", toCorner.x, toCorner.y));
+		Assert.True(Host.Drag("CloseButton(Clone)", -300, -300));
 		Assert.DoesNotContain("Build tag:", Host.Screen());
-		Assert.True(UICamera.Drag(close, start, toCorner));
-		Engine.RunFrames(3);
+		Assert.True(Host.Drag("CloseButton(Clone)", toCorner.x, toCorner.y));
 		string screen = Host.Screen();
 		Assert.Contains("SecretContainer/SimpleScroll(Clone)/Items/Label: Fps info: ", screen);
 		Assert.Contains("Build tag:", screen);
@@ -267,7 +261,7 @@ public class AppTests : IDisposable
 			Assert.NotNull(popup);
 			Assert.True(Host.Tap("Ok"));
 			Assert.NotNull(Singleton.nui.windowManager.FindActiveWindowOfType<MGMCodePopup>());
-			popup.transform.Find("CodeInput(Clone)").GetComponent<UIInput>().text = " FRIEND7 ";
+			Assert.True(Host.Type(" FRIEND7 "));
 			Assert.True(Host.Tap("Ok"));
 			Assert.Contains(i == 0 ? "The code was accepted." : "This code can not be used.", Host.Screen());
 			Host.Back();

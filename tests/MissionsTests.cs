@@ -28,8 +28,7 @@ public class MissionsTests : IDisposable
 		if (!Singleton.Exists()) Host.Start(_data);
 		Assert.True(Host.Tap("Buttons/MissionsButton"));
 		Host.Tap("OK");
-		var icon = Home.instance.mapView.transform.Find("Tier1/" + missionClass).GetComponentInChildren<MapIcon>();
-		Assert.True(UICamera.Tap(icon.gameObject));
+		Assert.True(Host.Tap("Tier1/" + missionClass + "/MapIcon(Clone)"));
 		Engine.RunFrames(30);
 	}
 
@@ -46,8 +45,7 @@ public class MissionsTests : IDisposable
 	// the player holds the HUD's fire button with the sight on the nearest enemy's head until the mission ends
 	static void ShootEverything()
 	{
-		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
-		UICamera.Notify(fire, "OnPress", true);
+		Assert.True(Host.Press("FireButton"));
 		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
 		{
 			var enemy = Scene.Enemies.FirstOrDefault();
@@ -55,7 +53,7 @@ public class MissionsTests : IDisposable
 				Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
 			Engine.RunFrame();
 		}
-		UICamera.Notify(fire, "OnPress", false);
+		Host.Release("FireButton");
 	}
 
 	static string WaitFor(string window, int seconds = 10)
@@ -68,6 +66,11 @@ public class MissionsTests : IDisposable
 	public void TheMissionsMapStartsTheSelectedMissionAndSpendsItsEnergy()
 	{
 		OpenMissions();
+		// the map's icons are tapped by their labels, as they show on screen
+		Assert.Contains("[Map]\n  (button) Tier1/story/MapIcon(Clone)", Host.Screen());
+		Assert.True(Host.Tap("daily"));
+		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Today's sweep of the district.", Host.Screen());
+		Assert.True(Host.Tap("story"));
 		string screen = Host.Screen();
 		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Clear the street of armed men.", screen);
 		Assert.Contains("Right/InfoPanel/EnergyLabel: " + UIUtil.EnSymbol + "-2", screen);
@@ -84,8 +87,14 @@ public class MissionsTests : IDisposable
 		Assert.True(Host.Tap("Center/StartButton"));
 		Engine.RunFrames(30);
 		Assert.Equal("Street01", Application.loadedLevelName);
-		Assert.Contains("[HudScreen(Clone)]", Host.Screen());
+		screen = Host.Screen();
+		Assert.Contains("[HudScreen(Clone)]", screen);
 		Assert.Equal(Singleton.data.missions["story_1_1"].enemiesOnScreen, Scene.Enemies.Count);
+		// what the camera sees: each enemy with its health and where its head is, and the sight
+		var head = Scene.MainCamera.WorldToViewportPoint(Scene.Enemies[0].transform.Find("Hitbox").position);
+		Assert.Contains(string.Format("  grunt (health 40/40) at {0:0.000}, ", head.x), screen);
+		Assert.Contains(string.Format("    Hitbox at {0:0.000}, {1:0.000}", head.x, head.y), screen);
+		Assert.Contains("  sight at 0.500, 0.500", screen);
 		Assert.Empty(Engine.exceptions);
 	}
 

@@ -1,7 +1,8 @@
 // Stand-in for NGUI's UICamera: the UI's input dispatcher. No screen is read; the host and tests
-// deliver touches with Tap(go) (OnPress(true), OnPress(false), OnClick, as a touch on the object would)
-// and Drag(go, delta). Events also go to genericEventHandler. Touches are ignored while no enabled
-// UICamera has useTouch on.
+// deliver touches with Tap(go) (OnPress(true), OnPress(false), OnClick, as a touch on the object would),
+// Press(go, down) (a touch held on the object and lifted later, no click) and Drag(go, delta) (a held
+// touch moves; one not held is put down, moved and lifted). Events also go to genericEventHandler.
+// Touches are ignored while no enabled UICamera has useTouch on.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -73,6 +74,20 @@ public class UICamera : MonoBehaviour
 	// Host/test helper: taps the object. Returns false when UI input is off or the object cannot be hit.
 	public static bool Tap(GameObject go) { return Tap(go, ScreenPos(go)); }
 
+	// Host/test helper: a touch put down on the object (down) or lifted from it (no click).
+	public static bool Press(GameObject go, bool down)
+	{
+		Vector2 pos;
+		if (!mHeld.TryGetValue(go, out pos)) pos = ScreenPos(go);
+		if (down == mHeld.ContainsKey(go) || !Begin(go, pos)) return false;
+		if (down) mHeld[go] = pos; else mHeld.Remove(go);
+		Notify(go, "OnPress", down);
+		currentTouch = null;
+		return true;
+	}
+
+	static readonly Dictionary<GameObject, Vector2> mHeld = new Dictionary<GameObject, Vector2>();
+
 	public static bool Tap(GameObject go, Vector2 screenPos)
 	{
 		if (!Begin(go, screenPos)) return false;
@@ -84,7 +99,16 @@ public class UICamera : MonoBehaviour
 	}
 
 	// Host/test helper: presses the object, drags it by delta (screen pixels), releases it.
-	public static bool Drag(GameObject go, Vector2 delta) { return Drag(go, ScreenPos(go), delta); }
+	public static bool Drag(GameObject go, Vector2 delta)
+	{
+		Vector2 pos;
+		if (!mHeld.TryGetValue(go, out pos)) return Drag(go, ScreenPos(go), delta);
+		if (!Begin(go, pos + delta)) return false;
+		mHeld[go] = pos + delta;
+		Notify(go, "OnDrag", delta);
+		currentTouch = null;
+		return true;
+	}
 
 	public static bool Drag(GameObject go, Vector2 screenPos, Vector2 delta)
 	{
