@@ -88,7 +88,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	/// with its task (the player's start cover, three enemy covers 15 m ahead, each with a wall), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -99,20 +99,36 @@ public static class Host
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));
-		Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = true;
+		var playerCover = Child(task, "PlayerCover");
+		playerCover.AddComponent<PlayerCover>().missionStartsHere = true;
+		Wall(playerCover);
 		for (int i = 0; i < 3; i++)
 		{
 			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
 			cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
 			cover.transform.forward = Vector3.back;
+			Wall(cover);
 		}
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
 		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));
 		player.layer = Const.LayerHitable;
+		var body = player.GetComponent<CapsuleCollider>();
+		body.center = new Vector3(0, 0.9f, 0);
+		body.height = 1.8f;
+		body.radius = 0.4f;
 		foreach (var aim in new[] { "aim1", "aim2" })
 			Child(player, aim, typeof(AimRig)).transform.localPosition = new Vector3(aim == "aim1" ? 0.3f : -0.3f, 1.4f, 0.3f);
 		player.AddComponent<Player>();
+	}
+
+	/// <summary>A cover's wall: a destructible box, lower than a standing man, in front of the spot behind it.</summary>
+	static void Wall(GameObject cover)
+	{
+		var wall = Child(cover, "Wall", typeof(BoxCollider), typeof(Destructible));
+		wall.transform.localPosition = new Vector3(0, 0.4f, 0.8f);
+		wall.transform.localRotation = Quaternion.identity;
+		wall.GetComponent<BoxCollider>().size = new Vector3(1.5f, 0.8f, 0.3f);
 	}
 
 	/// <summary>"Home": the character view and the map view (a "Tier&lt;n&gt;" per tier, with its camera

@@ -1697,7 +1697,7 @@ public class Character : MonoBehaviourExt
 		}
 
 		if (toCover) {
-			var isOwner = Scene.Mission.GetCovers(IsEnemy() ? Mission.CoverFilter.Friendly : Mission.CoverFilter.Enemy)
+			var isOwner = Scene.Mission.GetCovers(IsEnemy() ? Mission.CoverFilter.Enemy : Mission.CoverFilter.Friendly)
 					.Any(c => c.GetDestructibles().Contains(toCover));
 			if (isOwner) {
 				return false;
@@ -1754,7 +1754,7 @@ public class Character : MonoBehaviourExt
 			
 			// Shots into a cover on the shooter's own side use up the shot but deal nothing to
 			// that cover.
-			bool useWeapon = Scene.Mission.GetCovers(IsEnemy() ? Mission.CoverFilter.Friendly : Mission.CoverFilter.Enemy)
+			bool useWeapon = Scene.Mission.GetCovers(IsEnemy() ? Mission.CoverFilter.Enemy : Mission.CoverFilter.Friendly)
 					.Any(c => c.GetDestructibles().Contains(toCover));
 			if (useWeapon) {
 				result = 0;

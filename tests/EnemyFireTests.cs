@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+/// <summary>The soldiers' fire: their cycle from cover, the player's cover and the player's death, the difficulty.</summary>
+public class EnemyFireTests : IDisposable
+{
+	readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(_data)) Directory.Delete(_data, true);
+	}
+
+	// the first story mission, from the home screen through the map and the briefing
+	void StartFirstMission()
+	{
+		Host.Start(_data);
+		Assert.True(Host.Tap("Buttons/MissionsButton"));
+		Host.Tap("OK");
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Engine.RunFrames(30);
+		Assert.True(Host.Tap("Center/StartButton"));
+		Engine.RunFrames(30);
+	}
+
+	// the player leans out, holding the HUD's fire button with the sight on the sky
+	static void LeanOut()
+	{
+		Singleton.nui.hud.sightViewportPosition = new Vector3(0.5f, 0.95f, 0);
+		UICamera.Notify(Singleton.nui.hud.transform.Find("FireButton").gameObject, "OnPress", true);
+	}
+
+	[Fact]
+	public void SoldiersFireInCyclesFromCoverAndWearThePlayersCoverAwayBeforeHittingHim()
+	{
+		StartFirstMission();
+		var wall = Scene.Mission.GetCovers(Mission.CoverFilter.Player).Single().GetDestructibles().Single();
+		bool coverLost = false;
+		Scene.Player.onCurrentCoverDestroyed += h => coverLost = true;
+		var bot = (Bot)Scene.Enemies.First();
+
+		// a frame a letter: c covered in, s shooting, o out of cover otherwise
+		var cycle = new StringBuilder();
+		for (int i = 0; i < 15 * 30; i++)
+		{
+			Engine.RunFrame();
+			cycle.Append(bot.IsCoveredIn() ? 'c' : bot.isShooting ? 's' : 'o');
+			Assert.True(!bot.isShooting || bot.shootingTo == wall.center);
+		}
+		Assert.Matches("^c+o+s+o+c+o+s+", cycle.ToString());
+		Assert.True(Scene.Player.IsCoveredIn());
+		Assert.Equal(100, Scene.Player.health);
+		Assert.InRange(wall.hitPoints, 1, 90);
+
+		for (int i = 0; i < 60 * 30 && !wall.IsDestroyed(); i++) Engine.RunFrame();
+		Assert.True(coverLost);
+		Engine.RunSeconds(10);
+		Assert.True(Scene.Player.IsCoveredIn());
+		Assert.InRange(Scene.Player.health, 1, 99);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ThePlayerLeftOutOfCoverIsShotDeadAndTheMissionFails()
+	{
+		StartFirstMission();
+		int soft = Singleton.playerInfo.stats.softCurrency;
+		LeanOut();
+
+		Engine.RunSeconds(5);
+		Assert.InRange(Scene.Player.health, 1, 99);
+		for (int i = 0; i < 60 * 30 && !Host.Screen().Contains("[MissionResultPopup(Clone)]"); i++) Engine.RunFrame();
+
+		Assert.Contains("Label2: FAILED", Host.Screen());
+		Assert.Equal(Mission.ExitReason.FailurePlayerKilled, Singleton.game.lastMissionResult);
+		Assert.True(Scene.Player.health <= 0);
+		Assert.Equal(0, Singleton.statistics.missionStatistics.totalEnemyKills);
+		for (int i = 0; i < 10 * 30 && !Host.Screen().Contains("[MissionFinalPopup(Clone)]"); i++) Engine.RunFrame();
+		Engine.RunSeconds(6);
+		Assert.Contains("All/RewardsBlock/Reward1Label: " + UIUtil.FormatScCurrencyString(34, true), Host.Screen());
+		Assert.True(Host.Tap("CONTINUE"));
+		Engine.RunFrames(60);
+		Assert.Equal("Home", Application.loadedLevelName);
+		Assert.Equal(soft + 34, Singleton.playerInfo.stats.softCurrency);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AtHardTheSoldiersHurtMoreThanAtNormal()
+	{
+		float HealthLost(Mission.Difficulty difficulty)
+		{
+			Engine.Reset();
+			Host.Start(_data);
+			UnityEngine.Random.seed = 12;
+			Singleton.game.GoToGameLevel(Singleton.data.missions["training_1_a"], false, difficulty);
+			Engine.RunFrames(60);
+			LeanOut();
+			Engine.RunSeconds(12);
+			return 100 - Scene.Player.health;
+		}
+
+		float normal = HealthLost(Mission.Difficulty.Normal);
+		Assert.True(HealthLost(Mission.Difficulty.Hard) > normal * 1.2f);
+		Assert.True(normal > 0);
+	}
+}
