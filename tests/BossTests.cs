@@ -20,11 +20,13 @@ public class BossTests : IDisposable
 	}
 
 	// the mission as the map offers it once the missions before it are won, then what START and the
-	// briefing lead to (tier 2 asks for a better loadout first); the weapons fired are recorded
+	// briefing lead to (tier 2 asks for a better loadout first); a boss comes alone, without the
+	// stage's soldiers; the weapons fired are recorded
 	Character StartMission(string id, params string[] before)
 	{
 		Host.Start(_data);
 		foreach (var m in before) Singleton.data.missions[m].Complete();
+		if (!string.IsNullOrEmpty(Singleton.data.missions[id].storyBoss)) Singleton.data.missions[id].enemiesPerStage = 0;
 		// hostage missions come on the map after five story missions
 		if (id.StartsWith("hostage")) Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
 		var mission = Singleton.data.missions[id];
@@ -54,16 +56,21 @@ public class BossTests : IDisposable
 		Assert.False(boss.isInvulnerable);
 	}
 
-	// the player holds the HUD's fire button with the sight on the boss's hit box until the mission ends;
-	// the kill camera is seen when it runs
-	static bool ShootUntilWon(Character boss, string hitBox)
+	// the player holds the HUD's fire button, out of cover, with the sight up in the air until the done
+	// test passes, then on the boss's hit box until the mission ends; the kill camera is seen when it runs
+	static bool ShootUntilWon(Character boss, string hitBox, Func<bool> done = null)
 	{
 		bool killCam = false;
 		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
 		UICamera.Notify(fire, "OnPress", true);
+		for (int i = 0; i < 60 * 30 && done != null && !done(); i++)
+		{
+			Singleton.nui.hud.sightViewportPosition = new Vector2(0.5f, 0.95f);
+			Engine.RunFrame();
+		}
 		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
 		{
-			if (boss) Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(boss.transform.Find(hitBox).position);
+			Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(boss.transform.Find(hitBox).position);
 			Engine.RunFrame();
 			killCam |= BulletCamera.isBulletCameraExists;
 		}
@@ -90,11 +97,15 @@ public class BossTests : IDisposable
 	{
 		var tank = StartMission("story_2_2", "story_1_1", "story_1_2", "story_2_1");
 		var places = Scene.Mission.GetCurrentTask().GetComponentsInChildren<ChickenPlace>().Select(p => p.transform.position).ToList();
-		for (int i = 0; i < 60 * 30 && !(_shots.Contains("TankMachinegun") && _shots.Contains("TankCannon")); i++) Engine.RunFrame();
+		bool walked = false, hurt = false;
+		Assert.False(ShootUntilWon(tank, "Chassis/MainTurret", () =>
+		{
+			walked |= places.Any(p => Vector3.Distance(p, tank.transform.position) <= 2.5f);
+			hurt |= Scene.Player.health < Scene.Player.healthTotal;
+			return walked && hurt && _shots.Contains("TankMachinegun") && _shots.Contains("TankCannon");
+		}));
+		Assert.True(walked && hurt);
 		Assert.Contains("TankCannon", _shots);
-		Assert.Contains(places, p => Vector3.Distance(p, tank.transform.position) <= 2.5f);
-		Assert.True(Scene.Player.health < Scene.Player.healthTotal);
-		Assert.False(ShootUntilWon(tank, "Chassis/MainTurret"));
 		Assert.Empty(Engine.exceptions);
 	}
 
