@@ -16,6 +16,8 @@ public class BossTests : IDisposable
 	public void Dispose()
 	{
 		Engine.Reset();
+		// the map keeps the tier it last showed for the app's life; the next test's app is new
+		typeof(MissionsScreen).GetField("_currentTier", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
 		if (Directory.Exists(_data)) Directory.Delete(_data, true);
 	}
 
