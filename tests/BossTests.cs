@@ -63,8 +63,7 @@ public class BossTests : IDisposable
 	static bool ShootUntilWon(Character boss, string hitBox, Func<bool> done = null)
 	{
 		bool killCam = false;
-		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
-		UICamera.Notify(fire, "OnPress", true);
+		Assert.True(Host.Press("FireButton"));
 		for (int i = 0; i < 60 * 30 && done != null && !done(); i++)
 		{
 			Singleton.nui.hud.sightViewportPosition = new Vector2(0.5f, 0.95f);
@@ -76,7 +75,7 @@ public class BossTests : IDisposable
 			Engine.RunFrame();
 			killCam |= BulletCamera.isBulletCameraExists;
 		}
-		UICamera.Notify(fire, "OnPress", false);
+		Host.Release("FireButton");
 		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
 		Assert.False(boss.IsAlive());
 		// the slow motion of the kill camera ends
@@ -132,8 +131,7 @@ public class BossTests : IDisposable
 		Assert.Equal(2, hostages.Count);
 		Assert.All(hostages, h => Assert.True(h.IsFriend()));
 
-		var fire = Singleton.nui.hud.transform.Find("FireButton").gameObject;
-		UICamera.Notify(fire, "OnPress", true);
+		Assert.True(Host.Press("FireButton"));
 		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
 		{
 			var enemy = Scene.Enemies.FirstOrDefault();
