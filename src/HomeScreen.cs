@@ -466,7 +466,7 @@ public class HomeScreen : BaseHomeScreen
             }
             else if (Singleton.playerInfo.stats.levelUpState > 0)
             {
-                LevelUpPopup.Open();
+                Singleton.nui.OpenLevelUpScreen();
             }
             else if (Singleton.data.missionEvent.shouldBeRewarded)
             {
