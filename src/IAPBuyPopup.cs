@@ -74,6 +74,8 @@ public class IAPBuyPopup : NUIPopup
 		if (!IsOurs(productId))
 			return;
 		Close();
+		// The store's answer carries no transaction id.
+		GameAnalytics.LogIAPPurchaseSucceed(_item.productId, (int)(_item.defaultPrice*100), string.Empty, _item.productId, _item.currency);
 		_item.Deliver();
 	}
 
@@ -82,6 +84,7 @@ public class IAPBuyPopup : NUIPopup
 		if (!IsOurs(productId))
 			return;
 		Close();
+		GameAnalytics.LogIAPCancelClicked(_item.productId, (int)(_item.defaultPrice*100), _item.productId, _item.currency);
 		_item.OnPurchaseCanceled();
 		Singleton.nui.ShowIAPCanceledPopup();
 	}
@@ -91,6 +94,8 @@ public class IAPBuyPopup : NUIPopup
 		if (!IsOurs(productId))
 			return;
 		Close();
+		// The store's answer carries no failure code.
+		GameAnalytics.LogIAPPurchaseFailed(_item.productId, (int)(_item.defaultPrice*100), string.Empty, _item.productId, _item.currency);
 		_item.OnPurchaseFailed();
 		Singleton.nui.ShowIAPFailedPopup();
 	}

@@ -77,6 +77,7 @@ public partial class Mission : MonoBehaviour
 			}
 		}
 
+		GameAnalytics.LogMissionStarted(mission);
 		Singleton.events.onMissionStarted(mission);
 		NextTask();
 
@@ -279,6 +280,7 @@ public partial class Mission : MonoBehaviour
 		}
 		_finished = true;
 		spentTime = Time.time - startTime;
+		GameAnalytics.LogMissionExit(mission, reason);
 		Singleton.events.onMissionFinished(reason, mission, difficulty);
 
 		if (reason == ExitReason.UserQuit)

@@ -146,6 +146,9 @@ public class StatsSave : BaseSave<StatsSave, StatsSave.Controller>
 						int hardOld = GWalletHelper.GetBalance();
 						GWalletHelper.SubtractCurrency(money, type, (itemCategory + ": " + itemName));
 
+						if (money > 0)
+							GameAnalytics.LogHCSpent (money, itemName, itemCategory);
+
 						Singleton.events.onHardCurrencyChanged(hardOld, GWalletHelper.GetBalance());
 						return true;
 					}
