@@ -79,7 +79,7 @@ public class BoxPopup : NUIPopup
 						(b) => b.IsValuable()
 					).Where
 					(
-						(b) => !Singleton.playerInfo.weapons.HasWeapon(b.GetItemName())
+						(b) => !Singleton.playerInfo.weapons.HasWeapon(b.GetItem())
 					).FirstOrDefault();
 					if (valuable != null)
 					{

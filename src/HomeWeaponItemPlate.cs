@@ -3,7 +3,8 @@ using Zenmetor.Localization;
 
 /// <summary>
 /// Home plate of the equipped weapon: picture, name and power. button1 opens the weapon's upgrade
-/// tree, button2 the shop of its weapon type to swap it. Refreshed each time it is shown.
+/// tree, button2 the shop of its weapon type to swap it. Refreshed each time it is shown and when an
+/// upgrade completes while it is.
 /// </summary>
 public class HomeWeaponItemPlate : MonoBehaviour
 {
@@ -25,6 +26,24 @@ public class HomeWeaponItemPlate : MonoBehaviour
 	}
 
 	void OnEnable()
+	{
+		Singleton.events.onUpgradeCompleted += OnUpgradeCompleted;
+		Refresh();
+	}
+
+	void OnDisable()
+	{
+		// During shutdown Singleton may already be gone, so unsubscribing is skipped.
+		if (Singleton.Exists())
+			Singleton.events.onUpgradeCompleted -= OnUpgradeCompleted;
+	}
+
+	void OnUpgradeCompleted(string entityId, UpgradesSave.Upgrade upgrade)
+	{
+		Refresh();
+	}
+
+	void Refresh()
 	{
 		var weapon = Singleton.playerInfo.weapons.GetEquippedWeaponData();
 		var item = weapon != null ? Singleton.shopData.GetWeaponShopItemByWeapon(weapon.id) : null;

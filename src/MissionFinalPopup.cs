@@ -180,9 +180,9 @@ public class MissionFinalPopup : NUIPopup
 		AddStat(Localization.Strings.GetString("Drone Strike Kill"), missionStatistics.killsByDrone, 100);
 		AddStat(Localization.Strings.GetString("Cover Destroyed"), Scene.Score.coversDestoyed, 75);
 		AddStat(Localization.Strings.GetString("Weakspot Hit"), missionStatistics.weakSpotHits, isNormalMission ? 65 : 75);
+		Singleton.playerInfo.statistics.AddTotalScore(_totalScore);
 		// This row must come after every scoring row because it takes _totalScore as its value. A
 		// null multiplier shows the value without an "xN" label.
-		Singleton.playerInfo.statistics.AddTotalScore(_totalScore);
 		AddStat(Localization.Strings.GetString("TOTAL SCORE"), null, _totalScore, Color.white);
 		AddStat(Localization.Strings.GetString("XP GAINED"), null, reward.xp, Color.white);
 		_okButton.PlayAppearAnimation(1.5f);

@@ -160,6 +160,7 @@ public class WeaponShopItem : CommonShopItem
         if (isBought)
         {
             plate.priceHardLabel.text = string.Empty;
+            plate.priceHardPrevLabel.text = string.Empty;
             plate.priceSoftLabel.text = string.Empty;
         }
         else
