@@ -7,7 +7,6 @@ using System;
 public static class ServerTime
 {
 	private static bool _synchronized;
-	private static TimeSpan _offset = TimeSpan.Zero;
 
 	/// <summary>
 	/// With synchronizeNow the clock is taken at once; otherwise it stays unavailable until a later
@@ -17,8 +16,6 @@ public static class ServerTime
 	{
 		if (synchronizeNow)
 		{
-			// The server's time minus the machine's time; the machine is the server here.
-			_offset = TimeSpan.Zero;
 			_synchronized = true;
 		}
 	}
@@ -33,7 +30,7 @@ public static class ServerTime
 	/// </summary>
 	public static DateTime GetCurrentUtcTime()
 	{
-		return _synchronized ? DateTime.UtcNow + _offset : DateTime.MinValue;
+		return _synchronized ? DateTime.UtcNow : DateTime.MinValue;
 	}
 
 	/// <summary>
