@@ -1,23 +1,41 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using Xunit.Sdk;
 using Zenmetor.Plugins.AAds;
+using Zenmetor.Plugins.AInAppPurchase;
+
+[assembly: HomePromptTests.EachTestStartsAfresh]
 
 /// <summary>The home screen's prompts: level-up, energy, the event, rate-me, the banners, the video offer.</summary>
 public class HomePromptTests : IDisposable
 {
 	readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
-	public HomePromptTests()
+	/// <summary>
+	/// Before every test: the store answers at once, and the once-a-launch flags (statics that outlive
+	/// Engine.Reset) are those of a new process whose running event was already reminded, so that the
+	/// shipped event's reminder opens only in the tests that ask for a new launch (FirstLaunch).
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Assembly)]
+	public class EachTestStartsAfresh : BeforeAfterTestAttribute
 	{
-		// What a new process starts with: the once-a-launch flags are statics that outlive Engine.Reset.
-		HomeScreen.SingletonVars.initCheck = false;
-		HomeScreen.isOneTimeOfferShowed = false;
+		public override void Before(MethodInfo methodUnderTest)
+		{
+			AInAppPurchase.holdRequests = false;
+			HomeScreen.isOneTimeOfferShowed = false;
+			HomeScreen.SingletonVars.initCheck = true;
+			HomeScreen.SingletonVars._eventReminderShownThisLaunch = true;
+			HomeScreen.SingletonVars._lastEventReminderPlayedMissionsCount = 0;
+		}
 	}
+
+	static void FirstLaunch() { HomeScreen.SingletonVars.initCheck = false; }
 
 	public void Dispose()
 	{
@@ -63,7 +81,7 @@ public class HomePromptTests : IDisposable
 	}
 
 	[Fact]
-	public void XpPastTheLevelOpensTheLevelUpPopupThatPaysTheRewardsOnce()
+	public void XpPastTheLevelOpensTheLevelUpScreenThatPaysTheRewardsOnce()
 	{
 		Host.Start(_data);
 		var stats = Singleton.playerInfo.stats;
@@ -74,7 +92,7 @@ public class HomePromptTests : IDisposable
 		Engine.RunFrames(5);
 
 		string screen = Host.Screen();
-		Assert.Contains("[LevelUpPopup(Clone)]", screen);
+		Assert.Contains("[LevelUpScreen(Clone)]", screen);
 		Assert.Contains("LEVEL UP 2", screen);
 		var level = Singleton.data.GetLevelData(2);
 		Assert.Equal(soft + level.rewardSoft, stats.softCurrency);
@@ -85,7 +103,7 @@ public class HomePromptTests : IDisposable
 		Assert.True(Host.Tap("CONTINUE"));
 		Engine.RunFrames(30);
 		screen = Host.Screen();
-		Assert.DoesNotContain("LevelUpPopup", screen);
+		Assert.DoesNotContain("LevelUpScreen", screen);
 		Assert.Contains("lvl 2", screen);
 		Assert.Contains("⚡10/10", screen);
 		Assert.Equal(soft + level.rewardSoft, stats.softCurrency);
@@ -94,46 +112,37 @@ public class HomePromptTests : IDisposable
 	}
 
 	[Fact]
-	public void EnergyRegeneratesWhileAwayAndTheTopBarFollows()
+	public void EnergyRegeneratesWhileAwayUpToTheMaximumAndTheTopBarFollows()
 	{
+		Action<TimeSpan> comeBackAfter = away =>
+		{
+			SaveText();
+			Host.Quit();
+			File.WriteAllText(SavePath, Regex.Replace(File.ReadAllText(SavePath), "lastEnergyUpdateTime=\"\\d+\"", "lastEnergyUpdateTime=\"" + (DateTime.UtcNow - away).Ticks + "\""));
+			Host.Start(_data);
+		};
 		Host.Start(_data);
 		Singleton.playerInfo.stats.energy = 4;
-		SaveText();
-		Host.Quit();
 		// The player comes back six minutes later: 0.5 energy a minute.
-		long sixMinutesAgo = DateTime.UtcNow.AddMinutes(-6).Ticks;
-		File.WriteAllText(SavePath, Regex.Replace(File.ReadAllText(SavePath), "lastEnergyUpdateTime=\"\\d+\"", "lastEnergyUpdateTime=\"" + sixMinutesAgo + "\""));
-
-		Host.Start(_data);
+		comeBackAfter(TimeSpan.FromMinutes(6));
 		Engine.RunSeconds(2);
 
 		Assert.InRange(Singleton.playerInfo.stats.energy, 7f, 7.2f);
 		Assert.Contains("TopMenu/Energy/Label: ⚡7/10", Host.Screen());
+
+		comeBackAfter(TimeSpan.FromHours(5));
+		Assert.Equal(Singleton.data.common.maxEnergy, Singleton.playerInfo.stats.energy);
+		Assert.Contains("⚡10/10", Host.Screen());
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void EnergyStopsAtTheMaximum()
+	public void TheShippedEventIsRemindedOnTheFirstStartAndItsMissionStartsFromTheEventScreen()
 	{
-		Host.Start(_data);
-		Singleton.playerInfo.stats.energy = 9;
-		SaveText();
-		Host.Quit();
-		File.WriteAllText(SavePath, Regex.Replace(File.ReadAllText(SavePath), "lastEnergyUpdateTime=\"\\d+\"", "lastEnergyUpdateTime=\"" + DateTime.UtcNow.AddHours(-5).Ticks + "\""));
-
+		FirstLaunch();
 		Host.Start(_data);
 
-		Assert.Equal(Singleton.data.common.maxEnergy, Singleton.playerInfo.stats.energy);
-		Assert.Contains("⚡10/10", Host.Screen());
-	}
-
-	[Fact]
-	public void ARunningEventIsRemindedAndItsMissionStartsFromTheEventScreen()
-	{
-		Host.Start(_data);
-		SetEventTo(running: true);
-		Engine.RunFrames(5);
-
+		Assert.True(Singleton.data.missionEvent.IsRunning());
 		string screen = Host.Screen();
 		Assert.Contains("[EventReminderScreen(Clone)]", screen);
 		Assert.Contains("Event is now live!", screen);
@@ -161,9 +170,8 @@ public class HomePromptTests : IDisposable
 	[Fact]
 	public void ARunningEventIsRemindedOnceALaunchAndAgainEveryFifthMission()
 	{
+		FirstLaunch();
 		Host.Start(_data);
-		SetEventTo(running: true);
-		Engine.RunFrames(5);
 		Assert.True(Host.Tap("NO"));
 		Assert.Contains("[HomeScreen(Clone)]", Host.Screen());
 
@@ -220,27 +228,7 @@ public class HomePromptTests : IDisposable
 	}
 
 	[Fact]
-	public void TwoStoryMissionsBringTheRateMePromptAndRateNowOpensTheGamesPage()
-	{
-		Host.Start(_data);
-		var statistics = Singleton.playerInfo.statistics.globalStatistics;
-		statistics.missionsCompletedByClass["story"] = 2;
-		Singleton.game.GoToHome();
-		Engine.RunFrames(60);
-
-		string screen = Host.Screen();
-		Assert.Contains("ENJOYING THE GAME?", screen);
-		Assert.Equal(1, statistics.numRateMePrompts);
-		Assert.True(Host.Tap("RATE\nNOW"));
-		Assert.Equal(new[] { AJavaTools.Internet.GetGameURL() }, Engine.openedUrls);
-		Assert.DoesNotContain("ENJOYING THE GAME?", Host.Screen());
-		Assert.Equal(1, statistics.numRateMeAcceptances);
-		Assert.Contains("numRateMeAcceptances>1<", SaveText());
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
-	public void RateMeWaitsForTwoStoryMissionsAndAsksAtMostTwice()
+	public void RateMeWaitsForTwoStoryMissionsAsksAtMostTwiceAndRateNowOpensTheGamesPage()
 	{
 		Host.Start(_data);
 		var statistics = Singleton.playerInfo.statistics.globalStatistics;
@@ -249,35 +237,23 @@ public class HomePromptTests : IDisposable
 			statistics.missionsCompletedByClass["story"] = story;
 			Singleton.game.GoToHome();
 			Engine.RunFrames(60);
-			bool shown = Host.Screen().Contains("ENJOYING THE GAME?");
-			if (shown) Assert.True(Host.Tap("LATER"));
-			return shown;
+			return Host.Screen().Contains("ENJOYING THE GAME?");
 		};
 
 		Assert.False(promptedAfter(1));
 		Assert.True(promptedAfter(2));
+		Assert.True(Host.Tap("LATER"));
 		Assert.False(promptedAfter(3));
+		Assert.Empty(Engine.openedUrls);
 		Assert.True(promptedAfter(5));
+		Assert.Equal(2, statistics.numRateMePrompts);
+		Assert.True(Host.Tap("RATE\nNOW"));
+		Assert.Equal(new[] { AJavaTools.Internet.GetGameURL() }, Engine.openedUrls);
+		Assert.DoesNotContain("ENJOYING THE GAME?", Host.Screen());
+		Assert.Equal(1, statistics.numRateMeAcceptances);
+		Assert.Contains("numRateMeAcceptances>1<", SaveText());
 		Assert.False(promptedAfter(9));
 		Assert.Equal(2, statistics.numRateMePrompts);
-		Assert.Empty(Engine.openedUrls);
-	}
-
-	[Fact]
-	public void AfterTheFirstMissionTheBannerOffersAnAffordableWeapon()
-	{
-		Host.Start(_data);
-		Singleton.playerInfo.stats.EarnMoney("soft", 1000, "test", "test");
-		PlayAMission("training_1_a");
-
-		string screen = Host.Screen();
-		Assert.Contains("[EnoughCurrencyPopup(Clone)]", screen);
-		Assert.Contains("WEAPON AVAILABLE", screen);
-		Assert.Contains("Shotgun", screen);
-		Assert.True(Host.Tap("BUY"));
-		screen = Host.Screen();
-		Assert.DoesNotContain("EnoughCurrencyPopup", screen);
-		Assert.Contains("[ShopScreen(Clone)]", screen);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -336,6 +312,7 @@ public class HomePromptTests : IDisposable
 	public void AnEventStartingWithinThreeDaysIsAnnouncedOnceALaunch()
 	{
 		Host.Start(_data);
+		HomeScreen.SingletonVars._eventReminderShownThisLaunch = false;
 		var ev = Singleton.data.missionEvent;
 		Func<double, bool> announcedWhenStartingIn = days =>
 		{
@@ -384,9 +361,10 @@ public class HomePromptTests : IDisposable
 	}
 
 	[Fact]
-	public void TheBannerComesBackEveryThirdMissionAndNeedsSomethingAffordable()
+	public void TheBannerOffersAnAffordableWeaponAfterTheFirstMissionAndEveryThirdAfter()
 	{
 		Host.Start(_data);
+		SetEventTo(running: false); // no reminder on the fifth mission
 		var stats = Singleton.playerInfo.stats;
 		stats.SpendMoney("soft", stats.softCurrency, "test", "test", "test");
 		PlayAMission("training_1_a");
@@ -396,9 +374,14 @@ public class HomePromptTests : IDisposable
 		var shown = Enumerable.Range(2, 5).Select(n =>
 		{
 			PlayAMission("training_1_a");
-			bool s = Host.Screen().Contains("[EnoughCurrencyPopup(Clone)]");
-			if (s) Assert.True(Host.Tap("NO, THANKS"));
-			return s;
+			string screen = Host.Screen();
+			if (!screen.Contains("[EnoughCurrencyPopup(Clone)]")) return false;
+			Assert.Contains("WEAPON AVAILABLE", screen);
+			Assert.Contains("Shotgun", screen);
+			Assert.True(Host.Tap("BUY"));
+			Assert.Contains("[ShopScreen(Clone)]", Host.Screen());
+			Host.Back();
+			return true;
 		}).ToArray();
 
 		Assert.Equal(new[] { false, false, true, false, false }, shown);

@@ -13,7 +13,6 @@ public class ShopTests : IDisposable
 
 	public void Dispose()
 	{
-		AInAppPurchase.holdRequests = false;
 		Engine.Reset();
 		if (Directory.Exists(_data)) Directory.Delete(_data, true);
 	}

@@ -151,10 +151,11 @@ public class UpgradeTests : IDisposable
 	}
 
 	[Fact]
-	public void TheHardPriceCompletesANodeAtOnce()
+	public void TheHardPriceCompletesANodeAtOnceAndABreakthroughWithoutAChance()
 	{
 		OpenSmgTree();
 		int hard = Stats.hardCurrency, soft = Stats.softCurrency;
+		float hp = Stats.hpFromBTNodes;
 
 		Assert.True(Host.Tap("Right/Button2"));
 
@@ -162,6 +163,20 @@ public class UpgradeTests : IDisposable
 		Assert.Equal(soft, Stats.softCurrency);
 		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("dmg1").state);
 		Assert.Equal(0, Singleton.playerInfo.upgrades.GetUpgradesInProcessCount("smg"));
+
+		// With rof1 done the breakthrough opens.
+		Node("tree_smg", "rof1").CompleteUpgrade("smg", true);
+		Host.Back();
+		Assert.True(Host.Tap("Right/Objects/WeaponShopItemPlate/Button1"));
+		Assert.True(Host.Tap("Tree/UpgradeTreeNodePlateBreakthrough(Clone)"));
+		Assert.True(Host.Tap("Right/Button2"));
+		Engine.RunSeconds(2);
+
+		Assert.DoesNotContain("[ChanceUpgradePopup(Clone)]", Host.Screen());
+		Assert.Equal(hard - 15, Stats.hardCurrency);
+		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
+		Assert.Equal(hp + 2, Stats.hpFromBTNodes);
+		Assert.Contains("You've been awarded +2 HP.", Host.Screen());
 	}
 
 	[Fact]
@@ -253,6 +268,7 @@ public class UpgradeTests : IDisposable
 		string screen = Host.Screen();
 		Assert.Contains("[UpgradeNotification]", screen);
 		Assert.Contains("Upgrade completed!", screen);
+		Assert.Contains("POWER: " + UIUtil.FpSymbol + Singleton.data.weapons["smg"].power, screen);
 		Assert.True(Host.Tap("Check out"));
 		Assert.Contains("TitleLabel: SMG", Host.Screen());
 		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("dmg1").state);
@@ -351,22 +367,5 @@ public class UpgradeTests : IDisposable
 		Assert.Equal(1, Singleton.playerInfo.upgrades.GetUpgradesInProcessCount("smg"));
 		Assert.True(Host.Tap("+2"));
 		Assert.Contains("Right/Button1/Label1: FINISH NOW", Host.Screen());
-	}
-
-	[Fact]
-	public void TheBreakthroughsHardPriceCompletesItWithoutAChance()
-	{
-		OpenSmgTreeAtTheBreakthrough();
-		int hard = Stats.hardCurrency;
-		float hp = Stats.hpFromBTNodes;
-
-		Assert.True(Host.Tap("Right/Button2"));
-		Engine.RunSeconds(2);
-
-		Assert.DoesNotContain("[ChanceUpgradePopup(Clone)]", Host.Screen());
-		Assert.Equal(hard - 10, Stats.hardCurrency);
-		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
-		Assert.Equal(hp + 2, Stats.hpFromBTNodes);
-		Assert.Contains("You've been awarded +2 HP.", Host.Screen());
 	}
 }
