@@ -4,8 +4,8 @@ using Zenmetor.Localization;
 
 /// <summary>
 /// Mystery box opened from the shop. A spin already paid for (the stats' spin count for this box)
-/// starts at once; otherwise the popup shows what the box may hold and sells a spin for its rp or
-/// hard currency price. The spin itself is the BoxPopup.
+/// starts at once; otherwise the popup shows the valuables the box may hold that the player lacks
+/// and sells a spin for its rp or hard currency price. The spin itself is the BoxPopup.
 /// </summary>
 public class MysteryBoxPopup : BasePopup
 {
@@ -70,7 +70,7 @@ public class MysteryBoxPopup : BasePopup
 
 	private string GetContentText()
 	{
-		var valuables = BoxData.AllInBox(_boxId).Where(b => b.IsValuable()).Select(b => b.GetItemName()).Distinct();
+		var valuables = BoxData.AllInBox(_boxId).Where(b => b.IsValuable() && !Singleton.playerInfo.weapons.HasWeapon(b.GetItem())).Select(b => b.GetItemName()).Distinct();
 		return valuables.Any() ? Strings.GetStringFormat("You can get {0}", string.Join(", ", valuables.ToArray())) : string.Empty;
 	}
 
