@@ -10,7 +10,7 @@ using Xunit.Sdk;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.AInAppPurchase;
 
-[assembly: HomePromptTests.EachTestStartsAfresh]
+[assembly: HomePromptTests.BeforeEachTest]
 
 /// <summary>The home screen's prompts: level-up, energy, the event, rate-me, the banners, the video offer.</summary>
 public class HomePromptTests : IDisposable
@@ -23,7 +23,7 @@ public class HomePromptTests : IDisposable
 	/// shipped event's reminder opens only in the tests that ask for a new launch (FirstLaunch).
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Assembly)]
-	public class EachTestStartsAfresh : BeforeAfterTestAttribute
+	public class BeforeEachTest : BeforeAfterTestAttribute
 	{
 		public override void Before(MethodInfo methodUnderTest)
 		{
@@ -312,6 +312,7 @@ public class HomePromptTests : IDisposable
 	public void AnEventStartingWithinThreeDaysIsAnnouncedOnceALaunch()
 	{
 		Host.Start(_data);
+		// A launch that has reminded nothing yet; the shipped event is moved ahead before a frame runs.
 		HomeScreen.SingletonVars._eventReminderShownThisLaunch = false;
 		var ev = Singleton.data.missionEvent;
 		Func<double, bool> announcedWhenStartingIn = days =>
