@@ -88,7 +88,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -100,6 +100,9 @@ public static class Host
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));
 		Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = true;
+		// a cover on each side of it, to move to
+		Child(task, "PlayerCoverLeft", typeof(PlayerCover)).transform.position = new Vector3(-3, 0, 0);
+		Child(task, "PlayerCoverRight", typeof(PlayerCover)).transform.position = new Vector3(3, 0, 0);
 		for (int i = 0; i < 3; i++)
 		{
 			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));

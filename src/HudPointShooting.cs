@@ -1,15 +1,19 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Point shooting: the player marks points on enemies, then the shots go to them one after another
-// in slowed time. The mode is active while a marked point on a living target is left. Launched
-// grenades deal damageModifier times more in this mode.
+// Point shooting: while the mode is on (the point-shooting button switches it), each touch lifted
+// from the aim zone marks the point under the sight on the enemy there; the player then shoots
+// the points one after another, each shot dealing a second's worth of the weapon's damage times
+// damageModifier to its point (the bullets themselves hit nothing). Shooting goes on while a
+// marked point on a living target is left. Launched grenades deal damageModifier times more in
+// this mode.
 public class HudPointShooting : MonoBehaviour
 {
 	public class ShootingPoint
 	{
 		public Character target;
 		public Vector3 localPoint;
+		public GameObject hitObject;
 
 		public Vector3 GetWorldPos()
 		{
@@ -19,7 +23,41 @@ public class HudPointShooting : MonoBehaviour
 
 	public float damageModifier = 1;
 
+	public bool isMarking { get; private set; }
+
 	private readonly List<ShootingPoint> _points = new List<ShootingPoint>();
+
+	void Awake()
+	{
+		Singleton.events.onWeaponShot += OnWeaponShot;
+	}
+
+	void OnDestroy()
+	{
+		if (Singleton.Exists())
+		{
+			Singleton.events.onWeaponShot -= OnWeaponShot;
+		}
+	}
+
+	public void Switch()
+	{
+		isMarking = !isMarking;
+	}
+
+	public void MarkPoint()
+	{
+		if (!isMarking || !Scene.Exists())
+		{
+			return;
+		}
+		RaycastHit hit;
+		Character enemy = GetComponent<HudScreen>().EnemyUnderSight(out hit);
+		if (enemy != null)
+		{
+			_points.Add(new ShootingPoint { target = enemy, localPoint = enemy.transform.InverseTransformPoint(hit.point), hitObject = hit.collider.gameObject });
+		}
+	}
 
 	public bool IsActive()
 	{
@@ -30,5 +68,28 @@ public class HudPointShooting : MonoBehaviour
 	{
 		_points.RemoveAll(p => p.target == null || !p.target.IsAlive());
 		return _points.Count > 0 ? _points[0] : null;
+	}
+
+	// The player's shot goes to the current point.
+	private void OnWeaponShot(Character shooter, Weapon weapon)
+	{
+		Player player = shooter as Player;
+		ShootingPoint point = player != null ? GetCurrentShootingPoint() : null;
+		if (point == null)
+		{
+			return;
+		}
+		_points.Remove(point);
+		Firearm firearm = weapon as Firearm;
+		if (firearm == null || firearm.data.type == WeaponData.Type.Launcher)
+		{
+			return;
+		}
+		Character target = point.target;
+		bool robot = target.IsRobot() || target.IsRobotHeavy() || target is Drone || target is Chicken;
+		float damage = (robot ? firearm.damageToRobots : firearm.damageToHumans) * firearm.numPellets * firearm.rateOfFire * damageModifier;
+		Vector3 momentum = (point.GetWorldPos() - player.transform.position).normalized * firearm.data.bulletMass;
+		target.OnDamage(new HitInfo(player.ModifyDamageToEnemies(damage), DamageInfo.Type.Bullet, firearm.ammunition, player, momentum,
+			firearm.data.stunChance, firearm.data.stunTime, 0, firearm.criticalMultiplier, point.GetWorldPos(), point.hitObject, 0, firearm.data.weakSpotDistance));
 	}
 }

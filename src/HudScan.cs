@@ -2,12 +2,37 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// The scan mode of the HUD; the scanners follow the scanned enemies still alive.
+// The scan mode of the HUD, switched by the scan button: while it is on, an enemy under the sight
+// is scanned (its weak spot takes damageModifier times the damage). The scanners follow the
+// scanned enemies still alive.
 public class HudScan : MonoBehaviour
 {
+	public float damageModifier = 2;
+	public bool scanExplosivePoints;
+
 	public bool isActive { get; private set; }
 
 	private List<Character> _scanned;
+
+	public void Switch()
+	{
+		isActive = !isActive;
+	}
+
+	void Update()
+	{
+		if (!isActive || !Scene.Exists() || !Scene.Camera)
+		{
+			return;
+		}
+		RaycastHit hit;
+		Character enemy = GetComponent<HudScreen>().EnemyUnderSight(out hit);
+		if (enemy != null && !enemy.IsScanned())
+		{
+			enemy.Scan(damageModifier, scanExplosivePoints);
+			UpdateActiveScanners();
+		}
+	}
 
 	public void UpdateActiveScanners()
 	{

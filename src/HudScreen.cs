@@ -10,7 +10,7 @@ using UnityEngine;
 // gives the same HUD the player already holds.
 public class HudScreen : NUIScreen
 {
-	// held by the fire button of the view; the space key works too
+	// held by the fire button of the view
 	[System.NonSerialized]
 	public bool firePressed;
 
@@ -34,9 +34,22 @@ public class HudScreen : NUIScreen
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
-		Util.FindChildInHierarchy(gameObject, "FireButton").GetComponent<UIBaseButton>().onPress = pressed => firePressed = pressed;
+		Button("FireButton").onPress = pressed => firePressed = pressed;
+		Button("ScanButton").onClick = OnScanButtonClick;
+		Button("PointShootingButton").onClick = OnPointShootingButtonClick;
+		Button("ChangeCoverLeftButton").onClick = OnChangeCoverLeftButtonClick;
+		Button("ChangeCoverRightButton").onClick = OnChangeCoverRightButtonClick;
+		Button("LeftTouchZone").onPress = hudTouch.OnLeftZonePress;
+		Button("LeftTouchZone").onDrag = hudTouch.OnLeftZoneDrag;
+		Button("RightTouchZone").onPress = hudTouch.OnRightZonePress;
+		Button("RightTouchZone").onDrag = hudTouch.OnRightZoneDrag;
 		_hiders.Clear();
 		gameObject.SetActive(true);
+	}
+
+	private UIBaseButton Button(string name)
+	{
+		return Util.FindChildInHierarchy(gameObject, name).GetComponent<UIBaseButton>();
 	}
 
 	public void Show(bool show, object owner)
@@ -59,18 +72,35 @@ public class HudScreen : NUIScreen
 
 	public bool IsFireButtonPressed()
 	{
-		return firePressed || Input.GetKey(KeyCode.Space);
+		return firePressed;
 	}
 
 	// aiming is holding fire, or touching the enabled right zone
 	public bool IsPlayerAiming()
 	{
-		return IsFireButtonPressed() || (hudTouch.isRightZoneEnabled && Input.touchCount > 0);
+		return IsFireButtonPressed() || (hudTouch.isRightZoneEnabled && hudTouch.isRightZonePressed);
 	}
 
 	public Vector3 GetSightViewportPosition()
 	{
 		return sightViewportPosition;
+	}
+
+	// The living enemy that the sight ray meets first (past the player), and where.
+	public Character EnemyUnderSight(out RaycastHit hit)
+	{
+		Ray ray = Scene.Camera.camera.ViewportPointToRay(sightViewportPosition);
+		hit = new RaycastHit();
+		hit.distance = Mathf.Infinity;
+		foreach (RaycastHit h in Physics.RaycastAll(ray.origin, ray.direction, Scene.MainCamera.far, Const.MaskHitByProjectile))
+		{
+			if (h.distance < hit.distance && Util.FindComponentUpwards<Player>(h.collider.gameObject) == null)
+			{
+				hit = h;
+			}
+		}
+		Character enemy = hit.collider ? Util.FindComponentUpwards<Character>(hit.collider.gameObject) : null;
+		return enemy != null && enemy.IsEnemy() && enemy.IsAlive() ? enemy : null;
 	}
 
 	public HudPointShooting.ShootingPoint GetCurrentShootingPoint()
@@ -86,6 +116,43 @@ public class HudScreen : NUIScreen
 	public bool IsScanModeActive()
 	{
 		return hudScan.isActive;
+	}
+
+	// buttons
+
+	private void OnScanButtonClick()
+	{
+		hudScan.Switch();
+	}
+
+	private void OnPointShootingButtonClick()
+	{
+		hudPointShooting.Switch();
+	}
+
+	private void OnChangeCoverLeftButtonClick()
+	{
+		ChangeCover(-1);
+	}
+
+	private void OnChangeCoverRightButtonClick()
+	{
+		ChangeCover(1);
+	}
+
+	// Moves the player to the next cover on the left (-1) or the right (1) of the one it is in;
+	// the player's covers are sorted left to right.
+	public void ChangeCover(int step)
+	{
+		if (player == null)
+		{
+			return;
+		}
+		int index = player.covers.IndexOf(player.GetCoverAny());
+		if (index >= 0 && index + step >= 0 && index + step < player.covers.Count)
+		{
+			player.MoveToCover(player.covers[index + step]);
+		}
 	}
 
 	// texts

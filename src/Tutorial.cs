@@ -25,8 +25,8 @@ public class Tutorial : MonoBehaviour
 	public static Action OnFinsh;
 	/// <summary>Tutorial steps may hold the player's fire; outside them shooting is free.</summary>
 	public static bool playerCanShoot = true;
-	/// <summary>A tutorial step may show the bullet camera on the last point-shooting kill.</summary>
-	public static bool pointShootingBulletCameraEnabled = false;
+	/// <summary>Tutorial steps may hold the bullet camera on the last point-shooting kill; outside them it shows.</summary>
+	public static bool pointShootingBulletCameraEnabled = true;
 
 	private static Tutorial _instance;
 
@@ -73,7 +73,7 @@ public class Tutorial : MonoBehaviour
 		state = FinalStateName;
 		Singleton.playerInfo.stats.tutorialState = FinalStateName;
 		playerCanShoot = true;
-		pointShootingBulletCameraEnabled = false;
+		pointShootingBulletCameraEnabled = true;
 		if (wasRunning)
 		{
 			GameAnalytics.LogTutorialStepCompleted(Step.Completed);

@@ -3,12 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// A button on NGUI's touch messages: OnClick runs onClick unless the button is disabled, and
-/// OnPress tracks isPressed and reports to onPress.
+/// OnPress tracks isPressed and reports to onPress, OnDrag reports the drag to onDrag.
 /// </summary>
 public class UIBaseButton : MonoBehaviour
 {
 	public Action onClick;
 	public Action<bool> onPress;
+	public Action<Vector2> onDrag;
 	public bool isDisabled;
 
 	public bool isPressed { get; private set; }
@@ -40,5 +41,11 @@ public class UIBaseButton : MonoBehaviour
 		isPressed = pressed;
 		if (onPress != null)
 			onPress(pressed);
+	}
+
+	protected virtual void OnDrag(Vector2 delta)
+	{
+		if (onDrag != null)
+			onDrag(delta);
 	}
 }
