@@ -79,12 +79,17 @@ public class HudPointShooting : MonoBehaviour
 		{
 			return;
 		}
-		_points.Remove(point);
 		Firearm firearm = weapon as Firearm;
-		if (firearm == null || firearm.data.type == WeaponData.Type.Launcher)
+		if (firearm != null && firearm.data.type != WeaponData.Type.Launcher)
 		{
-			return;
+			Hit(point, player, firearm);
 		}
+		// removed after the hit, so that a kill by it counts as point shooting's
+		_points.Remove(point);
+	}
+
+	private void Hit(ShootingPoint point, Player player, Firearm firearm)
+	{
 		Character target = point.target;
 		bool robot = target.IsRobot() || target.IsRobotHeavy() || target is Drone || target is Chicken;
 		float damage = (robot ? firearm.damageToRobots : firearm.damageToHumans) * firearm.numPellets * firearm.rateOfFire * damageModifier;
