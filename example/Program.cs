@@ -195,7 +195,10 @@ public static class Host
 			sb.AppendLine("[Camera]");
 			foreach (var c in Scene.CharsAll.Where(c => c != null && c.IsAlive()))
 			{
-				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ") at " + Viewport(c.transform.position));
+				// what the models show: a scanned enemy's marker, the player's weapon and its overheat effect
+				Weapon weapon = c is Player ? (c as Player).inventory.weapon : null;
+				string shown = (c.IsScanned() ? " scanned" : "") + (weapon != null ? " with " + weapon.name + (weapon.IsOverheat() ? " (overheated)" : "") : "");
+				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ")" + shown + " at " + Viewport(c.transform.position));
 				foreach (var col in c.GetComponentsInChildren<Collider>().Where(col => col.gameObject != c.gameObject && col.enabled))
 					sb.AppendLine("    " + PathOf(col.transform, c.transform) + " at " + Viewport(col.bounds.center));
 			}
