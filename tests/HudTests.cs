@@ -131,6 +131,10 @@ public class HudTests : IDisposable
 		Assert.Equal(2, Singleton.statistics.missionStatistics.pointShootingKills);
 		Assert.True(bulletCamera);
 		Assert.False(Hud.IsPlayerShootingWithPointShooting());
+		// the kill camera gives the view back
+		Engine.RunSeconds(3);
+		Assert.False(BulletCamera.isBulletCameraExists);
+		Assert.True(Hud.gameObject.activeSelf);
 		Assert.Empty(Engine.exceptions);
 	}
 
