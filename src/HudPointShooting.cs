@@ -23,7 +23,7 @@ public class HudPointShooting : MonoBehaviour
 
 	public float damageModifier = 1;
 
-	public bool isMarking { get; private set; }
+	public bool isMarking { get; set; }
 
 	private readonly List<ShootingPoint> _points = new List<ShootingPoint>();
 
@@ -38,11 +38,6 @@ public class HudPointShooting : MonoBehaviour
 		{
 			Singleton.events.onWeaponShot -= OnWeaponShot;
 		}
-	}
-
-	public void Switch()
-	{
-		isMarking = !isMarking;
 	}
 
 	public void MarkPoint()

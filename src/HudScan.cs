@@ -10,14 +10,9 @@ public class HudScan : MonoBehaviour
 	public float damageModifier = 2;
 	public bool scanExplosivePoints;
 
-	public bool isActive { get; private set; }
+	public bool isActive { get; set; }
 
 	private List<Character> _scanned;
-
-	public void Switch()
-	{
-		isActive = !isActive;
-	}
 
 	void Update()
 	{

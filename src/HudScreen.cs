@@ -43,6 +43,9 @@ public class HudScreen : NUIScreen
 		Button("LeftTouchZone").onDrag = hudTouch.OnLeftZoneDrag;
 		Button("RightTouchZone").onPress = hudTouch.OnRightZonePress;
 		Button("RightTouchZone").onDrag = hudTouch.OnRightZoneDrag;
+		// a mission starts with the modes off
+		hudScan.isActive = false;
+		hudPointShooting.isMarking = false;
 		_hiders.Clear();
 		gameObject.SetActive(true);
 	}
@@ -122,12 +125,12 @@ public class HudScreen : NUIScreen
 
 	private void OnScanButtonClick()
 	{
-		hudScan.Switch();
+		hudScan.isActive = !hudScan.isActive;
 	}
 
 	private void OnPointShootingButtonClick()
 	{
-		hudPointShooting.Switch();
+		hudPointShooting.isMarking = !hudPointShooting.isMarking;
 	}
 
 	private void OnChangeCoverLeftButtonClick()
