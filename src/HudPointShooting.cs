@@ -40,6 +40,11 @@ public class HudPointShooting : MonoBehaviour
 		}
 	}
 
+	public void Switch()
+	{
+		isMarking = !isMarking;
+	}
+
 	public void MarkPoint()
 	{
 		if (!isMarking || !Scene.Exists())

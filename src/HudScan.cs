@@ -14,6 +14,11 @@ public class HudScan : MonoBehaviour
 
 	private List<Character> _scanned;
 
+	public void Switch()
+	{
+		isActive = !isActive;
+	}
+
 	void Update()
 	{
 		if (!isActive || !Scene.Exists() || !Scene.Camera)

@@ -43,7 +43,8 @@ public class HudScreen : NUIScreen
 		Button("LeftTouchZone").onDrag = hudTouch.OnLeftZoneDrag;
 		Button("RightTouchZone").onPress = hudTouch.OnRightZonePress;
 		Button("RightTouchZone").onDrag = hudTouch.OnRightZoneDrag;
-		// a mission starts with the modes off
+		// a mission starts with fire let go and the modes off
+		firePressed = false;
 		hudScan.isActive = false;
 		hudPointShooting.isMarking = false;
 		_hiders.Clear();
@@ -125,12 +126,12 @@ public class HudScreen : NUIScreen
 
 	private void OnScanButtonClick()
 	{
-		hudScan.isActive = !hudScan.isActive;
+		hudScan.Switch();
 	}
 
 	private void OnPointShootingButtonClick()
 	{
-		hudPointShooting.isMarking = !hudPointShooting.isMarking;
+		hudPointShooting.Switch();
 	}
 
 	private void OnChangeCoverLeftButtonClick()
