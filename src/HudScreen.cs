@@ -34,6 +34,10 @@ public class HudScreen : NUIScreen
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
+		// a mission starts with fire let go and the modes off
+		firePressed = false;
+		hudScan.isActive = false;
+		hudPointShooting.isMarking = false;
 		Button("FireButton").onPress = pressed => firePressed = pressed;
 		Button("ScanButton").onClick = OnScanButtonClick;
 		Button("PointShootingButton").onClick = OnPointShootingButtonClick;
@@ -43,10 +47,6 @@ public class HudScreen : NUIScreen
 		Button("LeftTouchZone").onDrag = hudTouch.OnLeftZoneDrag;
 		Button("RightTouchZone").onPress = hudTouch.OnRightZonePress;
 		Button("RightTouchZone").onDrag = hudTouch.OnRightZoneDrag;
-		// a mission starts with fire let go and the modes off
-		firePressed = false;
-		hudScan.isActive = false;
-		hudPointShooting.isMarking = false;
 		_hiders.Clear();
 		gameObject.SetActive(true);
 	}
