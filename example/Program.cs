@@ -98,7 +98,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -110,6 +110,9 @@ public static class Host
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));
 		Child(task, "PlayerCover").AddComponent<PlayerCover>().missionStartsHere = true;
+		// a cover on each side of it, to move to
+		Child(task, "PlayerCoverLeft", typeof(PlayerCover)).transform.position = new Vector3(-3, 0, 0);
+		Child(task, "PlayerCoverRight", typeof(PlayerCover)).transform.position = new Vector3(3, 0, 0);
 		for (int i = 0; i < 3; i++)
 		{
 			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
@@ -192,7 +195,10 @@ public static class Host
 			sb.AppendLine("[Camera]");
 			foreach (var c in Scene.CharsAll.Where(c => c != null && c.IsAlive()))
 			{
-				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ") at " + Viewport(c.transform.position));
+				// what the models show: a scanned enemy's marker, the player's weapon and its overheat effect
+				Weapon weapon = c is Player ? (c as Player).inventory.weapon : null;
+				string shown = (c.IsScanned() ? " scanned" : "") + (weapon != null ? " with " + weapon.name + (weapon.IsOverheat() ? " (overheated)" : "") : "");
+				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ")" + shown + " at " + Viewport(c.transform.position));
 				foreach (var col in c.GetComponentsInChildren<Collider>().Where(col => col.gameObject != c.gameObject && col.enabled))
 					sb.AppendLine("    " + PathOf(col.transform, c.transform) + " at " + Viewport(col.bounds.center));
 			}
