@@ -1,6 +1,7 @@
 // The start: does Unity's part and no more. It sets the engine stand-in up, loads scene 0, builds
 // each scene's objects when it loads (scenes are not written), runs frames and reads commands.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -301,14 +302,19 @@ public static class Host
 	{
 		var go = Target(target);
 		bool pressed = go != null && UICamera.Press(go, true);
+		if (pressed) held[target] = go;
 		RunAndSettle();
 		return pressed;
 	}
 
-	/// <summary>Lifts the touch held on the object at the path, then runs a few frames.</summary>
+	static readonly Dictionary<string, GameObject> held = new Dictionary<string, GameObject>();
+
+	/// <summary>Lifts the touch held on the object at the path (also when the object was hidden since), then runs a few frames.</summary>
 	public static bool Release(string target)
 	{
-		var go = Target(target);
+		GameObject go;
+		if (!held.TryGetValue(target, out go)) go = Target(target);
+		held.Remove(target);
 		bool released = go != null && UICamera.Press(go, false);
 		RunAndSettle();
 		return released;

@@ -79,8 +79,11 @@ public class UICamera : MonoBehaviour
 	{
 		Vector2 pos;
 		if (!mHeld.TryGetValue(go, out pos)) pos = ScreenPos(go);
-		if (down == mHeld.ContainsKey(go) || !Begin(go, pos)) return false;
-		if (down) mHeld[go] = pos; else mHeld.Remove(go);
+		if (down == mHeld.ContainsKey(go)) return false;
+		// a touch held on an object hidden since is lifted all the same, with nothing told
+		if (!down) mHeld.Remove(go);
+		if (!Begin(go, pos)) return !down;
+		if (down) mHeld[go] = pos;
 		Notify(go, "OnPress", down);
 		currentTouch = null;
 		return true;
