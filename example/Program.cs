@@ -1,6 +1,7 @@
 // The start: does Unity's part and no more. It sets the engine stand-in up, loads scene 0, builds
 // each scene's objects when it loads (scenes are not written), runs frames and reads commands.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -98,7 +99,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover, three enemy covers 15 m ahead, each with a wall), then the player.</summary>
+	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead, each with a wall), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -112,6 +113,9 @@ public static class Host
 		var playerCover = Child(task, "PlayerCover");
 		playerCover.AddComponent<PlayerCover>().missionStartsHere = true;
 		Wall(playerCover);
+		// a cover on each side of it, to move to
+		Child(task, "PlayerCoverLeft", typeof(PlayerCover)).transform.position = new Vector3(-3, 0, 0);
+		Child(task, "PlayerCoverRight", typeof(PlayerCover)).transform.position = new Vector3(3, 0, 0);
 		for (int i = 0; i < 3; i++)
 		{
 			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
@@ -246,7 +250,10 @@ public static class Host
 			sb.AppendLine("[Camera]");
 			foreach (var c in Scene.CharsAll.Where(c => c != null && c.IsAlive()))
 			{
-				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ") at " + Viewport(c.transform.position));
+				// what the models show: a scanned enemy's marker, the player's weapon and its overheat effect
+				Weapon weapon = c is Player ? (c as Player).inventory.weapon : null;
+				string shown = (c.IsScanned() ? " scanned" : "") + (weapon != null ? " with " + weapon.name + (weapon.IsOverheat() ? " (overheated)" : "") : "");
+				sb.AppendLine("  " + c.name + " (health " + Mathf.CeilToInt(c.health) + "/" + Mathf.CeilToInt(c.healthTotal) + ")" + shown + " at " + Viewport(c.transform.position));
 				foreach (var col in c.GetComponentsInChildren<Collider>().Where(col => col.gameObject != c.gameObject && col.enabled))
 					sb.AppendLine("    " + PathOf(col.transform, c.transform) + " at " + Viewport(col.bounds.center));
 			}
@@ -349,14 +356,19 @@ public static class Host
 	{
 		var go = Target(target);
 		bool pressed = go != null && UICamera.Press(go, true);
+		if (pressed) held[target] = go;
 		RunAndSettle();
 		return pressed;
 	}
 
-	/// <summary>Lifts the touch held on the object at the path, then runs a few frames.</summary>
+	static readonly Dictionary<string, GameObject> held = new Dictionary<string, GameObject>();
+
+	/// <summary>Lifts the touch held on the object at the path (also when the object was hidden since), then runs a few frames.</summary>
 	public static bool Release(string target)
 	{
-		var go = Target(target);
+		GameObject go;
+		if (!held.TryGetValue(target, out go)) go = Target(target);
+		held.Remove(target);
 		bool released = go != null && UICamera.Press(go, false);
 		RunAndSettle();
 		return released;
