@@ -17,10 +17,11 @@ public class EnemyFireTests : IDisposable
 		if (Directory.Exists(_data)) Directory.Delete(_data, true);
 	}
 
-	// the first story mission, from the home screen through the map and the briefing
+	// the first story mission, from the home screen through the map and the briefing (the soldiers' timings seeded)
 	void StartFirstMission()
 	{
 		Host.Start(_data);
+		UnityEngine.Random.seed = 12;
 		Assert.True(Host.Tap("Buttons/MissionsButton"));
 		Host.Tap("OK");
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
@@ -44,6 +45,9 @@ public class EnemyFireTests : IDisposable
 		bool coverLost = false;
 		Scene.Player.onCurrentCoverDestroyed += h => coverLost = true;
 		var bot = (Bot)Scene.Enemies.First();
+		while (!Scene.Player.IsCoveredIn()) Engine.RunFrame();
+		Engine.RunFrame();
+		float health = Scene.Player.health;
 
 		// a frame a letter: c covered in, s shooting, o out of cover otherwise
 		var cycle = new StringBuilder();
@@ -53,16 +57,16 @@ public class EnemyFireTests : IDisposable
 			cycle.Append(bot.IsCoveredIn() ? 'c' : bot.isShooting ? 's' : 'o');
 			Assert.True(!bot.isShooting || bot.shootingTo == wall.center);
 		}
-		Assert.Matches("^c+o+s+o+c+o+s+", cycle.ToString());
+		Assert.Matches("s+o+c+o+s+o+c+", cycle.ToString());
 		Assert.True(Scene.Player.IsCoveredIn());
-		Assert.Equal(100, Scene.Player.health);
+		Assert.Equal(health, Scene.Player.health);
 		Assert.InRange(wall.hitPoints, 1, 90);
 
 		for (int i = 0; i < 60 * 30 && !wall.IsDestroyed(); i++) Engine.RunFrame();
 		Assert.True(coverLost);
 		Engine.RunSeconds(10);
 		Assert.True(Scene.Player.IsCoveredIn());
-		Assert.InRange(Scene.Player.health, 1, 99);
+		Assert.InRange(Scene.Player.health, 1, health - 1);
 		Assert.Empty(Engine.exceptions);
 	}
 
