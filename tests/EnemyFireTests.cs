@@ -41,12 +41,12 @@ public class EnemyFireTests : IDisposable
 	public void SoldiersFireInCyclesFromCoverAndWearThePlayersCoverAwayBeforeHittingHim()
 	{
 		StartFirstMission();
-		var wall = Scene.Mission.GetCovers(Mission.CoverFilter.Player).Single().GetDestructibles().Single();
-		bool coverLost = false;
-		Scene.Player.onCurrentCoverDestroyed += h => coverLost = true;
 		var bot = (Bot)Scene.Enemies.First();
 		while (!Scene.Player.IsCoveredIn()) Engine.RunFrame();
 		Engine.RunFrame();
+		var wall = Scene.Player.GetCover().GetDestructibles().Single();
+		bool coverLost = false;
+		Scene.Player.onCurrentCoverDestroyed += h => coverLost = true;
 		float health = Scene.Player.health;
 
 		// a frame a letter: c covered in, s shooting, o out of cover otherwise
