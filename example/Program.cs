@@ -110,12 +110,10 @@ public static class Host
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));
-		var playerCover = Child(task, "PlayerCover");
-		playerCover.AddComponent<PlayerCover>().missionStartsHere = true;
-		Wall(playerCover);
+		Wall(Child(task, "PlayerCover")).AddComponent<PlayerCover>().missionStartsHere = true;
 		// a cover on each side of it, to move to
-		Child(task, "PlayerCoverLeft", typeof(PlayerCover)).transform.position = new Vector3(-3, 0, 0);
-		Child(task, "PlayerCoverRight", typeof(PlayerCover)).transform.position = new Vector3(3, 0, 0);
+		Wall(Child(task, "PlayerCoverLeft", typeof(PlayerCover))).transform.position = new Vector3(-3, 0, 0);
+		Wall(Child(task, "PlayerCoverRight", typeof(PlayerCover))).transform.position = new Vector3(3, 0, 0);
 		for (int i = 0; i < 3; i++)
 		{
 			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
@@ -175,12 +173,13 @@ public static class Host
 	}
 
 	/// <summary>A cover's wall: a destructible box, lower than a standing man, in front of the spot behind it.</summary>
-	static void Wall(GameObject cover)
+	static GameObject Wall(GameObject cover)
 	{
 		var wall = Child(cover, "Wall", typeof(BoxCollider), typeof(Destructible));
 		wall.transform.localPosition = new Vector3(0, 0.4f, 0.8f);
 		wall.transform.localRotation = Quaternion.identity;
 		wall.GetComponent<BoxCollider>().size = new Vector3(1.5f, 0.8f, 0.3f);
+		return cover;
 	}
 
 	/// <summary>"Home": the character view and the map view (a "Tier&lt;n&gt;" per tier, with its camera
