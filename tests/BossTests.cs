@@ -23,7 +23,7 @@ public class BossTests : IDisposable
 
 	// the mission as the map offers it once the missions before it are won, then what START and the
 	// briefing lead to (tier 2 asks for a better loadout first); a boss comes alone, without the
-	// stage's soldiers; the weapons fired are recorded
+	// stage's soldiers; the fight's chances are seeded; the weapons fired are recorded
 	Character StartMission(string id, params string[] before)
 	{
 		Host.Start(_data);
@@ -40,6 +40,7 @@ public class BossTests : IDisposable
 		Assert.True(UICamera.Tap(icon.gameObject));
 		Engine.RunFrames(30);
 		Assert.Contains("Right/InfoPanel/MissionInfoLabel: " + mission.description, Host.Screen());
+		UnityEngine.Random.seed = 14;
 		Singleton.game.GoToGameLevel(mission, false, Mission.Difficulty.Normal);
 		Engine.RunFrames(30);
 		Singleton.events.onWeaponShot += (c, w) => _shots.Add(w.name);
