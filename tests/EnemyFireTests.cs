@@ -34,7 +34,7 @@ public class EnemyFireTests : IDisposable
 	static void LeanOut()
 	{
 		Singleton.nui.hud.sightViewportPosition = new Vector3(0.5f, 0.95f, 0);
-		UICamera.Notify(Singleton.nui.hud.transform.Find("FireButton").gameObject, "OnPress", true);
+		Assert.True(Host.Press("FireButton"));
 	}
 
 	[Fact]
