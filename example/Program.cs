@@ -88,7 +88,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover, three enemy covers 15 m ahead), then the player.</summary>
+	/// with its task (the player's start cover, three enemy covers 15 m ahead, two drone spawns), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -106,6 +106,9 @@ public static class Host
 			cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
 			cover.transform.forward = Vector3.back;
 		}
+		// the player's drone spawns, above and to the sides of the player, out of the sight's way
+		foreach (var x in new[] { -4f, 5f })
+			Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3, 1);
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
 		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));

@@ -915,6 +915,10 @@ public class Player : Human
 	}
 
 	protected override void OnDying() {
+		// A revive held is used up instead: the player gets back up with full health.
+		if (consumables.Consume("revive")) {
+			return;
+		}
 		base.OnDying();
 	}
 
@@ -969,9 +973,9 @@ public class Player : Human
 		return 1f;
 	}
 	
-	public void Consume(string itemName)
+	public bool Consume(string itemName)
 	{
-		consumables.Consume(itemName);
+		return consumables.Consume(itemName);
 	}
 	
 	public void PlayWin(bool start)
