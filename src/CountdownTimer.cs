@@ -30,6 +30,11 @@ public class CountdownTimer
 		return _started && Time.time - _startTime < _duration;
 	}
 
+	public float TimeLeft()
+	{
+		return IsRunning() ? _duration - (Time.time - _startTime) : 0f;
+	}
+
 	/// <summary>
 	/// Part of the duration already gone, from 0 to 1; 1 once the time is up or if never run.
 	/// </summary>

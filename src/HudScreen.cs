@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -37,6 +38,11 @@ public class HudScreen : NUIScreen
 		Util.FindChildInHierarchy(gameObject, "FireButton").GetComponent<UIBaseButton>().onPress = pressed => firePressed = pressed;
 		_hiders.Clear();
 		gameObject.SetActive(true);
+		Util.FindChildInHierarchy(gameObject, "PulseWallButton").GetComponent<UIBaseButton>().onClick = OnPulseWallButtonClick;
+		Util.FindChildInHierarchy(gameObject, "DefenseFieldButton").GetComponent<UIBaseButton>().onClick = OnDefenseFieldButtonClick;
+		Util.FindChildInHierarchy(gameObject, "HostileResponseButton").GetComponent<UIBaseButton>().onClick = OnHostileResponseButtonClick;
+		Util.FindChildInHierarchy(gameObject, "RocketStrikeButton").GetComponent<UIBaseButton>().onClick = OnRocketStrikeButtonClick;
+		Util.FindChildInHierarchy(gameObject, "GoldenDronesButton").GetComponent<UIBaseButton>().onClick = OnGoldenDronesButtonClick;
 	}
 
 	public void Show(bool show, object owner)
@@ -48,6 +54,8 @@ public class HudScreen : NUIScreen
 	public void RegisterPlayer(Player player)
 	{
 		this.player = player;
+		ShowConsumables();
+		ShowSuitAbilities();
 	}
 
 	public void UnregisterPlayer()
@@ -124,6 +132,132 @@ public class HudScreen : NUIScreen
 		if (go)
 		{
 			go.SetActive(visible);
+		}
+	}
+
+	// consumables and the suit's abilities
+
+	// the consumable each button uses up; the button's "Count" label shows how many are left
+	private static readonly Dictionary<string, string> _consumableButtons = new Dictionary<string, string>
+	{
+		{ "RepairButton", "medkit" },
+		{ "DroneButton", "drone" },
+		{ "ScanButton", "scan" },
+		{ "PointShootingButton", "pointShooting" },
+	};
+
+	// a button per ability of the suit, shown when the equipped suit unlocks it; its "Cooldown"
+	// label shows the seconds of cooldown left
+	private static readonly string[] _abilityButtons = { "PulseWallButton", "DefenseFieldButton", "HostileResponseButton", "RocketStrikeButton", "GoldenDronesButton" };
+
+	// the pulse wall's reach: it starts at the camera and runs past the farthest covers
+	private const float PulseWallBaseRadius = 1;
+	private const float PulseWallMaxRadius = 40;
+
+	private readonly Dictionary<string, CountdownTimer> _cooldowns = new Dictionary<string, CountdownTimer>();
+
+	private void OnRepairButtonClick()
+	{
+		Consume("medkit");
+	}
+
+	private void OnDroneButtonClick()
+	{
+		Consume("drone");
+	}
+
+	// Uses one of the item; none left (or no player), it is refused.
+	private bool Consume(string item)
+	{
+		bool used = player != null && player.Consume(item);
+		ShowConsumables();
+		return used;
+	}
+
+	private void ShowConsumables()
+	{
+		foreach (var button in _consumableButtons)
+		{
+			GameObject go = Util.FindChildInHierarchy(gameObject, button.Key);
+			Transform count = go ? go.transform.Find("Count") : null;
+			if (count)
+			{
+				count.GetComponent<UILabel>().text = Singleton.playerInfo.consumables.GetConsumableCount(button.Value).ToString();
+			}
+		}
+	}
+
+	private void ShowSuitAbilities()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		_cooldowns.Clear();
+		SetVisible("PulseWallButton", suit.pulseWallUnlock > 0);
+		SetVisible("DefenseFieldButton", suit.defenseField > 0);
+		SetVisible("HostileResponseButton", suit.hostileResponse > 0);
+		SetVisible("RocketStrikeButton", suit.rocketStrikeUnlock > 0);
+		SetVisible("GoldenDronesButton", suit.goldenDrones > 0);
+	}
+
+	private void OnPulseWallButtonClick()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		Activate("PulseWallButton", suit.pulseWallCooldown, () => player.ActivatePulseWall(PulseWallBaseRadius, suit.pulseWallMovingSpeed, PulseWallMaxRadius,
+			suit.pulseWallCoversDamage, suit.pulseWallEnemiesDamage, suit.pulseWallDestructiblesDamage, suit.pulseWallColorIndex));
+	}
+
+	private void OnDefenseFieldButtonClick()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		Activate("DefenseFieldButton", suit.defenseFieldCooldown, () => player.ActivateDefenseField(suit.defenseFieldDuration, suit.defenseFieldHP));
+	}
+
+	private void OnHostileResponseButtonClick()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		Activate("HostileResponseButton", suit.hostileResponseCooldown, () => player.ActivateHostileResponse(suit.hostileResponseDuration,
+			suit.hostileResponseDamageVsEnemies, suit.hostileResponseDamageVsCovers));
+	}
+
+	// the launcher's damage, plus the suit's, per rocket; the suit's rockets are shared out over its targets
+	private void OnRocketStrikeButtonClick()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		var launcher = Singleton.data.weapons["RocketStrikeLauncher"] as LauncherData;
+		Activate("RocketStrikeButton", suit.rocketStrikeCooldown, () => player.ActivateRocketStrike(launcher.damage,
+			Mathf.Max(1, suit.rocketStrikeRocketsCount / Mathf.Max(1, suit.rocketStrikeTargetsCount))));
+	}
+
+	// a golden drone: the player's drone with the suit's damage bonus (a percentage) and its ammo, if any
+	private void OnGoldenDronesButtonClick()
+	{
+		var suit = player.costumeData.upgradeSumNode;
+		Activate("GoldenDronesButton", suit.goldenDronesCooldown, () => Drone.Launch(1 + suit.goldenDronesDamageMod / 100,
+			suit.goldenDronesAmmoType > 0 ? (WeaponData.AmmoType?)suit.goldenDronesAmmoType : null));
+	}
+
+	// An ability is refused while its cooldown runs; activated, its cooldown starts.
+	private void Activate(string button, float cooldown, Action activate)
+	{
+		CountdownTimer timer;
+		if (player == null || !player.IsAlive() || (_cooldowns.TryGetValue(button, out timer) && timer.IsRunning()))
+		{
+			return;
+		}
+		activate();
+		_cooldowns[button] = new CountdownTimer(cooldown);
+	}
+
+	void Update()
+	{
+		foreach (var name in _abilityButtons)
+		{
+			GameObject go = Util.FindChildInHierarchy(gameObject, name);
+			Transform label = go ? go.transform.Find("Cooldown") : null;
+			CountdownTimer timer;
+			if (label && _cooldowns.TryGetValue(name, out timer))
+			{
+				label.GetComponent<UILabel>().text = timer.IsRunning() ? Mathf.CeilToInt(timer.TimeLeft()).ToString() : string.Empty;
+			}
 		}
 	}
 }
