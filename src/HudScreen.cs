@@ -11,7 +11,7 @@ using UnityEngine;
 // gives the same HUD the player already holds.
 public class HudScreen : NUIScreen
 {
-	// held by the fire button of the view; the space key works too
+	// held by the fire button of the view
 	[System.NonSerialized]
 	public bool firePressed;
 
@@ -35,14 +35,29 @@ public class HudScreen : NUIScreen
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
-		Util.FindChildInHierarchy(gameObject, "FireButton").GetComponent<UIBaseButton>().onPress = pressed => firePressed = pressed;
+		Button("FireButton").onPress = pressed => firePressed = pressed;
+		Button("ScanButton").onClick = OnScanButtonClick;
+		Button("PointShootingButton").onClick = OnPointShootingButtonClick;
+		Button("ChangeCoverLeftButton").onClick = OnChangeCoverLeftButtonClick;
+		Button("ChangeCoverRightButton").onClick = OnChangeCoverRightButtonClick;
+		Button("LeftTouchZone").onPress = hudTouch.OnLeftZonePress;
+		Button("LeftTouchZone").onDrag = hudTouch.OnLeftZoneDrag;
+		Button("RightTouchZone").onPress = hudTouch.OnRightZonePress;
+		Button("RightTouchZone").onDrag = hudTouch.OnRightZoneDrag;
+		Button("RepairButton").onClick = OnRepairButtonClick;
+		Button("DroneButton").onClick = OnDroneButtonClick;
+		Button("PulseWallButton").onClick = OnPulseWallButtonClick;
+		Button("DefenseFieldButton").onClick = OnDefenseFieldButtonClick;
+		Button("HostileResponseButton").onClick = OnHostileResponseButtonClick;
+		Button("RocketStrikeButton").onClick = OnRocketStrikeButtonClick;
+		Button("GoldenDronesButton").onClick = OnGoldenDronesButtonClick;
 		_hiders.Clear();
 		gameObject.SetActive(true);
-		Util.FindChildInHierarchy(gameObject, "PulseWallButton").GetComponent<UIBaseButton>().onClick = OnPulseWallButtonClick;
-		Util.FindChildInHierarchy(gameObject, "DefenseFieldButton").GetComponent<UIBaseButton>().onClick = OnDefenseFieldButtonClick;
-		Util.FindChildInHierarchy(gameObject, "HostileResponseButton").GetComponent<UIBaseButton>().onClick = OnHostileResponseButtonClick;
-		Util.FindChildInHierarchy(gameObject, "RocketStrikeButton").GetComponent<UIBaseButton>().onClick = OnRocketStrikeButtonClick;
-		Util.FindChildInHierarchy(gameObject, "GoldenDronesButton").GetComponent<UIBaseButton>().onClick = OnGoldenDronesButtonClick;
+	}
+
+	private UIBaseButton Button(string name)
+	{
+		return Util.FindChildInHierarchy(gameObject, name).GetComponent<UIBaseButton>();
 	}
 
 	public void Show(bool show, object owner)
@@ -67,18 +82,35 @@ public class HudScreen : NUIScreen
 
 	public bool IsFireButtonPressed()
 	{
-		return firePressed || Input.GetKey(KeyCode.Space);
+		return firePressed;
 	}
 
 	// aiming is holding fire, or touching the enabled right zone
 	public bool IsPlayerAiming()
 	{
-		return IsFireButtonPressed() || (hudTouch.isRightZoneEnabled && Input.touchCount > 0);
+		return IsFireButtonPressed() || (hudTouch.isRightZoneEnabled && hudTouch.isRightZonePressed);
 	}
 
 	public Vector3 GetSightViewportPosition()
 	{
 		return sightViewportPosition;
+	}
+
+	// The living enemy that the sight ray meets first (past the player), and where.
+	public Character EnemyUnderSight(out RaycastHit hit)
+	{
+		Ray ray = Scene.Camera.camera.ViewportPointToRay(sightViewportPosition);
+		hit = new RaycastHit();
+		hit.distance = Mathf.Infinity;
+		foreach (RaycastHit h in Physics.RaycastAll(ray.origin, ray.direction, Scene.MainCamera.far, Const.MaskHitByProjectile))
+		{
+			if (h.distance < hit.distance && Util.FindComponentUpwards<Player>(h.collider.gameObject) == null)
+			{
+				hit = h;
+			}
+		}
+		Character enemy = hit.collider ? Util.FindComponentUpwards<Character>(hit.collider.gameObject) : null;
+		return enemy != null && enemy.IsEnemy() && enemy.IsAlive() ? enemy : null;
 	}
 
 	public HudPointShooting.ShootingPoint GetCurrentShootingPoint()
@@ -94,6 +126,50 @@ public class HudScreen : NUIScreen
 	public bool IsScanModeActive()
 	{
 		return hudScan.isActive;
+	}
+
+	// buttons
+
+	// switching a mode on uses up one of its consumable
+	private void OnScanButtonClick()
+	{
+		if (hudScan.isActive || Consume("scan"))
+		{
+			hudScan.Switch();
+		}
+	}
+
+	private void OnPointShootingButtonClick()
+	{
+		if (hudPointShooting.isMarking || Consume("pointShooting"))
+		{
+			hudPointShooting.Switch();
+		}
+	}
+
+	private void OnChangeCoverLeftButtonClick()
+	{
+		ChangeCover(-1);
+	}
+
+	private void OnChangeCoverRightButtonClick()
+	{
+		ChangeCover(1);
+	}
+
+	// Moves the player to the next cover on the left (-1) or the right (1) of the one it is in;
+	// the player's covers are sorted left to right.
+	public void ChangeCover(int step)
+	{
+		if (player == null)
+		{
+			return;
+		}
+		int index = player.covers.IndexOf(player.GetCoverAny());
+		if (index >= 0 && index + step >= 0 && index + step < player.covers.Count)
+		{
+			player.MoveToCover(player.covers[index + step]);
+		}
 	}
 
 	// texts
