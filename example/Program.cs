@@ -120,8 +120,8 @@ public static class Host
 			cover.transform.forward = Vector3.back;
 		}
 		// the player's drone spawns, above and to the sides of the player, out of the sight's way
-		foreach (var x in new[] { -4f, 5f })
-			Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3, 1);
+		foreach (var x in new[] { -3f, 4f })
+			Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3.5f, 3);
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
 		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -18,14 +19,34 @@ public class AbilityTests : IDisposable
 
 	static int Owned(string item) { return Singleton.playerInfo.consumables.GetConsumableCount(item); }
 
-	// The player wears the assault suit with the nodes of its tree done.
+	// the count of the item in the save file
+	int Saved(string item)
+	{
+		Engine.RunFrames(2);
+		var save = XDocument.Load(Path.Combine(_data, Const.SaveFileName));
+		return (int)save.Descendants("consumables").Elements("item").Single(i => (string)i.Element("key") == item).Element("value");
+	}
+
+	static int Kills() { return Singleton.statistics.missionStatistics.totalEnemyKills; }
+
+	// an enemy's shot through the damage path
+	static void Hurt(float damage)
+	{
+		Scene.Player.OnDamage(new DamageInfo(damage, DamageInfo.Type.Bullet, Scene.Enemies.First(), Vector3.zero));
+	}
+
+	// The player wears the assault suit with the nodes of its tree done (and their notice seen).
 	void WearAssaultSuit(params string[] nodes)
 	{
 		Host.Start(_data);
 		Singleton.playerInfo.costumes.AddCostume("suit_assault");
 		Singleton.playerInfo.costumes.EquipCostume("suit_assault");
-		foreach (var node in nodes)
-			Singleton.data.upgradeTrees["tree_assault"].GetNode(node).CompleteUpgrade("suit_assault", true);
+		foreach (var id in nodes)
+		{
+			var node = Singleton.data.upgradeTrees["tree_assault"].GetNode(id);
+			node.CompleteUpgrade("suit_assault", true);
+			Singleton.playerInfo.upgrades.GetUpgrade("suit_assault", node).completePlayed = true;
+		}
 	}
 
 	// Home → MISSIONS → the first story mission, through its briefing; the intro is waited out
@@ -44,20 +65,80 @@ public class AbilityTests : IDisposable
 	}
 
 	[Fact]
+	public void TheRepairButtonUsesTheSavedMedkitsAndIsRefusedAtZero()
+	{
+		StartMission();
+		Assert.Contains("RepairButton/Count: 2", Host.Screen());
+		Hurt(50);
+
+		Assert.True(Host.Tap("RepairButton"));
+		Assert.Equal(Scene.Player.healthTotal, Scene.Player.health);
+		Assert.Contains("RepairButton/Count: 1", Host.Screen());
+		Assert.Equal(1, Saved("medkit"));
+		Host.Tap("RepairButton");
+		Hurt(50);
+		Host.Tap("RepairButton");
+		Assert.Equal(Scene.Player.healthTotal - 50, Scene.Player.health);
+		Assert.Contains("RepairButton/Count: 0", Host.Screen());
+		Assert.Equal(2, Singleton.statistics.missionStatistics.numConsumablesUsed["medkit"]);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheScanAndPointShootingButtonsUseOneWhenTheirModeIsSwitchedOn()
+	{
+		StartMission();
+
+		Assert.True(Host.Tap("ScanButton"));
+		Assert.True(Singleton.nui.hud.IsScanModeActive());
+		Assert.Equal(0, Saved("scan"));
+		Host.Tap("ScanButton");
+		Assert.False(Singleton.nui.hud.IsScanModeActive());
+		Host.Tap("ScanButton");
+		Assert.False(Singleton.nui.hud.IsScanModeActive());
+		Assert.Contains("ScanButton/Count: 0", Host.Screen());
+
+		Host.Tap("PointShootingButton");
+		Assert.True(Singleton.nui.hud.hudPointShooting.isMarking);
+		Assert.Equal(0, Saved("pointShooting"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void TheDroneFightsTheEnemiesAndItsKillsAreCounted()
 	{
 		StartMission();
-		Assert.Equal(1, Owned("drone"));
 
-		Assert.True(Scene.Player.Consume("drone"));
-		Assert.Equal(0, Owned("drone"));
-		Assert.False(Scene.Player.Consume("drone"));
+		Assert.True(Host.Tap("DroneButton"));
+		Assert.Equal(0, Saved("drone"));
+		Host.Tap("DroneButton");
 		var drone = Scene.CharsAll.OfType<Drone>().Single();
 		Assert.True(drone.IsFriend());
 		Assert.Same(drone, Mission.Hive.GetTarget(Scene.Enemies.First()));
 
 		for (int i = 0; i < 30 * 30 && Singleton.statistics.missionStatistics.killsByDrone == 0; i++) Engine.RunFrame();
-		Assert.True(Singleton.statistics.missionStatistics.killsByDrone > 0);
+		Assert.Equal(1, Singleton.statistics.missionStatistics.killsByDrone);
+		Cheat.CompleteMission();
+		Engine.RunSeconds(12);
+		Assert.Contains("Drone Strike Kill", Host.Screen());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AReviveGetsTheKilledPlayerBackUpOnce()
+	{
+		StartMission();
+
+		Hurt(Scene.Player.health + 1);
+		Engine.RunSeconds(3);
+		Assert.True(Scene.Player.IsAlive());
+		Assert.Equal(Scene.Player.healthTotal, Scene.Player.health);
+		Assert.Equal(0, Saved("revive"));
+		Assert.False(Scene.Mission.IsFinished());
+
+		Hurt(Scene.Player.health + 1);
+		Engine.RunSeconds(3);
+		Assert.Equal(Mission.ExitReason.FailurePlayerKilled, Singleton.game.lastMissionResult);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -86,6 +167,8 @@ public class AbilityTests : IDisposable
 		Engine.RunSeconds(14);
 		Host.Tap("DefenseFieldButton");
 		Assert.True(player.IsDefenseFieldActive());
+		// (the field is let run out: destroyed with the game while up, it reaches for the HUD already gone)
+		Engine.RunSeconds(7);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -104,6 +187,54 @@ public class AbilityTests : IDisposable
 		Host.Tap("PulseWallButton");
 		Engine.RunSeconds(3);
 		Assert.Equal(health, enemies.Sum(e => e.health));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void HostileResponseRaisesThePlayersDamageForItsDuration()
+	{
+		WearAssaultSuit("charge", "hostile");
+		StartMission();
+
+		Assert.True(Host.Tap("HostileResponseButton"));
+		Assert.Equal(12.5f, Scene.Player.ModifyDamageToEnemies(10));
+		Engine.RunSeconds(9);
+		Assert.False(Scene.Player.IsHostileResponseActive());
+		Host.Tap("HostileResponseButton");
+		Assert.False(Scene.Player.IsHostileResponseActive());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheRocketStrikeLaunchesTheSuitsRocketsAtTheEnemies()
+	{
+		WearAssaultSuit("rockets");
+		StartMission();
+		var button = Singleton.nui.hud.transform.Find("RocketStrikeButton").gameObject;
+
+		Assert.True(UICamera.Tap(button));
+		Assert.Equal(4, UnityEngine.Object.FindObjectsOfType<Rocket>().Length);
+		Engine.RunSeconds(3);
+		Assert.Equal(2, Kills());
+		UICamera.Tap(button);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Rocket>());
+		Engine.RunSeconds(3);
+		Assert.Equal(2, Kills());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void GoldenDronesAreDronesWithTheSuitsDamageAndAmmo()
+	{
+		WearAssaultSuit("rockets", "drones");
+		StartMission();
+
+		Assert.True(Host.Tap("GoldenDronesButton"));
+		Host.Tap("GoldenDronesButton");
+		var drone = Scene.CharsAll.OfType<Drone>().Single();
+		Assert.Equal(1.5f, drone.damageMod);
+		Assert.Equal(WeaponData.AmmoType.Electric, drone.GetComponentInChildren<Firearm>().ammunition);
+		Assert.Equal(1, Owned("drone"));
 		Assert.Empty(Engine.exceptions);
 	}
 }
