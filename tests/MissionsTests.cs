@@ -142,6 +142,8 @@ public class MissionsTests : IDisposable
 		StartFirstMission();
 		int soft = Singleton.playerInfo.stats.softCurrency;
 		var enemy = Scene.Enemies.First();
+		// the revive a new player holds is gone
+		Singleton.playerInfo.consumables.AddConsumable("revive", -1);
 
 		// an enemy's shot through the damage path
 		Scene.Player.OnDamage(new DamageInfo(Scene.Player.health + 1, DamageInfo.Type.Bullet, enemy, Vector3.zero));
