@@ -10,7 +10,7 @@ public class HudScan : MonoBehaviour
 	public float damageModifier = 2;
 	public bool scanExplosivePoints;
 
-	public bool isActive { get; private set; }
+	public bool isActive { get; set; }
 
 	private List<Character> _scanned;
 

@@ -35,6 +35,10 @@ public class HudScreen : NUIScreen
 		hudScan = Util.GetOrAddComponent<HudScan>(gameObject);
 		hudPointShooting = Util.GetOrAddComponent<HudPointShooting>(gameObject);
 		hudTouch = Util.GetOrAddComponent<HudTouch>(gameObject);
+		// a mission starts with fire let go and the modes off
+		firePressed = false;
+		hudScan.isActive = false;
+		hudPointShooting.isMarking = false;
 		Button("FireButton").onPress = pressed => firePressed = pressed;
 		Button("ScanButton").onClick = OnScanButtonClick;
 		Button("PointShootingButton").onClick = OnPointShootingButtonClick;
