@@ -99,7 +99,7 @@ public static class Host
 	}
 
 	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead, each with a wall), then the player.</summary>
+	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead, each with a wall, two drone spawns), then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -121,6 +121,9 @@ public static class Host
 			cover.transform.forward = Vector3.back;
 			Wall(cover);
 		}
+		// the player's drone spawns, above and to the sides of the player, out of the sight's way
+		foreach (var x in new[] { -3f, 4f })
+			Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3.5f, 3);
 		BuildBossPlaces(task);
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
