@@ -335,7 +335,7 @@ public class Character : MonoBehaviourExt
 			// Outside the tutorial the cut scene is always allowed. In the tutorial only the
 			// Chicken skips it, and a Tank always gets it.
 			bool bossCutSceneDisabled = Tutorial.IsRunning() ? !(this is Chicken) : true;
-			bossCutSceneDisabled = this is Tank ? false : bossCutSceneDisabled;
+			bossCutSceneDisabled = this is Tank ? true : bossCutSceneDisabled;
 			if (!BulletCamera.isBulletCameraExists && Scene.MainCamera && bossCutSceneDisabled) {
 				Vector3 from = Scene.MainCamera.transform.position;
 				Vector3 to = headBone != null ? headBone.position : Center();

@@ -100,7 +100,8 @@ public class BossTests : IDisposable
 		var tank = StartMission("story_2_2", "story_1_1", "story_1_2", "story_2_1");
 		var places = Scene.Mission.GetCurrentTask().GetComponentsInChildren<ChickenPlace>().Select(p => p.transform.position).ToList();
 		bool walked = false, hurt = false;
-		// (no cut scene and no kill camera: Character gives the tank neither)
+		SeeCutScene(tank, "Factory Guardian", "tank");
+		// (no kill camera: Character gives it to bots and drones only)
 		Assert.False(ShootUntilWon(tank, "Chassis/MainTurret", () =>
 		{
 			walked |= places.Any(p => Vector3.Distance(p, tank.transform.position) <= 2.5f);
