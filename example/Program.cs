@@ -106,7 +106,9 @@ public static class Host
 		var camera = new GameObject("Main Camera", typeof(Camera));
 		camera.transform.position = new Vector3(0.5f, 1.8f, -2.5f);
 		camera.AddComponent<GameCamera>();
-		new GameObject("ProjectileManager").AddComponent<ProjectileManager>();
+		// the projectiles' explosive round (a tank's shells, a helicopter's rockets)
+		new GameObject("ProjectileManager").AddComponent<ProjectileManager>().AmmoObjects = new[]
+			{ new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") } };
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));
@@ -138,17 +140,13 @@ public static class Host
 		player.AddComponent<Player>();
 	}
 
-	/// <summary>What the mission's boss needs of the scene: for a tank or a helicopter the projectiles' explosive
-	/// round, and the places under the task it moves between, where its code looks them up: a ChickenPlace ring
-	/// beyond the enemy covers for a tank, a HelicopterPlace route for a helicopter.</summary>
+	/// <summary>What the mission's boss needs of the scene: the places under the task it moves between, where its
+	/// code looks them up: a ChickenPlace ring beyond the enemy covers for a tank, a HelicopterPlace route for a helicopter.</summary>
 	static void BuildBossPlaces(GameObject task)
 	{
 		EnemyData boss;
 		if (!Singleton.data.enemies.TryGetValue(Singleton.game.lastMission.storyBoss ?? "", out boss)) return;
 		var model = Resources.Load<GameObject>("Enemies/" + boss.models);
-		// the shells and rockets of their launcher-type guns
-		if (model.GetComponent<Tank>() != null || model.GetComponent<Helicopter>() != null)
-			UnityEngine.Object.FindObjectOfType<ProjectileManager>().AmmoObjects = new[] { new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") } };
 		if (model.GetComponent<Tank>() != null)
 		{
 			var ring = new[] { new Vector3(-6, 0, 18), new Vector3(6, 0, 18), new Vector3(6, 0, 26), new Vector3(-6, 0, 26) }
@@ -324,7 +322,7 @@ public static class Host
 		foreach (var root in TouchRoots())
 		{
 			var t = FindActive(root, target.Split('/'), 0) ?? root.GetComponentsInChildren<UILabel>()
-				.Where(l => l.gameObject.activeInHierarchy && l.text == target).Select(l => l.transform).FirstOrDefault();
+				.Where(l => l.gameObject.activeInHierarchy && (l.text == target || l.text.Replace("\n", " / ") == target)).Select(l => l.transform).FirstOrDefault();
 			if (t == null) continue;
 			while (t.parent != null && t.GetComponent<Collider>() == null) t = t.parent;
 			return t.gameObject;

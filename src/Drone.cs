@@ -69,10 +69,10 @@ public class Drone : Character, IShooter
 
 	protected override void OnEnter(CharState state)
 	{
-		// the round's damage is planned once, as it starts
+		// the round's damage, the dps over its whole cycle, is planned once, as it starts
 		if (state is Shoot)
 		{
-			PlanShooting(data.dps * state.duration * damageMod, 0, _weapon);
+			PlanShooting(GetDps(data) * (data.tPreShoot + data.tShoot + data.tPostShoot + data.tCovered) * damageMod, 0, _weapon);
 		}
 		base.OnEnter(state);
 	}

@@ -3,12 +3,11 @@ using System.Linq;
 using UnityEngine;
 
 // The scan mode of the HUD, switched by the scan button: while it is on, an enemy under the sight
-// is scanned (its weak spot takes damageModifier times the damage). The scanners follow the
+// is scanned (a tank's weak spot then takes damageModifier times the damage). The scanners follow the
 // scanned enemies still alive.
 public class HudScan : MonoBehaviour
 {
 	public float damageModifier = 2;
-	public bool scanExplosivePoints;
 
 	public bool isActive { get; set; }
 
@@ -29,7 +28,7 @@ public class HudScan : MonoBehaviour
 		Character enemy = GetComponent<HudScreen>().EnemyUnderSight(out hit);
 		if (enemy != null && !enemy.IsScanned())
 		{
-			enemy.Scan(damageModifier, scanExplosivePoints);
+			enemy.Scan(damageModifier, false);
 			UpdateActiveScanners();
 		}
 	}

@@ -162,10 +162,11 @@ public class HudScreen : NUIScreen
 	}
 
 	// Moves the player to the next cover on the left (-1) or the right (1) of the one it is in;
-	// the player's covers are sorted left to right.
+	// the player's covers are sorted left to right. The defense field holds the player in place,
+	// as it hides the cover buttons.
 	public void ChangeCover(int step)
 	{
-		if (player == null)
+		if (player == null || player.IsDefenseFieldActive())
 		{
 			return;
 		}
@@ -225,10 +226,6 @@ public class HudScreen : NUIScreen
 		{ "ScanButton", "scan" },
 		{ "PointShootingButton", "pointShooting" },
 	};
-
-	// a button per ability of the suit, shown when the equipped suit unlocks it; its "Cooldown"
-	// label shows the seconds of cooldown left
-	private static readonly string[] _abilityButtons = { "PulseWallButton", "DefenseFieldButton", "HostileResponseButton", "RocketStrikeButton", "GoldenDronesButton" };
 
 	// the pulse wall's reach: it starts at the camera and runs past the farthest covers
 	private const float PulseWallBaseRadius = 1;
@@ -327,17 +324,13 @@ public class HudScreen : NUIScreen
 		_cooldowns[button] = new CountdownTimer(cooldown);
 	}
 
+	// an ability button's "Cooldown" label shows the seconds of its cooldown left
 	void Update()
 	{
-		foreach (var name in _abilityButtons)
+		foreach (var cooldown in _cooldowns)
 		{
-			GameObject go = Util.FindChildInHierarchy(gameObject, name);
-			Transform label = go ? go.transform.Find("Cooldown") : null;
-			CountdownTimer timer;
-			if (label && _cooldowns.TryGetValue(name, out timer))
-			{
-				label.GetComponent<UILabel>().text = timer.IsRunning() ? Mathf.CeilToInt(timer.TimeLeft()).ToString() : string.Empty;
-			}
+			Transform label = Util.FindChildInHierarchy(gameObject, cooldown.Key).transform.Find("Cooldown");
+			label.GetComponent<UILabel>().text = cooldown.Value.IsRunning() ? Mathf.CeilToInt(cooldown.Value.TimeLeft()).ToString() : string.Empty;
 		}
 	}
 }

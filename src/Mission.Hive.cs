@@ -152,13 +152,10 @@ public partial class Mission
 			Character character = go.GetComponent<Character>();
 			character.Init(new EnemyInfo { data = data });
 
-			if (cover != null && !hostage)
+			if (cover != null && !hostage && character is Human)
 			{
 				_covers[character] = cover;
-				if (character is Human)
-				{
-					(character as Human).TeleportIntoCover(cover);
-				}
+				(character as Human).TeleportIntoCover(cover);
 			}
 			return character;
 		}

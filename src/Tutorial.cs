@@ -25,7 +25,7 @@ public class Tutorial : MonoBehaviour
 	public static Action OnFinsh;
 	/// <summary>Tutorial steps may hold the player's fire; outside them shooting is free.</summary>
 	public static bool playerCanShoot = true;
-	/// <summary>Tutorial steps may hold the bullet camera on the last point-shooting kill; outside them it shows.</summary>
+	/// <summary>Whether the last point-shooting kill gets the bullet camera.</summary>
 	public static bool pointShootingBulletCameraEnabled = true;
 
 	private static Tutorial _instance;
@@ -73,7 +73,6 @@ public class Tutorial : MonoBehaviour
 		state = FinalStateName;
 		Singleton.playerInfo.stats.tutorialState = FinalStateName;
 		playerCanShoot = true;
-		pointShootingBulletCameraEnabled = true;
 		if (wasRunning)
 		{
 			GameAnalytics.LogTutorialStepCompleted(Step.Completed);

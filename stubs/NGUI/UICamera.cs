@@ -91,7 +91,7 @@ public class UICamera : MonoBehaviour
 
 	static readonly Dictionary<GameObject, Vector2> mHeld = new Dictionary<GameObject, Vector2>();
 
-	public static bool Tap(GameObject go, Vector2 screenPos)
+	static bool Tap(GameObject go, Vector2 screenPos)
 	{
 		if (!Begin(go, screenPos)) return false;
 		Notify(go, "OnPress", true);
@@ -101,7 +101,8 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	// Host/test helper: presses the object, drags it by delta (screen pixels), releases it.
+	// Host/test helper: a touch held on the object moves by delta (screen pixels); one not held is put
+	// down on it, moved and lifted.
 	public static bool Drag(GameObject go, Vector2 delta)
 	{
 		Vector2 pos;
@@ -113,7 +114,7 @@ public class UICamera : MonoBehaviour
 		return true;
 	}
 
-	public static bool Drag(GameObject go, Vector2 screenPos, Vector2 delta)
+	static bool Drag(GameObject go, Vector2 screenPos, Vector2 delta)
 	{
 		if (!Begin(go, screenPos)) return false;
 		Notify(go, "OnPress", true);
