@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -19,21 +18,7 @@ public class AbilityTests : IDisposable
 
 	static int Owned(string item) { return Singleton.playerInfo.consumables.GetConsumableCount(item); }
 
-	// the count of the item in the save file
-	int Saved(string item)
-	{
-		Engine.RunFrames(2);
-		var save = XDocument.Load(Path.Combine(_data, Const.SaveFileName));
-		return (int)save.Descendants("consumables").Elements("item").Single(i => (string)i.Element("key") == item).Element("value");
-	}
-
 	static int Kills() { return Singleton.statistics.missionStatistics.totalEnemyKills; }
-
-	// an enemy's shot through the damage path
-	static void Hurt(float damage)
-	{
-		Scene.Player.OnDamage(new DamageInfo(damage, DamageInfo.Type.Bullet, Scene.Enemies.First(), Vector3.zero));
-	}
 
 	// The player wears the assault suit with the nodes of its tree done (and their notice seen).
 	void WearAssaultSuit(params string[] nodes)
@@ -49,34 +34,19 @@ public class AbilityTests : IDisposable
 		}
 	}
 
-	// Home → MISSIONS → the first story mission, through its briefing; the intro is waited out
-	void StartMission()
-	{
-		if (!Singleton.Exists()) Host.Start(_data);
-		Assert.True(Host.Tap("Buttons/MissionsButton"));
-		Host.Tap("OK");
-		var icon = Home.instance.mapView.transform.Find("Tier1/story").GetComponentInChildren<MapIcon>();
-		Assert.True(UICamera.Tap(icon.gameObject));
-		Engine.RunFrames(30);
-		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
-		Engine.RunFrames(30);
-		Assert.True(Host.Tap("Center/StartButton"));
-		Engine.RunSeconds(3);
-	}
-
 	[Fact]
 	public void TheRepairButtonUsesTheSavedMedkitsAndIsRefusedAtZero()
 	{
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 		Assert.Contains("RepairButton/Count: 2", Host.Screen());
-		Hurt(50);
+		Play.Hurt(50);
 
 		Assert.True(Host.Tap("RepairButton"));
 		Assert.Equal(Scene.Player.healthTotal, Scene.Player.health);
 		Assert.Contains("RepairButton/Count: 1", Host.Screen());
-		Assert.Equal(1, Saved("medkit"));
+		Assert.Equal(1, Play.Saved(_data, "medkit"));
 		Host.Tap("RepairButton");
-		Hurt(50);
+		Play.Hurt(50);
 		Host.Tap("RepairButton");
 		Assert.Equal(Scene.Player.healthTotal - 50, Scene.Player.health);
 		Assert.Contains("RepairButton/Count: 0", Host.Screen());
@@ -85,32 +55,12 @@ public class AbilityTests : IDisposable
 	}
 
 	[Fact]
-	public void TheScanAndPointShootingButtonsUseOneWhenTheirModeIsSwitchedOn()
-	{
-		StartMission();
-
-		Assert.True(Host.Tap("ScanButton"));
-		Assert.True(Singleton.nui.hud.IsScanModeActive());
-		Assert.Equal(0, Saved("scan"));
-		Host.Tap("ScanButton");
-		Assert.False(Singleton.nui.hud.IsScanModeActive());
-		Host.Tap("ScanButton");
-		Assert.False(Singleton.nui.hud.IsScanModeActive());
-		Assert.Contains("ScanButton/Count: 0", Host.Screen());
-
-		Host.Tap("PointShootingButton");
-		Assert.True(Singleton.nui.hud.hudPointShooting.isMarking);
-		Assert.Equal(0, Saved("pointShooting"));
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
 	public void TheDroneFightsTheEnemiesAndItsKillsAreCounted()
 	{
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 
 		Assert.True(Host.Tap("DroneButton"));
-		Assert.Equal(0, Saved("drone"));
+		Assert.Equal(0, Play.Saved(_data, "drone"));
 		Host.Tap("DroneButton");
 		var drone = Scene.CharsAll.OfType<Drone>().Single();
 		Assert.True(drone.IsFriend());
@@ -127,16 +77,16 @@ public class AbilityTests : IDisposable
 	[Fact]
 	public void AReviveGetsTheKilledPlayerBackUpOnce()
 	{
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 
-		Hurt(Scene.Player.health + 1);
+		Play.Hurt(Scene.Player.health + 1);
 		Engine.RunSeconds(3);
 		Assert.True(Scene.Player.IsAlive());
 		Assert.Equal(Scene.Player.healthTotal, Scene.Player.health);
-		Assert.Equal(0, Saved("revive"));
+		Assert.Equal(0, Play.Saved(_data, "revive"));
 		Assert.False(Scene.Mission.IsFinished());
 
-		Hurt(Scene.Player.health + 1);
+		Play.Hurt(Scene.Player.health + 1);
 		Engine.RunSeconds(3);
 		Assert.Equal(Mission.ExitReason.FailurePlayerKilled, Singleton.game.lastMissionResult);
 		Assert.Empty(Engine.exceptions);
@@ -146,17 +96,16 @@ public class AbilityTests : IDisposable
 	public void TheDefenseFieldAbsorbsTheEnemiesFireAndWaitsOutItsCooldown()
 	{
 		WearAssaultSuit("shield");
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 		string screen = Host.Screen();
 		Assert.Contains("(button) DefenseFieldButton", screen);
 		Assert.DoesNotContain("PulseWallButton", screen);
 		var player = Scene.Player;
-		var enemy = Scene.Enemies.First();
 
 		Assert.True(Host.Tap("DefenseFieldButton"));
 		Assert.True(player.IsDefenseFieldActive());
 		float health = player.health;
-		player.OnDamage(new DamageInfo(20, DamageInfo.Type.Bullet, enemy, Vector3.zero));
+		Play.Hurt(20);
 		Assert.Equal(health, player.health);
 		Assert.Contains("DefenseFieldButton/Cooldown: 20", Host.Screen());
 
@@ -176,7 +125,7 @@ public class AbilityTests : IDisposable
 	public void ThePulseWallHurtsTheEnemiesAndWaitsOutItsCooldown()
 	{
 		WearAssaultSuit("shield", "pulse");
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 		var enemies = Scene.Enemies;
 
 		Assert.True(Host.Tap("PulseWallButton"));
@@ -194,7 +143,7 @@ public class AbilityTests : IDisposable
 	public void HostileResponseRaisesThePlayersDamageForItsDuration()
 	{
 		WearAssaultSuit("charge", "hostile");
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 
 		Assert.True(Host.Tap("HostileResponseButton"));
 		Assert.Equal(12.5f, Scene.Player.ModifyDamageToEnemies(10));
@@ -209,7 +158,7 @@ public class AbilityTests : IDisposable
 	public void TheRocketStrikeLaunchesTheSuitsRocketsAtTheEnemies()
 	{
 		WearAssaultSuit("rockets");
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 		var button = Singleton.nui.hud.transform.Find("RocketStrikeButton").gameObject;
 
 		Assert.True(UICamera.Tap(button));
@@ -227,7 +176,7 @@ public class AbilityTests : IDisposable
 	public void GoldenDronesAreDronesWithTheSuitsDamageAndAmmo()
 	{
 		WearAssaultSuit("rockets", "drones");
-		StartMission();
+		Play.StartMission(_data, frames: 90);
 
 		Assert.True(Host.Tap("GoldenDronesButton"));
 		Host.Tap("GoldenDronesButton");

@@ -16,8 +16,6 @@ public class BossTests : IDisposable
 	public void Dispose()
 	{
 		Engine.Reset();
-		// the map keeps the tier it last showed for the app's life; the next test's app is new
-		typeof(MissionsScreen).GetField("_currentTier", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, -1);
 		if (Directory.Exists(_data)) Directory.Delete(_data, true);
 	}
 
@@ -31,17 +29,9 @@ public class BossTests : IDisposable
 		if (!string.IsNullOrEmpty(Singleton.data.missions[id].storyBoss)) Singleton.data.missions[id].enemiesPerStage = 0;
 		// hostage missions come on the map after five story missions
 		if (id.StartsWith("hostage")) Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
-		var mission = Singleton.data.missions[id];
-		Assert.True(Host.Tap("Buttons/MissionsButton"), Host.Screen());
-		Host.Tap("OK");
-		// the map keeps the tier it showed last
-		for (int i = 0; i < 2 && !Host.Screen().Contains("TIER " + mission.tier); i++) Host.Tap(mission.tier == 1 ? "Center/Tier/PrevButton" : "Center/Tier/NextButton");
-		var icon = Home.instance.mapView.transform.Find("Tier" + mission.tier + "/" + mission.missionClass).GetComponentInChildren<MapIcon>();
-		Assert.True(UICamera.Tap(icon.gameObject));
-		Engine.RunFrames(30);
-		Assert.Contains("Right/InfoPanel/MissionInfoLabel: " + mission.description, Host.Screen());
+		Play.OpenMission(_data, id);
 		UnityEngine.Random.seed = 14;
-		Singleton.game.GoToGameLevel(mission, false, Mission.Difficulty.Normal);
+		Singleton.game.GoToGameLevel(Singleton.data.missions[id], false, Mission.Difficulty.Normal);
 		Engine.RunFrames(30);
 		Singleton.events.onWeaponShot += (c, w) => _shots.Add(w.name);
 		return Scene.Enemies.FirstOrDefault(e => e.IsBoss());
@@ -134,13 +124,7 @@ public class BossTests : IDisposable
 		Assert.Equal(2, hostages.Count);
 		Assert.All(hostages, h => Assert.True(h.IsFriend()));
 
-		Assert.True(Host.Press("FireButton"));
-		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
-		{
-			var enemy = Scene.Enemies.FirstOrDefault();
-			if (enemy != null) Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
-			Engine.RunFrame();
-		}
+		Play.ShootEverything();
 
 		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
 		Assert.Equal(2, Scene.Score.GetScoreHistory().Count(r => r.message == "hostage rescued" && r.score == 150));

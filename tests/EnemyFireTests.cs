@@ -17,19 +17,6 @@ public class EnemyFireTests : IDisposable
 		if (Directory.Exists(_data)) Directory.Delete(_data, true);
 	}
 
-	// the first story mission, from the home screen through the map and the briefing (the soldiers' timings seeded)
-	void StartFirstMission()
-	{
-		Host.Start(_data);
-		UnityEngine.Random.seed = 12;
-		Assert.True(Host.Tap("Buttons/MissionsButton"));
-		Host.Tap("OK");
-		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
-		Engine.RunFrames(30);
-		Assert.True(Host.Tap("Center/StartButton"));
-		Engine.RunFrames(30);
-	}
-
 	// the player leans out, holding the HUD's fire button with the sight on the sky
 	static void LeanOut()
 	{
@@ -40,7 +27,7 @@ public class EnemyFireTests : IDisposable
 	[Fact]
 	public void SoldiersFireInCyclesFromCoverAndWearThePlayersCoverAwayBeforeHittingHim()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, seed: 12);
 		var bot = (Bot)Scene.Enemies.First();
 		while (!Scene.Player.IsCoveredIn()) Engine.RunFrame();
 		Engine.RunFrame();
@@ -73,7 +60,7 @@ public class EnemyFireTests : IDisposable
 	[Fact]
 	public void ThePlayerLeftOutOfCoverIsShotDeadAndTheMissionFails()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, seed: 12);
 		int soft = Singleton.playerInfo.stats.softCurrency;
 		LeanOut();
 
@@ -92,26 +79,38 @@ public class EnemyFireTests : IDisposable
 		Engine.RunFrames(60);
 		Assert.Equal("Home", Application.loadedLevelName);
 		Assert.Equal(soft + 34, Singleton.playerInfo.stats.softCurrency);
+		Assert.False(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
-	public void AtHardTheSoldiersHurtMoreThanAtNormal()
+	public void AtHardTheSoldiersAreTougherAndHurtMoreAndTheHardRewardIsPaid()
 	{
 		float HealthLost(Mission.Difficulty difficulty)
 		{
 			Engine.Reset();
 			Host.Start(_data);
 			UnityEngine.Random.seed = 12;
+			// what the difficulty selector and START lead to
 			Singleton.game.GoToGameLevel(Singleton.data.missions["training_1_a"], false, difficulty);
 			Engine.RunFrames(60);
 			LeanOut();
 			Engine.RunSeconds(12);
+			Host.Release("FireButton");
 			return 100 - Scene.Player.health;
 		}
 
 		float normal = HealthLost(Mission.Difficulty.Normal);
 		Assert.True(HealthLost(Mission.Difficulty.Hard) > normal * 1.2f);
 		Assert.True(normal > 0);
+		Assert.All(Scene.Enemies, e => Assert.Equal(40 * 1.5f, e.healthTotal));
+		int soft = Singleton.playerInfo.stats.softCurrency;
+
+		Play.ShootEverything();
+
+		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
+		Assert.Equal(30, Singleton.game.lastMissionReward.xp);
+		Assert.Equal(soft + 200, Singleton.playerInfo.stats.softCurrency);
+		Assert.Empty(Engine.exceptions);
 	}
 }

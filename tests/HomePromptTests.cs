@@ -1,39 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
-using Xunit.Sdk;
 using Zenmetor.Plugins.AAds;
-using Zenmetor.Plugins.AInAppPurchase;
-
-[assembly: HomePromptTests.BeforeEachTest]
 
 /// <summary>The home screen's prompts: level-up, energy, the event, rate-me, the banners, the video offer.</summary>
 public class HomePromptTests : IDisposable
 {
 	readonly string _data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-	/// <summary>
-	/// Before every test: the store answers at once, and the once-a-launch flags (statics that outlive
-	/// Engine.Reset) are those of a new process whose running event was already reminded, so that the
-	/// shipped event's reminder opens only in the tests that ask for a new launch (FirstLaunch).
-	/// </summary>
-	[AttributeUsage(AttributeTargets.Assembly)]
-	public class BeforeEachTest : BeforeAfterTestAttribute
-	{
-		public override void Before(MethodInfo methodUnderTest)
-		{
-			AInAppPurchase.holdRequests = false;
-			HomeScreen.isOneTimeOfferShowed = false;
-			HomeScreen.SingletonVars.initCheck = true;
-			HomeScreen.SingletonVars._eventReminderShownThisLaunch = true;
-			HomeScreen.SingletonVars._lastEventReminderPlayedMissionsCount = 0;
-		}
-	}
 
 	static void FirstLaunch() { HomeScreen.SingletonVars.initCheck = false; }
 

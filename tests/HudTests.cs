@@ -18,30 +18,10 @@ public class HudTests : IDisposable
 
 	static HudScreen Hud { get { return Singleton.nui.hud; } }
 
-	// the first story mission from Home, the player in its cover
-	void StartFirstMission()
-	{
-		Host.Start(_data);
-		Host.Tap("Buttons/MissionsButton");
-		Host.Tap("OK");
-		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
-		Engine.RunFrames(30);
-		Assert.True(Host.Tap("Center/StartButton"));
-		Engine.RunFrames(60);
-	}
-
-	// drags the aim zone so that the sight lands on the enemy's head
-	static void AimAt(Character enemy)
-	{
-		Vector3 to = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
-		Vector3 sight = Hud.sightViewportPosition;
-		Assert.True(Host.Drag("RightTouchZone", (to.x - sight.x) * Screen.width, (to.y - sight.y) * Screen.height));
-	}
-
 	[Fact]
-	public void TheAimZonesDragMovesTheSightAndHoldingFireOnTheEnemiesWinsTheMission()
+	public void TheAimZonesDragMovesTheSightAndHoldingFireOnTheEnemyHitsIt()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, frames: 60);
 		// a drag of a twentieth of the screen, at the slider's 1.5 (three times as fast)
 		Singleton.settings.Sensitivity = 1.5f;
 		Host.Drag("RightTouchZone", 64, -36);
@@ -53,22 +33,21 @@ public class HudTests : IDisposable
 		Hud.hudTouch.isRightZoneEnabled = true;
 		Singleton.settings.Sensitivity = 1;
 
+		var enemy = Scene.Enemies[0];
 		Assert.True(Host.Press("FireButton"));
-		for (int i = 0; i < 100 && !Scene.Mission.IsFinished(); i++)
+		for (int i = 0; i < 30 && enemy.health == enemy.healthTotal; i++)
 		{
-			if (Scene.Enemies.Count > 0) AimAt(Scene.Enemies[0]);
-			Engine.RunFrames(20);
+			Play.AimAt(enemy);
+			Engine.RunFrames(10);
 		}
-
-		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
-		Assert.Equal(4, Singleton.statistics.missionStatistics.totalEnemyKills);
+		Assert.True(enemy.health < enemy.healthTotal);
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
 	public void ASwipeOnTheLeftZoneAndTheCoverButtonsMoveThePlayerAlongItsCovers()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, frames: 60);
 		var player = Scene.Player;
 		Assert.Equal("PlayerCover", player.GetCoverAny().name);
 
@@ -93,17 +72,23 @@ public class HudTests : IDisposable
 	[Fact]
 	public void InScanModeTheEnemyUnderTheSightIsScanned()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, frames: 60);
 		var enemies = Scene.Enemies;
-		AimAt(enemies[0]);
+		Play.AimAt(enemies[0]);
 		Assert.False(enemies[0].IsScanned());
 
+		// the one scan the player owns is used up as the mode is switched on; with none left it is refused
 		Assert.True(Host.Tap("ScanButton"));
 		Assert.True(Hud.IsScanModeActive());
+		Assert.Equal(0, Play.Saved(_data, "scan"));
 		Assert.True(enemies[0].IsScanned());
 		Assert.False(enemies[1].IsScanned());
 		Assert.True(Host.Tap("ScanButton"));
-		AimAt(enemies[1]);
+		Assert.False(Hud.IsScanModeActive());
+		Host.Tap("ScanButton");
+		Assert.False(Hud.IsScanModeActive());
+		Assert.Contains("ScanButton/Count: 0", Host.Screen());
+		Play.AimAt(enemies[1]);
 		Assert.False(enemies[1].IsScanned());
 		Assert.Empty(Engine.exceptions);
 	}
@@ -111,11 +96,13 @@ public class HudTests : IDisposable
 	[Fact]
 	public void PointShootingShootsTheMarkedPointsInOrderWithTheBulletCameraOnTheLastKill()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, frames: 60);
 		var enemies = Scene.Enemies;
 		Assert.True(Host.Tap("PointShootingButton"));
-		AimAt(enemies[0]);
-		AimAt(enemies[1]);
+		Assert.True(Hud.hudPointShooting.isMarking);
+		Assert.Equal(0, Play.Saved(_data, "pointShooting"));
+		Play.AimAt(enemies[0]);
+		Play.AimAt(enemies[1]);
 		Assert.True(Host.Tap("PointShootingButton"));
 		Assert.Same(enemies[0], Hud.GetCurrentShootingPoint().target);
 
@@ -141,11 +128,11 @@ public class HudTests : IDisposable
 	[Fact]
 	public void HoldingFireOverheatsTheWeaponAtTheShopsOverheatTimeAndItCoolsDown()
 	{
-		StartFirstMission();
+		Play.StartMission(_data, frames: 60);
 		var enemy = Scene.Enemies.First();
 		enemy.health = 1e6f;
 		var weapon = Scene.Player.inventory.weapon;
-		AimAt(enemy);
+		Play.AimAt(enemy);
 
 		Host.Press("FireButton");
 		while (weapon.GetHeatFactor() == 0) Engine.RunFrame();

@@ -22,40 +22,6 @@ public class MissionsTests : IDisposable
 		return File.ReadAllText(Path.Combine(_data, Const.SaveFileName));
 	}
 
-	// Home → MISSIONS (the daily-missions tip is closed first) → the class's icon on the map
-	void OpenMissions(string missionClass = "story")
-	{
-		if (!Singleton.Exists()) Host.Start(_data);
-		Assert.True(Host.Tap("Buttons/MissionsButton"));
-		Host.Tap("OK");
-		Assert.True(Host.Tap("Tier1/" + missionClass + "/MapIcon(Clone)"));
-		Engine.RunFrames(30);
-	}
-
-	// the first story mission, through its briefing
-	void StartFirstMission()
-	{
-		OpenMissions();
-		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
-		Engine.RunFrames(30);
-		Assert.True(Host.Tap("Center/StartButton"));
-		Engine.RunFrames(30);
-	}
-
-	// the player holds the HUD's fire button with the sight on the nearest enemy's head until the mission ends
-	static void ShootEverything()
-	{
-		Assert.True(Host.Press("FireButton"));
-		for (int i = 0; i < 3000 && !Scene.Mission.IsFinished(); i++)
-		{
-			var enemy = Scene.Enemies.FirstOrDefault();
-			if (enemy != null)
-				Singleton.nui.hud.sightViewportPosition = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
-			Engine.RunFrame();
-		}
-		Host.Release("FireButton");
-	}
-
 	static string WaitFor(string window, int seconds = 10)
 	{
 		for (int i = 0; i < seconds * 30 && !Host.Screen().Contains("[" + window + "(Clone)]"); i++) Engine.RunFrame();
@@ -65,7 +31,7 @@ public class MissionsTests : IDisposable
 	[Fact]
 	public void TheMissionsMapStartsTheSelectedMissionAndSpendsItsEnergy()
 	{
-		OpenMissions();
+		Play.OpenMission(_data, "story_1_1");
 		// the map's icons are tapped by their labels, as they show on screen
 		Assert.Contains("[Map]\n  (button) Tier1/story/MapIcon(Clone)", Host.Screen());
 		Assert.True(Host.Tap("daily"));
@@ -101,11 +67,11 @@ public class MissionsTests : IDisposable
 	[Fact]
 	public void ShootingAllEnemiesCompletesTheMissionAndBringsTheRewardsHome()
 	{
-		StartFirstMission();
+		Play.StartMission(_data);
 		var stats = Singleton.playerInfo.stats;
 		int soft = stats.softCurrency, rp = stats.rp;
 
-		ShootEverything();
+		Play.ShootEverything();
 
 		Assert.Equal(Singleton.data.missions["story_1_1"].enemiesPerStage, Singleton.statistics.missionStatistics.totalEnemyKills);
 		Assert.Contains("Label2: COMPLETE", WaitFor("MissionResultPopup"));
@@ -130,41 +96,15 @@ public class MissionsTests : IDisposable
 		Assert.Equal(4 * 50, Singleton.statistics.globalStatistics.accumulatedTotalScore);
 		// the next story mission is up on the map
 		Host.Tap("NO, THANKS");
-		OpenMissions();
-		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Stop the heavy machine in the warehouse.", Host.Screen());
+		Play.OpenMission(_data, "story_1_2");
 		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
-	public void ThePlayerDyingFailsTheMissionAndPaysTheFailureReward()
-	{
-		StartFirstMission();
-		int soft = Singleton.playerInfo.stats.softCurrency;
-		var enemy = Scene.Enemies.First();
-		// the revive a new player holds is gone
-		Singleton.playerInfo.consumables.AddConsumable("revive", -1);
-
-		// an enemy's shot through the damage path
-		Scene.Player.OnDamage(new DamageInfo(Scene.Player.health + 1, DamageInfo.Type.Bullet, enemy, Vector3.zero));
-
-		Assert.Contains("Label2: FAILED", WaitFor("MissionResultPopup"));
-		Assert.Equal(Mission.ExitReason.FailurePlayerKilled, Singleton.game.lastMissionResult);
-		WaitFor("MissionFinalPopup");
-		Engine.RunSeconds(6);
-		Assert.True(Host.Tap("CONTINUE"));
-		Engine.RunFrames(60);
-		Assert.Equal("Home", Application.loadedLevelName);
-		// a third of the smallest tier-1 training reward (100), rounded up
-		Assert.Equal(soft + 34, Singleton.playerInfo.stats.softCurrency);
-		Assert.False(Singleton.playerInfo.missions.IsMissionCompleted("story_1_1"));
 		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
 	public void TheBackKeyInAMissionPausesAndQuitMissionGoesHome()
 	{
-		StartFirstMission();
+		Play.StartMission(_data);
 		int soft = Singleton.playerInfo.stats.softCurrency;
 		Host.Back();
 		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
@@ -183,7 +123,7 @@ public class MissionsTests : IDisposable
 	[Fact]
 	public void WithTooLittleEnergyTheStartOpensNotEnoughEnergyAndSpendsNothing()
 	{
-		OpenMissions();
+		Play.OpenMission(_data, "story_1_1");
 		Singleton.playerInfo.stats.energy = 1;
 
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
@@ -201,8 +141,7 @@ public class MissionsTests : IDisposable
 		Host.Start(_data);
 		// the first escalation done, the second (power 110 against the SMG's 100) is rated hard
 		Singleton.data.missions["escalation_1_1"].Complete();
-		OpenMissions("escalation");
-		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Hold out a little longer.", Host.Screen());
+		Play.OpenMission(_data, "escalation_1_2");
 
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
 		string screen = Host.Screen();
@@ -223,27 +162,9 @@ public class MissionsTests : IDisposable
 	}
 
 	[Fact]
-	public void TrainingAtHardHasTougherEnemiesAndPaysTheHardReward()
-	{
-		Host.Start(_data);
-		int soft = Singleton.playerInfo.stats.softCurrency;
-		// what the difficulty selector and START lead to
-		Singleton.game.GoToGameLevel(Singleton.data.missions["training_1_a"], false, Mission.Difficulty.Hard);
-		Engine.RunFrames(60);
-		Assert.All(Scene.Enemies, e => Assert.Equal(40 * 1.5f, e.healthTotal));
-
-		ShootEverything();
-
-		Assert.Equal(Mission.ExitReason.Success, Singleton.game.lastMissionResult);
-		Assert.Equal(30, Singleton.game.lastMissionReward.xp);
-		Assert.Equal(soft + 200, Singleton.playerInfo.stats.softCurrency);
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
 	public void RunningOutOfTimeFailsTheMission()
 	{
-		StartFirstMission();
+		Play.StartMission(_data);
 		Scene.Mission.timeLimit = Scene.Mission.spentTime + 1;
 
 		Engine.RunSeconds(2);
@@ -256,14 +177,13 @@ public class MissionsTests : IDisposable
 	[Fact]
 	public void HostageMissionsComeOnTheMapAfterFiveStoryMissions()
 	{
-		OpenMissions();
+		Play.OpenMission(_data, "story_1_1");
 		Assert.Null(Home.instance.mapView.transform.Find("Tier1/hostage").GetComponentInChildren<MapIcon>());
 		Host.Back();
 		Assert.Contains("[HomeScreen(Clone)]", Host.Screen());
 
 		Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
-		OpenMissions("hostage");
-		Assert.Contains("Right/InfoPanel/MissionInfoLabel: Free the hostages unharmed.", Host.Screen());
+		Play.OpenMission(_data, "hostage_1_1");
 		Assert.Empty(Engine.exceptions);
 	}
 
