@@ -106,9 +106,10 @@ public static class Host
 		var camera = new GameObject("Main Camera", typeof(Camera));
 		camera.transform.position = new Vector3(0.5f, 1.8f, -2.5f);
 		camera.AddComponent<GameCamera>();
-		// the projectiles' explosive round (a tank's shells, a helicopter's rockets)
+		// the projectiles' explosive round (a tank's shells, a helicopter's rockets) and a grenadier's grenade
 		new GameObject("ProjectileManager").AddComponent<ProjectileManager>().AmmoObjects = new[]
-			{ new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") } };
+			{ new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") },
+			new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Grenade, prefab = Resources.Load<GameObject>("Projectiles/Grenade") } };
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
 		var task = Child(mission, "Task", typeof(Task));

@@ -89,16 +89,18 @@ public class BossTests : IDisposable
 	{
 		var tank = StartMission("story_2_2", "story_1_1", "story_1_2", "story_2_1");
 		var places = Scene.Mission.GetCurrentTask().GetComponentsInChildren<ChickenPlace>().Select(p => p.transform.position).ToList();
-		bool walked = false, hurt = false;
+		var reached = new HashSet<Vector3>();
+		bool hurt = false;
 		SeeCutScene(tank, "Factory Guardian", "tank");
 		// (no kill camera: Character gives it to bots and drones only)
 		Assert.False(ShootUntilWon(tank, "Chassis/MainTurret", () =>
 		{
-			walked |= places.Any(p => Vector3.Distance(p, tank.transform.position) <= 2.5f);
+			reached.UnionWith(places.Where(p => Vector3.Distance(p, tank.transform.position) <= 2.5f));
 			hurt |= Scene.Player.health < Scene.Player.healthTotal;
-			return walked && hurt && _shots.Contains("TankMachinegun") && _shots.Contains("TankCannon");
+			return reached.Count > 1 && hurt && _shots.Contains("TankMachinegun") && _shots.Contains("TankCannon");
 		}));
-		Assert.True(walked && hurt);
+		// the tank moves on between its places
+		Assert.True(reached.Count > 1 && hurt);
 		Assert.Contains("TankCannon", _shots);
 		Assert.Empty(Engine.exceptions);
 	}

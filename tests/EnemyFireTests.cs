@@ -84,6 +84,25 @@ public class EnemyFireTests : IDisposable
 	}
 
 	[Fact]
+	public void HeaviesNowAndThenThrowAGrenadeThatExplodesAtThePlayersCover()
+	{
+		// the daily mission (grunts and heavies) starts from the map without a briefing
+		Play.OpenMission(_data, "daily_1");
+		UnityEngine.Random.seed = 5;
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		int thrown = 0;
+		Singleton.events.onWeaponShot += (c, w) => thrown += w.name == "GrenadeLauncher" ? 1 : 0;
+		DamageInfo blast = null;
+		Singleton.events.onDamage += (from, to, info) => blast = to is Player && info is ExplosionInfo ? info : blast;
+		for (int i = 0; i < 30 * 30 && blast == null; i++) Engine.RunFrame();
+
+		Assert.Equal(1, thrown);
+		Assert.True(blast.source.IsGrenadier());
+		Assert.InRange(Vector3.Distance((blast as ExplosionInfo).epicenter, Scene.Player.GetCover().GetDestructibles().Single().center), 0, 1);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AtHardTheSoldiersAreTougherAndHurtMoreAndTheHardRewardIsPaid()
 	{
 		float HealthLost(Mission.Difficulty difficulty)

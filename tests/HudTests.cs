@@ -45,6 +45,31 @@ public class HudTests : IDisposable
 	}
 
 	[Fact]
+	public void ABodyShotTakesTheWeaponsDamageAndAHeadShotIsCritical()
+	{
+		Play.StartMission(_data, frames: 60);
+		Assert.Contains("    Body at ", Host.Screen());
+		var weapon = Scene.Player.inventory.weapon;
+		Assert.True(weapon.criticalMultiplier > 1);
+		// the first grunt shot at its body, the second at its head
+		foreach (var (enemy, part, damage) in new[] { (Scene.Enemies[0], "Body", weapon.damageToHumans), (Scene.Enemies[1], "Hitbox", weapon.damageToHumans * weapon.criticalMultiplier) })
+		{
+			var hits = new System.Collections.Generic.List<float>();
+			enemy.onDamage += (c, info) => hits.Add(info.actualDamage);
+			Assert.True(Host.Press("FireButton"));
+			for (int i = 0; i < 30 && hits.Count == 0; i++)
+			{
+				Play.AimAt(enemy, part);
+				Engine.RunFrames(10);
+			}
+			Host.Release("FireButton");
+			Assert.NotEmpty(hits);
+			Assert.All(hits, d => Assert.Equal(damage, d));
+		}
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void ASwipeOnTheLeftZoneAndTheCoverButtonsMoveThePlayerAlongItsCovers()
 	{
 		Play.StartMission(_data, frames: 60);

@@ -68,10 +68,10 @@ public static class Play
 		Scene.Player.OnDamage(new DamageInfo(damage, DamageInfo.Type.Bullet, Scene.Enemies.First(), Vector3.zero));
 	}
 
-	/// <summary>Drags the aim zone so that the sight lands on the enemy's head.</summary>
-	public static void AimAt(Character enemy)
+	/// <summary>Drags the aim zone so that the sight lands on the enemy's hit part (its head, else the one named).</summary>
+	public static void AimAt(Character enemy, string part = "Hitbox")
 	{
-		Vector3 to = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find("Hitbox").position);
+		Vector3 to = Scene.MainCamera.WorldToViewportPoint(enemy.transform.Find(part).position);
 		Vector3 sight = Hud.sightViewportPosition;
 		Assert.True(Host.Drag("RightTouchZone", (to.x - sight.x) * Screen.width, (to.y - sight.y) * Screen.height));
 	}
