@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Point shooting: while the mode is on (the point-shooting button switches it), each touch lifted
-// from the aim zone marks the point under the sight on the enemy there; the player then shoots
+// from the aim zone marks the point under the sight on the enemy there, at most taps points (plus
+// the stats tree's point-shooting taps) each time the mode is switched on; the player then shoots
 // the points one after another, each shot dealing a second's worth of the weapon's damage times
 // damageModifier to its point (the bullets themselves hit nothing). Shooting goes on while a
 // marked point on a living target is left. Launched grenades deal damageModifier times more in
@@ -22,10 +23,12 @@ public class HudPointShooting : MonoBehaviour
 	}
 
 	public float damageModifier = 1;
+	public int taps = 3;
 
 	public bool isMarking { get; set; }
 
 	private readonly List<ShootingPoint> _points = new List<ShootingPoint>();
+	private int _tapsLeft;
 
 	void Awake()
 	{
@@ -43,11 +46,12 @@ public class HudPointShooting : MonoBehaviour
 	public void Switch()
 	{
 		isMarking = !isMarking;
+		_tapsLeft = taps + Singleton.data.statsUpgradeSumNode.pointShootingTaps;
 	}
 
 	public void MarkPoint()
 	{
-		if (!isMarking || !Scene.Exists())
+		if (!isMarking || _tapsLeft == 0 || !Scene.Exists())
 		{
 			return;
 		}
@@ -56,6 +60,7 @@ public class HudPointShooting : MonoBehaviour
 		if (enemy != null)
 		{
 			_points.Add(new ShootingPoint { target = enemy, localPoint = enemy.transform.InverseTransformPoint(hit.point), hitObject = hit.collider.gameObject });
+			_tapsLeft--;
 		}
 	}
 

@@ -245,8 +245,8 @@ public class Player : Human
 	public override void Init(Hive.EnemyInfo info) {
 		base.Init(info);
 
-		health += Singleton.playerInfo.stats.hpFromBTNodes;
-		healthTotal += Singleton.playerInfo.stats.hpFromBTNodes;
+		health += Singleton.playerInfo.stats.hpFromBTNodes + Singleton.data.statsUpgradeSumNode.playerHealth;
+		healthTotal += Singleton.playerInfo.stats.hpFromBTNodes + Singleton.data.statsUpgradeSumNode.playerHealth;
 	}
 
 	protected override void Update() {

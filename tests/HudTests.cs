@@ -126,6 +126,39 @@ public class HudTests : IDisposable
 	}
 
 	[Fact]
+	public void TheStatsTreesHealthScanAndFocusNodesActInTheNextMission()
+	{
+		Host.Start(_data);
+		foreach (string node in new[] { "health1", "scan1", "focus1" })
+		{
+			Singleton.data.upgradeTrees["stats"].GetNode(node).CompleteUpgrade("player", true);
+		}
+		Play.StartMission(_data, frames: 60);
+		Assert.Contains("Player (health 120/120)", Host.Screen());
+
+		// the scan lasts its base and scan1's second, the tap's frames included
+		Assert.True(Host.Tap("ScanButton"));
+		Engine.RunSeconds(Hud.hudScan.duration);
+		Assert.True(Hud.IsScanModeActive());
+		Engine.RunSeconds(0.5f);
+		Assert.False(Hud.IsScanModeActive());
+
+		// five marks on an enemy that does not die: the base's points and focus1's one are shot
+		var enemy = Scene.Enemies[0];
+		enemy.health = 1e6f;
+		int hits = 0;
+		enemy.onDamage += (c, info) => hits++;
+		Assert.True(Host.Tap("PointShootingButton"));
+		Play.AimAt(enemy);
+		for (int i = 0; i < 4; i++) Host.Drag("RightTouchZone", 0, 0);
+		Host.Tap("PointShootingButton");
+		Host.Press("FireButton");
+		for (int i = 0; i < 300 && Hud.IsPlayerShootingWithPointShooting(); i++) Engine.RunFrame();
+		Assert.Equal(Hud.hudPointShooting.taps + 1, hits);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void HoldingFireOverheatsTheWeaponAtTheShopsOverheatTimeAndItCoolsDown()
 	{
 		Play.StartMission(_data, frames: 60);
