@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using Zenmetor.AssetBundles;
 
 /// <summary>
-/// Downloadable content packs. This build carries all its content, so every pack counts as
-/// downloaded and no download ever runs.
+/// Downloadable content packs. A pack not on the device is fetched from the content server when
+/// asked for; once all of it has arrived it is kept in the data folder, so it stays downloaded
+/// across starts.
 /// </summary>
 public class DLCHandler : MonoBehaviour
 {
@@ -15,26 +18,57 @@ public class DLCHandler : MonoBehaviour
 		NotDownloaded,
 	}
 
+	private readonly Dictionary<string, PackDownload> _downloads = new Dictionary<string, PackDownload>();
+
 	public bool IsDownloading()
 	{
-		return false;
+		return _downloads.Count > 0;
 	}
 
 	/// <summary>
-	/// All packs are already present, so there is nothing to fetch.
+	/// Starts the download of each pack that is neither on the device nor on its way.
 	/// </summary>
 	public void DownloadPacks(List<string> packs)
 	{
-		Debug.Log("DLC packs already present: " + string.Join(", ", packs));
+		foreach (string pack in packs.Where(p => !IsOnDevice(p) && !_downloads.ContainsKey(p)))
+		{
+			_downloads[pack] = AssetBundles.DownloadPack(pack);
+		}
 	}
 
 	/// <summary>
-	/// Every pack is downloaded; the sizes are those of content still to fetch (none).
+	/// The least ready state of the packs; the sizes are those of the packs on their way.
 	/// </summary>
 	public PacksState GetPacksState(List<string> packs, out float size, out float loadedSize)
 	{
 		size = 0f;
 		loadedSize = 0f;
-		return PacksState.Downloaded;
+		PacksState state = PacksState.Downloaded;
+		foreach (string pack in packs.Where(p => !IsOnDevice(p)))
+		{
+			PackDownload download;
+			if (!_downloads.TryGetValue(pack, out download))
+			{
+				return PacksState.NotDownloaded;
+			}
+			size += download.size;
+			loadedSize += download.loaded;
+			state = PacksState.InProgress;
+		}
+		return state;
+	}
+
+	private void Update()
+	{
+		foreach (string pack in _downloads.Keys.Where(p => _downloads[p].isDone).ToList())
+		{
+			PlayerPrefs.SetInt("dlc_" + pack, 1);
+			_downloads.Remove(pack);
+		}
+	}
+
+	private static bool IsOnDevice(string pack)
+	{
+		return PlayerPrefs.GetInt("dlc_" + pack, 0) == 1;
 	}
 }

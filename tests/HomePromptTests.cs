@@ -126,6 +126,8 @@ public class HomePromptTests : IDisposable
 		Assert.True(Host.Tap("YES"));
 		Assert.Contains("[MissionsScreen(Clone)]", Host.Screen());
 		if (Host.Screen().Contains("[TutorialInfoPopup(Clone)]")) Host.Tap("OK");
+		Mission("event_1_1").DownloadDLC(); // the event's pack on the device first
+		Engine.RunFrames(200);
 
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
 		Engine.RunFrames(90);

@@ -121,6 +121,30 @@ public class MissionsTests : IDisposable
 	}
 
 	[Fact]
+	public void AnEventMissionWhosePackIsNotOnTheDeviceDownloadsItFirstAndOnlyOnce()
+	{
+		Play.OpenMission(_data, "story_1_1");
+		Assert.True(Host.Tap("event"));
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Assert.Contains("[DLCDownloadScreen(Clone)]", Host.Screen());
+		Assert.Contains("Center/Progress: 1.3 mb of 12 mb", Host.Screen());
+		Engine.RunFrames(150);
+		Assert.Contains("Center/Progress: 11.3 mb of 12 mb", Host.Screen());
+		Engine.RunFrames(30);
+		Assert.False(Singleton.dlc.IsDownloading());
+
+		Host.Back();
+		Assert.Contains("[MissionsScreen(Clone)]", Host.Screen());
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Assert.Contains("[EventScreen(Clone)]", WaitFor("EventScreen"));
+		Assert.Empty(Engine.exceptions);
+
+		// the next start finds the pack on the device
+		Host.Start(_data);
+		Assert.False(Singleton.data.missions["event_1_1"].IsLockedByDLC());
+	}
+
+	[Fact]
 	public void WithTooLittleEnergyTheStartOpensNotEnoughEnergyAndSpendsNothing()
 	{
 		Play.OpenMission(_data, "story_1_1");

@@ -54,12 +54,3 @@ namespace Zenmetor.DynamicContentPipeline
 		public static void CheckForcedUpdate() { }
 	}
 }
-
-namespace Zenmetor.AssetBundles
-{
-	// Stand-in for the maker's asset-bundle downloader: nothing is ever downloaded.
-	public static class AssetBundles
-	{
-		public static Action OnDownloadingFromSourceFailed;
-	}
-}
