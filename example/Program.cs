@@ -98,8 +98,9 @@ public static class Host
 		else BuildMission();
 	}
 
-	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission
-	/// with its task (the player's start cover and one on each side, three enemy covers 15 m ahead, each with a wall, two drone spawns), then the player.</summary>
+	/// <summary>A mission scene: the Scene (it opens the HUD), the camera, the projectiles, the mission with a task
+	/// per stage of the mission loaded (the player's start cover and one on each side, three enemy covers 15 m ahead,
+	/// each with a wall, two drone spawns), each next one 20 m further along the fighting direction; then the player.</summary>
 	static void BuildMission()
 	{
 		Add<Scene>("Scene", null);
@@ -111,22 +112,28 @@ public static class Host
 			{ new ProjectileManager.AmmoObject { type = WeaponData.AmmoType.Explosive, prefab = Resources.Load<GameObject>("Projectiles/Shell") } };
 		var mission = new GameObject("Mission");
 		mission.SetActive(false);
-		var task = Child(mission, "Task", typeof(Task));
-		Wall(Child(task, "PlayerCover")).AddComponent<PlayerCover>().missionStartsHere = true;
-		// a cover on each side of it, to move to
-		Wall(Child(task, "PlayerCoverLeft", typeof(PlayerCover))).transform.position = new Vector3(-3, 0, 0);
-		Wall(Child(task, "PlayerCoverRight", typeof(PlayerCover))).transform.position = new Vector3(3, 0, 0);
-		for (int i = 0; i < 3; i++)
+		int stages = int.Parse(Singleton.game.lastMission.stages);
+		for (int stage = 0; stage < stages; stage++)
 		{
-			var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
-			cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
-			cover.transform.forward = Vector3.back;
-			Wall(cover);
+			var task = Child(mission, "Task" + (stage + 1), typeof(Task));
+			Wall(Child(task, "PlayerCover")).AddComponent<PlayerCover>().missionStartsHere = stage == 0;
+			// a cover on each side of it, to move to
+			Wall(Child(task, "PlayerCoverLeft", typeof(PlayerCover))).transform.position = new Vector3(-3, 0, 0);
+			Wall(Child(task, "PlayerCoverRight", typeof(PlayerCover))).transform.position = new Vector3(3, 0, 0);
+			for (int i = 0; i < 3; i++)
+			{
+				var cover = Child(task, "EnemyCover" + (i + 1), typeof(EnemyCover));
+				cover.transform.position = new Vector3(i * 3 - 3, 0, 15);
+				cover.transform.forward = Vector3.back;
+				Wall(cover);
+			}
+			// the player's drone spawns, above and to the sides of the player, out of the sight's way
+			foreach (var x in new[] { -3f, 4f })
+				Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3.5f, 3);
+			// the boss's places in the last task, where the hive brings the story boss
+			if (stage == stages - 1) BuildBossPlaces(task);
+			task.transform.position = new Vector3(0, 0, 20 * stage);
 		}
-		// the player's drone spawns, above and to the sides of the player, out of the sight's way
-		foreach (var x in new[] { -3f, 4f })
-			Child(task, "PlayerDroneSpawn", typeof(PlayerDroneSpawn)).transform.position = new Vector3(x, 3.5f, 3);
-		BuildBossPlaces(task);
 		mission.AddComponent<Mission>();
 		mission.SetActive(true);
 		var player = new GameObject("Player", typeof(CapsuleCollider), typeof(Animator));

@@ -20,13 +20,14 @@ public class BossTests : IDisposable
 	}
 
 	// the mission as the map offers it once the missions before it are won, then what START and the
-	// briefing lead to (tier 2 asks for a better loadout first); a boss comes alone, without the
-	// stage's soldiers; the fight's chances are seeded; the weapons fired are recorded
+	// briefing lead to (tier 2 asks for a better loadout first); a boss comes alone, in a single stage
+	// without soldiers; the fight's chances are seeded; the weapons fired are recorded
 	Character StartMission(string id, params string[] before)
 	{
 		Host.Start(_data);
 		foreach (var m in before) Singleton.data.missions[m].Complete();
-		if (!string.IsNullOrEmpty(Singleton.data.missions[id].storyBoss)) Singleton.data.missions[id].enemiesPerStage = 0;
+		var mission = Singleton.data.missions[id];
+		if (!string.IsNullOrEmpty(mission.storyBoss)) { mission.stages = "1"; mission.enemiesPerStage = 0; }
 		// hostage missions come on the map after five story missions
 		if (id.StartsWith("hostage")) Singleton.statistics.globalStatistics.missionsCompletedByClass["story"] = 5;
 		Play.OpenMission(_data, id);
@@ -113,6 +114,29 @@ public class BossTests : IDisposable
 		Assert.Contains(_shots, s => s.StartsWith("Helicopter"));
 		Assert.True(Scene.Player.health < Scene.Player.healthTotal);
 		ShootUntilWon(helicopter, "Body");
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void WarehouseBringsItsSoldiersFirstAndTheMechInItsSecondStageAfterThePlayerMovedOn()
+	{
+		Host.Start(_data);
+		Singleton.data.missions["story_1_1"].Complete();
+		Play.StartMission(_data, "story_1_2");
+		var first = Scene.Mission.GetCurrentTask();
+		Assert.NotEmpty(Scene.Enemies);
+		Assert.DoesNotContain(Scene.Enemies, e => e.IsBoss());
+
+		Play.ShootEverything(() => Scene.Enemies.Any(e => e.IsBoss()));
+		var boss = Scene.Enemies.Single(e => e.IsBoss());
+		// the player walks on to the second task's covers
+		for (int i = 0; i < 30 * 30 && Scene.Player.GetCoverAny() == null; i++) Engine.RunFrame();
+
+		var second = Scene.Mission.GetCurrentTask();
+		Assert.NotEqual(first, second);
+		Assert.Equal(second.transform, boss.transform.parent);
+		Assert.Contains(Scene.Player.GetCoverAny(), second.GetPlayerCovers());
+		Assert.False(Scene.Mission.IsFinished());
 		Assert.Empty(Engine.exceptions);
 	}
 

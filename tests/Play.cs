@@ -76,11 +76,11 @@ public static class Play
 		Assert.True(Host.Drag("RightTouchZone", (to.x - sight.x) * Screen.width, (to.y - sight.y) * Screen.height));
 	}
 
-	/// <summary>The player holds the HUD's fire button, aiming at the first enemy's head by drags, until the mission ends.</summary>
-	public static void ShootEverything()
+	/// <summary>The player holds the HUD's fire button, aiming at the first enemy's head by drags, until the mission ends (or the test given passes).</summary>
+	public static void ShootEverything(Func<bool> until = null)
 	{
 		Assert.True(Host.Press("FireButton"));
-		for (int i = 0; i < 300 && !Scene.Mission.IsFinished(); i++)
+		for (int i = 0; i < 300 && !Scene.Mission.IsFinished() && (until == null || !until()); i++)
 		{
 			var enemy = Scene.Enemies.FirstOrDefault();
 			if (enemy != null) AimAt(enemy);
