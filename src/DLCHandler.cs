@@ -33,6 +33,7 @@ public class DLCHandler : MonoBehaviour
 		foreach (string pack in packs.Where(p => !IsOnDevice(p) && !_downloads.ContainsKey(p)))
 		{
 			_downloads[pack] = AssetBundles.DownloadPack(pack);
+			GameAnalytics.LogDLCStarted(pack);
 		}
 	}
 
@@ -64,6 +65,7 @@ public class DLCHandler : MonoBehaviour
 		{
 			PlayerPrefs.SetInt("dlc_" + pack, 1);
 			_downloads.Remove(pack);
+			GameAnalytics.LogDLCCompleted(pack);
 		}
 	}
 

@@ -124,6 +124,7 @@ public class MissionsTests : IDisposable
 	public void AnEventMissionWhosePackIsNotOnTheDeviceDownloadsItFirstAndOnlyOnce()
 	{
 		Play.OpenMission(_data, "story_1_1");
+		AStats.Sent.Clear();
 		Assert.True(Host.Tap("event"));
 		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
 		Assert.Contains("[DLCDownloadScreen(Clone)]", Host.Screen());
@@ -142,6 +143,9 @@ public class MissionsTests : IDisposable
 		// the next start finds the pack on the device
 		Host.Start(_data);
 		Assert.False(Singleton.data.missions["event_1_1"].IsLockedByDLC());
+		// the download's start and end reach analytics once each
+		Assert.Equal(new[] { "DLC_STARTED", "DLC_COMPLETE" },
+			AStats.Sent.Where(l => l.StartsWith("Flurry.LogEvent event_1 ") && l.Contains(",st2,DLC,")).Select(l => l.Split(',')[5]));
 	}
 
 	[Fact]
