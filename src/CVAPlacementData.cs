@@ -67,9 +67,8 @@ public class CVAPlacementData : BaseData {
 
 		// Check payers & non payers
 		GameAnalytics.PaymentGroup paymentGroup = GameAnalytics.paymentGroup;
-		// With showForPayers off, only the Unknown group is refused here; other non-NonPayers
-		// groups still pass.
-		if((!showForPayers && paymentGroup == GameAnalytics.PaymentGroup.Unknown) ||		// Do not show for unknown
+		// With showForPayers off, every group but NonPayers (the Unknown one too) is refused here.
+		if((!showForPayers && paymentGroup != GameAnalytics.PaymentGroup.NonPayers) ||
 		   (!showForNonPayers && paymentGroup == GameAnalytics.PaymentGroup.NonPayers)) {
 			return false;
 		}

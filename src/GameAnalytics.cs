@@ -740,8 +740,8 @@ public static class GameAnalytics
     {
         _ecoSourceName = string.Empty;
         _ecoSourceType = string.Empty;
-        _ecoItemName = itemCategory;
-        _ecoItemCategory = itemName;
+        _ecoItemName = itemName;
+        _ecoItemCategory = itemCategory;
         _ecoCurrency = "hard";
         _ecoAmount = amount.ToString();
         _ecoDiscount = string.Empty;
@@ -770,8 +770,8 @@ public static class GameAnalytics
     {
         _ecoSourceName = string.Empty;
         _ecoSourceType = string.Empty;
-        _ecoItemName = itemCategory;
-        _ecoItemCategory = itemName;
+        _ecoItemName = itemName;
+        _ecoItemCategory = itemCategory;
         _ecoCurrency = "soft";
         _ecoAmount = amount.ToString();
         _ecoDiscount = string.Empty;
@@ -798,8 +798,8 @@ public static class GameAnalytics
     {
         _ecoSourceName = string.Empty;
         _ecoSourceType = string.Empty;
-        _ecoItemName = itemCategory;
-        _ecoItemCategory = itemName;
+        _ecoItemName = itemName;
+        _ecoItemCategory = itemCategory;
         _ecoCurrency = "rp";
         _ecoAmount = amount.ToString();
         _ecoDiscount = string.Empty;
@@ -817,8 +817,8 @@ public static class GameAnalytics
     {
         _ecoSourceName = string.Empty;
         _ecoSourceType = string.Empty;
-        _ecoItemName = itemCategory;
-        _ecoItemCategory = itemName;
+        _ecoItemName = itemName;
+        _ecoItemCategory = itemCategory;
         _ecoCurrency = string.Empty;
         _ecoAmount = string.Empty;
         _ecoDiscount = discount.ToString();

@@ -97,19 +97,24 @@ public class MissionReward
         // Guards against double payout when this is called more than once.
         if(_rewardsGiven) return;      
         _rewardsGiven = true;
-        if(mission.IsDaily() && Mission.IsSuccess(reason))
+        // A reward made from money and an item has no mission (and outside a mission no score).
+        string source = mission == null ? string.Empty : mission.IsDaily() ? GameAnalytics.dailyMissionId : mission.id;
+        if(mission != null && mission.IsDaily() && Mission.IsSuccess(reason))
         {
             Singleton.playerInfo.missions.boostedPlace = 0;
             Singleton.playerInfo.missions.boostedRp = 0;
         }
         // Takes the score snapshot at payout time, after all events have been scored.
-        score = Scene.Score.GetScore();
-        scores = Scene.Score.GetScoreHistory();
+        if(Scene.Score)
+        {
+            score = Scene.Score.GetScore();
+            scores = Scene.Score.GetScoreHistory();
+        }
         StatsSave.Controller stats = Singleton.playerInfo.stats;
         stats.xp += xp;
-        stats.EarnRP(rp, "Mission", mission.IsDaily() ? GameAnalytics.dailyMissionId : mission.id);
-        stats.EarnMoney("soft", sc, "Mission", mission.IsDaily() ? GameAnalytics.dailyMissionId : mission.id, "CREDIT_IN_GAME_AWARD");
-        stats.EarnMoney("hard", hc, "Mission", mission.IsDaily() ? GameAnalytics.dailyMissionId : mission.id, "CREDIT_IN_GAME_AWARD");
+        stats.EarnRP(rp, "Mission", source);
+        stats.EarnMoney("soft", sc, "Mission", source, "CREDIT_IN_GAME_AWARD");
+        stats.EarnMoney("hard", hc, "Mission", source, "CREDIT_IN_GAME_AWARD");
         if(item != null) item.Give(); 
         Singleton.playerInfo.Save();
         SnapshotWrapper.Instance.CanSave = true;

@@ -292,9 +292,9 @@ public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller>
             flush = true;
 
             // Keeps the lazy cache and the story count in step without rebuilding them from the
-            // save.
+            // save; a count not made yet is made from the cache, which already holds the mission.
             missionsCompletedCache.Add(mission);
-            if (mission.missionClass == "story")
+            if (mission.missionClass == "story" && _completedStoryMissions != -1)
             {
                 completedStoryMissions++;
             }
@@ -357,8 +357,8 @@ public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller>
             }
 
             // Pooled missions from any other tier than the current story tier are dropped, so that
-            // new ones for this tier can be added.
-            var pooled = Util.ToHashSet(_save.missionsPooled.Where(id => (Data.Mission(id).tier != storyTier)));
+            // new ones for this tier can be added; training missions of the tiers below it stay.
+            var pooled = Util.ToHashSet(_save.missionsPooled.Where(id => (Data.Mission(id).IsTraining() ? Data.Mission(id).tier > storyTier : Data.Mission(id).tier != storyTier)));
             if (pooled.Any())
             {
                 _save.missionsPooled = Util.ToHashSet(_save.missionsPooled.Except(pooled));

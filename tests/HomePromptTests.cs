@@ -422,4 +422,19 @@ public class HomePromptTests : IDisposable
 		Assert.Equal(5, Singleton.playerInfo.stats.GetCVAInfo("cva_failed").shown);
 		Assert.Matches("shown=\"5\"|<shown>5</shown>", SaveText());
 	}
+
+	[Fact]
+	public void AVideoOfferOffForPayersIsShownToNonPayersOnly()
+	{
+		Host.Start(_data);
+		var offer = Singleton.data.cvaPlacements["cva_energy"];
+		offer.showForPayers = false;
+		Singleton.playerInfo.statistics.globalStatistics.iapsPurchased = 1;
+		Assert.False(offer.TryShow(CVAPlacementData.Trigger.EnergyNeeded));
+		Assert.DoesNotContain("WatchVideoPopup", Host.Screen());
+
+		Singleton.playerInfo.statistics.globalStatistics.iapsPurchased = 0;
+		Assert.True(offer.TryShow(CVAPlacementData.Trigger.EnergyNeeded));
+		Assert.Contains("[WatchVideoPopup(Clone)]", Host.Screen());
+	}
 }

@@ -102,6 +102,27 @@ public class MissionsTests : IDisposable
 	}
 
 	[Fact]
+	public void ARewardOfMoneyAndAnItemIsPaidAtHome()
+	{
+		Host.Start(_data);
+		var player = Singleton.playerInfo;
+		int soft = player.stats.softCurrency, medkits = player.consumables.GetConsumableCount("medkit");
+
+		new MissionReward(500, "soft", Singleton.shopData.GetShopItem("medkit") as CommonShopItem).GiveRewards();
+
+		Assert.Equal(soft + 500, player.stats.softCurrency);
+		Assert.Equal(medkits + 1, player.consumables.GetConsumableCount("medkit"));
+	}
+
+	[Fact]
+	public void AStoryMissionCompletedCountsOnce()
+	{
+		Host.Start(_data);
+		Singleton.data.missions["story_1_1"].Complete();
+		Assert.Equal(1, Singleton.playerInfo.missions.completedStoryMissions);
+	}
+
+	[Fact]
 	public void TheBackKeyInAMissionPausesAndQuitMissionGoesHome()
 	{
 		Play.StartMission(_data);

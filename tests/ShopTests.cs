@@ -106,6 +106,7 @@ public class ShopTests : IDisposable
 
 		Assert.Equal(soft - 1500, Stats.softCurrency);
 		Assert.Contains(AStats.Sent, l => l.StartsWith("Flurry.LogEvent") && l.Contains("SC_SINK") && l.Contains("\"amt\":\"1500\""));
+		Assert.Contains(AStats.Sent, l => l.Contains("SC_SINK") && l.Contains("\"item_category\":\"Weapon\""));
 		Assert.True(Singleton.playerInfo.weapons.HasWeapon("shotgun"));
 		string screen = Screen();
 		Assert.Contains("Status/Label: Bought", screen);
