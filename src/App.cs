@@ -459,6 +459,11 @@ public class App : MonoBehaviour
     {
         // Clearing the static lets the next Instance access build a fresh object.
         _instance = null;
+        SponsorPay.RewardsReceived -= OnSponsorPayRewardsReceived;
+        Gifting.RewardsReceived -= OnGiftingRewardsReceived;
+        VideoAds.RewardsReceived -= HandleAndroidVideoAdsAward;
+        VideoAds.VideoAdStatusChanged -= HandleVideoAdsVideoAdStatusChanged;
+        Facebook.FacebookLoginHandler -= onFacebookLoginComplete;
         AStats.Flurry.EndSession();
     }
 
@@ -667,13 +672,14 @@ public class App : MonoBehaviour
 
         startTime = TimeControl.realTime;
         // This is the mirror of the fade-out, with the volume rising from 0 back to the settings
-        // value. Every loop stops early if the Singleton goes away.
+        // value, which it is set to in the end. Every loop stops early if the Singleton goes away.
         while (Singleton.Exists() && TimeControl.realTime - startTime < stingerData.musicFadeInDuration)
         {
             float fadeFactor = Mathf.Clamp01((TimeControl.realTime - startTime) / stingerData.musicFadeInDuration);
             SoundManager.Instance.VolumeMusic = Singleton.settings.MusicVolume * fadeFactor;
             yield return waitForFrame;
         }
+        if (Singleton.Exists()) SoundManager.Instance.VolumeMusic = Singleton.settings.MusicVolume;
     }
 
     public void StopMusic()

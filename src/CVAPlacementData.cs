@@ -39,6 +39,7 @@ public class CVAPlacementData : BaseData {
 	public static void CheckAll(IEnumerable<CVAPlacementData> data) {
 		// Check rewards
 		var rewards = data.Where(c => !string.IsNullOrEmpty(c.rewardItem) && Singleton.shopData.GetShopItem(c.rewardItem) == null);
+		foreach(var c in rewards) UnityEngine.Debug.LogError("CVAPlacementData " + c.id + ": unknown reward item " + c.rewardItem);
 	}
 
 	public bool TryShow(Trigger trigger, MissionData missionData = null) {

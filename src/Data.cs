@@ -132,12 +132,12 @@ public class EnemyData: BaseData {
 
 		// Only an empty string skips this; a null morph gets past the check. The list must hold at
 		// least three entries (target, condition, number), or indexing throws; the number is
-		// parsed with the current culture.
+		// written with a decimal point, whatever the device's culture.
 		if(morph != string.Empty) {
 			var morphInfo = Util.HumanListToList(morph);
 			morphTo = morphInfo[0];
 			morphCond = morphInfo[1];
-			morphValue = float.Parse(morphInfo[2]);
+			morphValue = float.Parse(morphInfo[2], System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -155,6 +155,9 @@ public class EnemyData: BaseData {
 		var q2 = data.Where(e => Util.HumanListToDict(e.colors).Keys.Where(c => c != string.Empty).Any(c => !Singleton.data.colors.Keys.Contains(c)));
 		// A morph target must be the id of another enemy in the same set.
 		var q3 = data.Where(e => e.morph != string.Empty && !data.Any(ee => ee.id == e.morphTo));
+		foreach(var e in q1) Debug.LogError("EnemyData " + e.id + ": unknown weapon in " + e.weapons);
+		foreach(var e in q2) Debug.LogError("EnemyData " + e.id + ": unknown color in " + e.colors);
+		foreach(var e in q3) Debug.LogError("EnemyData " + e.id + ": unknown morph target " + e.morphTo);
 	}
 
 	public bool HasMod(string mod) {

@@ -567,8 +567,8 @@ public static class GameAnalytics
     }
 
     /// <summary>
-    /// Builds a flat JSON object with string values, written as given. A null or empty dictionary
-    /// gives null, so the data field carries no value.
+    /// Builds a flat JSON object with string values, their quotes and backslashes escaped. A null
+    /// or empty dictionary gives null, so the data field carries no value.
     /// </summary>
     public static string DictionaryToJson(Dictionary<string, string> dict)
     {
@@ -581,7 +581,7 @@ public static class GameAnalytics
     		text += "\"";
     		text += keyValues.Key;
     		text += "\":\"";
-    		text += keyValues.Value;
+    		text += keyValues.Value.Replace("\\", "\\\\").Replace("\"", "\\\"");
     		text += "\"";
     	}
     	text += "}";

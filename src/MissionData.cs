@@ -112,7 +112,7 @@ public class MissionData : BaseDataWithDLC
 			// With no per-mission ratios the shared list from MissionOption is returned, which
 			// stays null until a "powerRatios" option has been processed.
 			if (string.IsNullOrEmpty(powerRatios)) return MissionOption.powerRatios;
-			return Util.HumanListToList(powerRatios).Select(s => float.Parse(s)).ToList();
+			return Util.HumanListToList(powerRatios).Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToList();
 		} }
 
 	public float killPercent=100, robotShootingDistance=4;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -7,12 +8,12 @@ public class MissionOption : BaseOption {
 		// so the option rows must be processed before any mission reads them.
 		switch (name) {
 		// Each list option replaces the whole shared list, so the last row with a given name wins.
-		case "powerRatios":			powerRatios = Util.HumanListToList(value).Select(s => float.Parse(s)).ToList(); break;
-		case "durationPenalties":	durationPenalties = Util.HumanListToList(value).Select(s => float.Parse(s)).ToList(); break;
+		case "powerRatios":			powerRatios = Util.HumanListToList(value).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(); break;
+		case "durationPenalties":	durationPenalties = Util.HumanListToList(value).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(); break;
 		case "intensityMods":		intensityMods = Util.HumanListToList(value).Select(s => int.Parse(s)).ToList(); break;
-		case "healthMods":			healthMods = Util.HumanListToList(value).Select(s => float.Parse(s)).ToList(); break;
-		case "tPreShootMod":		tPreShootMod = Util.HumanListToList(value).Select(s => float.Parse(s)).ToList(); break;
-		case "tSniperPreShootMod":	tSniperPreShootMod = Util.HumanListToList(value).Select(s => float.Parse(s)).ToList(); break;
+		case "healthMods":			healthMods = Util.HumanListToList(value).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(); break;
+		case "tPreShootMod":		tPreShootMod = Util.HumanListToList(value).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(); break;
+		case "tSniperPreShootMod":	tSniperPreShootMod = Util.HumanListToList(value).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToList(); break;
 
 		// Scalars stay 0 until their option row is processed.
 		case "modCapFrom":			modCapFrom = Util.ConvertGeneric<float>(value); break;

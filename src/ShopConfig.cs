@@ -780,9 +780,9 @@ public class CostumeShopItem : CommonShopItem
         get
         {
             UpgradeTreeData.CostumeNodeData temp = Singleton.playerInfo.upgrades.GetSummaryCostumeUpgrade(costume);
-            // Clamp01 keeps the value in 0 to 1; with summedNodesMax of 0 the division gives NaN
-            // or infinity, e.g. 3/0 clamps to 1.
-            return Mathf.Clamp01((float)temp.summedNodes / (float)temp.summedNodesMax);
+            // Clamp01 keeps the value in 0 to 1; a costume with no nodes (summedNodesMax of 0)
+            // gives 0.
+            return temp.summedNodesMax > 0 ? Mathf.Clamp01((float)temp.summedNodes / (float)temp.summedNodesMax) : 0f;
         }
     }
 }

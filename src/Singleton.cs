@@ -471,7 +471,7 @@ public class Singleton : MonoBehaviour
 
 		FontSetter.ResetCurrentFont();
         bool j = Integrity.IsJailbroken();
-		j = AJavaTools.DeviceInfo.IsDeviceRooted();
+		j |= AJavaTools.DeviceInfo.IsDeviceRooted();
 		GameAnalytics.LogAppStart(j);
 		GameAnalytics.LogSessionStart();
 		instance.StartCoroutine(instance.PresentSignInAndLoadCloudSave());

@@ -473,6 +473,7 @@ public class StatsSave : BaseSave<StatsSave, StatsSave.Controller>
 				// time is available, so regeneration counts from the last reliable moment.
 				_save.energy = Mathf.Clamp(value, 0, maxEnergy);
 				if (Util.IsServerTimeAvailable()) _save.lastEnergyUpdateTime = Util.ReliableUtcNow.Ticks;
+				if (_save.energy != oldVal) flush = true;
 				Singleton.events.onEnergyChanged(oldVal, _save.energy);
 			}	
 		}

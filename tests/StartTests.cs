@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityStandIn;
@@ -74,6 +75,22 @@ public class StartTests : IDisposable
 
 		Assert.Equal(Singleton.data.common.startSoft, Singleton.playerInfo.stats.softCurrency);
 		Assert.DoesNotContain("version=\"1\"", File.ReadAllText(Path.Combine(_data, Const.SaveFileName)));
+	}
+
+	[Fact]
+	public void DataNumbersReadTheSameOnADeviceWithADecimalComma()
+	{
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			new MissionOption { name = "powerRatios", value = "0.6, 0.8, 1, 1.2" }.Process();
+			var robot = new EnemyData { mods = "", morph = "robot_damaged, hp, 0.5" };
+			robot.Process();
+			Assert.Equal(new[] { 0.6f, 0.8f, 1f, 1.2f }, MissionOption.powerRatios);
+			Assert.Equal(0.5f, robot.morphValue);
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]
