@@ -39,6 +39,7 @@ public class CVAPlacementData : BaseData {
 	public static void CheckAll(IEnumerable<CVAPlacementData> data) {
 		// Check rewards
 		var rewards = data.Where(c => !string.IsNullOrEmpty(c.rewardItem) && Singleton.shopData.GetShopItem(c.rewardItem) == null);
+		foreach(var c in rewards) UnityEngine.Debug.LogError("CVAPlacementData " + c.id + ": unknown reward item " + c.rewardItem);
 	}
 
 	public bool TryShow(Trigger trigger, MissionData missionData = null) {
@@ -67,9 +68,8 @@ public class CVAPlacementData : BaseData {
 
 		// Check payers & non payers
 		GameAnalytics.PaymentGroup paymentGroup = GameAnalytics.paymentGroup;
-		// With showForPayers off, only the Unknown group is refused here; other non-NonPayers
-		// groups still pass.
-		if((!showForPayers && paymentGroup == GameAnalytics.PaymentGroup.Unknown) ||		// Do not show for unknown
+		// With showForPayers off, every group but NonPayers (the Unknown one too) is refused here.
+		if((!showForPayers && paymentGroup != GameAnalytics.PaymentGroup.NonPayers) ||
 		   (!showForNonPayers && paymentGroup == GameAnalytics.PaymentGroup.NonPayers)) {
 			return false;
 		}
