@@ -102,9 +102,8 @@ public class QualitySetter : MonoBehaviourExt
 		// Matches are exact, case-sensitive names, so a renamed quality level silently drops out
 		// of every list.
 		PostEffects = OnForQualities("iPhone4S", "iPad2", "iPad3", "iPad4", "iPhone5", "AndroidHigh", "PC&Mac", "AndroidHigh_NoVr");
-		// VR effect has no list of its own and always follows post effects, including on
-		// "AndroidHigh_NoVr".
-		VREffect = PostEffects;
+		// VR effect follows post effects, except on "AndroidHigh_NoVr".
+		VREffect = PostEffects && OffForQualities("AndroidHigh_NoVr");
 		EyeCandyOnScene = OffForQualities("iPod4", "iPhone4", "AndroidLow");
 		DecalsOnScene = OffForQualities("iPod4", "iPhone4", "AndroidLow");
 		HitEffectsOnScene = OffForQualities("iPod4", "iPhone4", "AndroidLow");

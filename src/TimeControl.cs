@@ -112,6 +112,7 @@ public class TimeControl : MonoBehaviour
 		{
 			_physicsFixedTimestep = value;
 			_updateScale = true;
+			_updateFixedDeltaTime = true;
 		}
 	}
 
@@ -289,14 +290,16 @@ public class TimeControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Resets the static state and clears the cached physics step so it is read again.
-	/// Time.timeScale itself is left untouched.
+	/// Resets the static state and clears the cached physics step so it is read again, after
+	/// putting back the unpaused step. Time.timeScale itself is left untouched.
 	/// </summary>
 	public static void Restart()
 	{
 		_updateScale = false;
 		_timeScale = 1.0f;
 		_pauseMask = 0;
+		if (_physicsFixedTimestep >= 0)
+			Time.fixedDeltaTime = _physicsFixedTimestep;
 		_physicsFixedTimestep = -1;
 		
 		TimeControl.realTime = 0;

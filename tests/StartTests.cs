@@ -95,4 +95,27 @@ public class StartTests : IDisposable
 		Assert.True(Host.Tap("YES"));
 		Assert.True(Engine.quitRequested);
 	}
+
+	[Fact]
+	public void TheQualityLevelSetsThePhysicsStepWhichANewStepAndARestartWhilePausedKeep()
+	{
+		Zenmetor.AndroidQualitySettings.Quality = Zenmetor.AndroidQuality.NexusOne;
+		try { Host.Start(_data); } finally { Zenmetor.AndroidQualitySettings.Quality = Zenmetor.AndroidQuality.Unknown; }
+
+		Assert.Equal(0.025f, Time.fixedDeltaTime);
+		// AndroidHigh_NoVr: post effects without the VR effect
+		Assert.True(Singleton.quality.PostEffects);
+		Assert.False(Singleton.quality.VREffect);
+
+		TimeControl.PhysicsFixedTimestep = 0.02f;
+		Engine.RunFrames(2);
+		Assert.Equal(0.02f, Time.fixedDeltaTime);
+
+		TimeControl.Pause(true, TimeControl.PauseTypes.Dialog);
+		Engine.RunFrames(2);
+		TimeControl.Restart();
+		TimeControl.Pause(false, TimeControl.PauseTypes.Dialog);
+		Engine.RunFrames(2);
+		Assert.Equal(0.02f, Time.fixedDeltaTime);
+	}
 }
