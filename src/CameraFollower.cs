@@ -24,6 +24,14 @@ public class CameraFollower : MonoBehaviourExt
 		}
 	}
 
+	private void OnDestroy()
+	{
+		if (_hasRegisteredInCamera && Singleton.Exists())
+		{
+			Singleton.events.onCameraLateUpdate -= OnLateUpdate;
+		}
+	}
+
 	private void OnLateUpdate()
 	{
 		if (!(FollowTarget == null))

@@ -13,6 +13,10 @@ public class CharacterCameraLookAt : CharacterCamera
 	protected override void LateUpdate()
 	{
 		base.LateUpdate();
+		if (_character == null)
+		{
+			return;
+		}
 		float realTimeDelta = TimeControl.realTimeDelta;
 		Vector3 vector = _character.transform.TransformPoint(posLocal);
 		Vector3 vector2 = _character.transform.TransformPoint(lookAtLocal);

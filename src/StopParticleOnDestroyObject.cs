@@ -87,9 +87,9 @@ public class StopParticleOnDestroyObject : MonoBehaviour
         {
             for (int i = 0; i < _activeObjectsList.Count; i++)
             {
-                // The new lifetime is the time already elapsed; e.g. duration 3 with 1 second left
-                // emits particles living 2 seconds.
-                EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].shockDuration - _activeObjectsList[i].timeLeft, _activeObjectsList[i].numParticles);
+                // The new lifetime is the time still left; e.g. duration 3 with 1 second left
+                // emits particles living 1 second.
+                EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].timeLeft, _activeObjectsList[i].numParticles);
             }
         }
         else

@@ -208,4 +208,27 @@ public class HudTests : IDisposable
 		Assert.True(enemy.health < health);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ShockParticlesOnTheObjectsLeftLiveOnForTheirTimeLeftWhenAnotherTrackedObjectGoes()
+	{
+		Play.StartMission(_data);
+		var fx = new GameObject("Shock");
+		var stop = fx.AddComponent<StopParticleOnDestroyObject>();
+		stop.system = fx.AddComponent<ParticleSystem>();
+		// a part of each of two crates
+		var crates = new[] { new GameObject("Crate1"), new GameObject("Crate2") };
+		foreach (var crate in crates)
+		{
+			crate.AddComponent<Destructible>();
+			var part = new GameObject("Part");
+			part.transform.parent = crate.transform;
+			stop.Init(part, crate.transform.position, Vector3.up, 3f, 10);
+		}
+
+		Engine.RunSeconds(1);
+		UnityEngine.Object.Destroy(crates[0]);
+		Engine.RunFrames(2);
+		Assert.InRange(stop.system.startLifetime, 1.9f, 2f);
+	}
 }
