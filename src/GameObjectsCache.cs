@@ -245,7 +245,8 @@ public class GameObjectsCache : MonoBehaviourExt
             Pool pool = _instancePoolMap[go];
             _instancePoolMap.Remove(go);
 
-            bool result = pool.Push(go);
+            // A pool dropped by Clear takes nothing back.
+            bool result = _pools.ContainsValue(pool) && pool.Push(go);
             if (!result)
                 Object.Destroy(go);
             else

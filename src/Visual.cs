@@ -427,7 +427,7 @@ public class Visual : MonoBehaviourExt
             // mask is set.
             if ((layerMask & (1 << mesh.gameObject.layer)) != 0)
             {
-                mesh.material = material;
+                mesh.materials = Enumerable.Repeat(material, mesh.sharedMaterials.Length).ToArray();
             }
         }
     }
@@ -521,7 +521,8 @@ public class Visual : MonoBehaviourExt
         }
         if (laser.renderer)
         {
-            Destroy(laser.renderer);
+            Destroy(laser.renderer.material);
+            Destroy(laser.renderer.gameObject);
             laser.renderer = null;
         }
     }
