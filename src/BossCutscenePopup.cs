@@ -40,6 +40,7 @@ public class BossCutscenePopup : NUIWindow
 	float _initialUpperBackgroundHeight = 0f;
 	Vector2 _initialTitleAnchorOffset = Vector2.zero;
 	Vector3 _initialSelectorPosition = Vector3.zero; 
+	Color _initialTitleColor;
 
 	public BossCutscenePopup() : base() 
 	{
@@ -76,6 +77,7 @@ public class BossCutscenePopup : NUIWindow
 			_initialBackgroundHeight = UIUtil.GetHeight(_background);
 			_initialUpperBackgroundHeight = UIUtil.GetHeight(_upperBackground);
 			_initialTitleAnchorOffset = _titleAnchor.offset;
+			_initialTitleColor = _titleLabel.color;
 			// Selector position is captured but not restored in ResetToInitialProperties; Animate
 			// resets it on each shuffle step.
 			_initialSelectorPosition = _upperSelector.transform.localPosition;
@@ -87,6 +89,7 @@ public class BossCutscenePopup : NUIWindow
 		UIUtil.SetHeight(_background, _initialBackgroundHeight);
 		UIUtil.SetHeight(_upperBackground, _initialUpperBackgroundHeight);
 		_titleAnchor.offset = _initialTitleAnchorOffset;
+		_titleLabel.color = _initialTitleColor;
 	}
 
 	protected override void OnActivate() 
@@ -152,19 +155,19 @@ public class BossCutscenePopup : NUIWindow
 			_textLabel.text = 	
 				Strings.GetString("Chassis: Android\n") + 
 				Strings.GetString("Firmware: OCPNIX v") + Random.Range(1, 8) + "." + Random.Range(1, 10) + "\n" + 
-				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 90) + (char)Random.Range(65, 90);
+				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 91) + (char)Random.Range(65, 91);
 			break;
 		case BossType.Drone:
 			_textLabel.text = 
 				Strings.GetString("Chassis: UAV\n") + 
 				Strings.GetString("Firmware: OCPNIX v") + Random.Range(1, 8) + "." + Random.Range(1, 10) + "\n" + 
-				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 90) + (char)Random.Range(65, 90);
+				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 91) + (char)Random.Range(65, 91);
 			break;
 		case BossType.Chicken:
 			_textLabel.text = 
 				Strings.GetString("Chassis: Bipod\n") + 
 				Strings.GetString("Firmware: OCPNIX v") + Random.Range(1, 8) + "." + Random.Range(1, 10) + "\n" + 
-				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 90) + (char)Random.Range(65, 90);
+				Strings.GetString("AI Generation: ") + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + Random.Range(1, 10) + (char)Random.Range(65, 91) + (char)Random.Range(65, 91);
 			break;
 		}
 		// Must run after the labels and portrait are set, since Animate only reveals them.

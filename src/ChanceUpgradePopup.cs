@@ -208,8 +208,6 @@ public class ChanceUpgradePopup : NUIPopup
 
         stats.SpendRP(optionalPrice, _plate.entityId, "BT_" + _plate.entityId + "_" + _plate.node.nodeId);
         
-        GameAnalytics.LogBreakthroughNodeOutcome("BT_" + _plate.entityId + "_" + _plate.node.nodeId, success);
-        
         stats.SpendMoney(_plate.node.currency1, _plate.node.price1, _plate.entityId, "BT_" + _plate.entityId + "_" + _plate.node.nodeId, "DEBIT_IN_APP_PURCHASE");
 
         // A missing upgrade record is created so that the attempt is counted on the first try as

@@ -1197,7 +1197,7 @@ public class HomeScreen : BaseHomeScreen
 
     public static void DisplaceVertically(ref UISimpleButton Button, float Displacement)
     {
-        Vector3 Displaced = Button.transform.position;
+        Vector3 Displaced = Button.transform.localPosition;
         Displaced.y += Displacement;
         Button.transform.localPosition = Displaced;
     }

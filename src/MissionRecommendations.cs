@@ -266,7 +266,7 @@ public class MissionRecommendations : MonoBehaviour {
 		// hidden the tip panel is hidden.
 		if (difficultyPower >= difficultySuit && difficultyPower >= difficultyWeapon) {
 			powerButton.onClick.Invoke();
-		} else if (difficultySuit > difficultyWeapon) {
+		} else if (difficultySuit >= difficultyWeapon) {
 			suitButton.onClick.Invoke();
 		} else if (weaponButton.gameObject.activeSelf) {
 			weaponButton.onClick.Invoke();

@@ -62,10 +62,10 @@ public class SettingsContainer : PausePopupContainer
 			resumeButton.SetStyle(UIMainButton.Style.Positive);
 			resumeButton.FitSizeToText();
 			resumeButton.onClick = () => { parentWindow.Close(); };
-			// Sound is paused as soon as the settings open in a game scene; only the Resume button
-			// resumes it, so closing by any other path leaves it paused.
+			// Sound is paused as soon as the settings open in a game scene and resumed as they close,
+			// by Resume, Quit or the back key alike.
 			SoundManager.Instance.PauseSoundSystem(0.2f, Zenmetor.SoundManager.AudioType.accept);
-			resumeButton.onClick += () => { SoundManager.Instance.ResumeSoundSystem(0.2f, Zenmetor.SoundManager.AudioType.accept); };
+			_onSave += () => { SoundManager.Instance.ResumeSoundSystem(0.2f, Zenmetor.SoundManager.AudioType.accept); };
 		}
 		
         _elementsLayout = AttachElement<UIGridLayout>();
@@ -172,7 +172,7 @@ public class SettingsContainer : PausePopupContainer
         _elementsLayout.AddItem(container, 0, _settingsCount++);
 
         _onActivate += () => { toggle.toggle = valueGetter(); };
-        _onSave += () => { valueSetter(toggle.toggle); };
+        _onSave += () => { if (toggle.toggle != valueGetter()) valueSetter(toggle.toggle); };
 		_onCancel += () => { valueSetter(valueGetter()); };
     }
 }

@@ -49,8 +49,8 @@ public abstract class UIAnimationShader : UIAnimation
 	{
 		if(shader != null)
 		{
-			// One material is shared by all widgets that need the swap, so a single SetVector
-			// reaches all of them.
+			// One material of the shader is made for the widgets that need the swap; each takes
+			// a copy of it (kept in materials), so it is destroyed once they all have.
 			Material replaceMaterial = new Material(shader);
 
 			UIWidget[] widgets = animateChildren ? GetComponentsInChildren<UIWidget>(false) : GetComponents<UIWidget>();
@@ -80,6 +80,12 @@ public abstract class UIAnimationShader : UIAnimation
 			}
 
 			AddMaterial(specifiedMaterial);
+			Destroy(replaceMaterial);
+		}
+		else
+		{
+			_changeShaders = new List<NUIChangeShader>();
+			materials = new HashSet<Material>();
 		}
 	}
 	

@@ -20,8 +20,8 @@ public class UIAnimationShaderBTFill : UIAnimation
 		
 		_prevMaterial = _texture.material;
 
-		// The copy is owned by the texture while playing; the previous material comes back on
-		// stop.
+		// The copy is owned by the texture while playing; on stop it is destroyed and the previous
+		// material comes back.
 		_texture.material = new Material(setMaterial);
 	}
 	
@@ -33,6 +33,7 @@ public class UIAnimationShaderBTFill : UIAnimation
 	
 	protected override void OnStop()
 	{
+		Destroy(_texture.material);
 		_texture.material = _prevMaterial;
 	}
 }

@@ -30,6 +30,7 @@ public class UIAnimationShaderBranchFill : UIAnimation
 	
 	protected override void OnStop()
 	{
+		Destroy(_texture.material);
 		_texture.material = _prevMaterial;
 	}
 }

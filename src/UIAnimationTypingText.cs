@@ -79,11 +79,13 @@ public class UIAnimationTypingText : UIAnimation
 			{
 				char c = _text[_readyText.Length];
 				_readyText += c;
-				if(c == '[')
+				if(c == '[' && _readyText.Length < _length)
 				{
-					// "[-]" takes 2 more characters after '[', and "[rrggbb]" takes 7.
+					// "[-]" takes 2 more characters after '[', and "[rrggbb]" takes 7; a bracket
+					// not closed right there is plain text.
 					encoding = _text[_readyText.Length] == '-' ? 2 : 7;
-					_readyText += _text.Substring(_readyText.Length, encoding);
+					if(_text.IndexOf(']', _readyText.Length) == _readyText.Length + encoding - 1)
+						_readyText += _text.Substring(_readyText.Length, encoding);
 				}
 			}
 

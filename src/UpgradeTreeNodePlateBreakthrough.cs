@@ -270,10 +270,13 @@ public class UpgradeTreeNodePlateBreakthrough : UpgradeTreeNodePlate
     }
 
     /// <summary>
-    /// Stops all running sequences and colour tweens before the plate is removed.
+    /// Stops all running sequences and colour tweens before the plate is removed; a sequence cut
+    /// short gives back the back button, since its finish callback will not.
     /// </summary>
     public override void Remove()
     {
+        if(this._anims.IsPlaying())
+            this.EnableBackButton();
         this._anims.StopAndClear();
         UIAnimationUtil.StopAllUIAnimations(this._lockFx);
         UIAnimationColor backColorAnim = this._back.gameObject.GetComponent<UIAnimationColor>();

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using Zenmetor.SoundManager;
 
 /// <summary>Missions: the map and the start, the mission scene, playing it out, its end and the way home.</summary>
 public class MissionsTests : IDisposable
@@ -102,12 +103,20 @@ public class MissionsTests : IDisposable
 	}
 
 	[Fact]
-	public void TheBackKeyInAMissionPausesAndQuitMissionGoesHome()
+	public void TheBackKeyInAMissionPausesAndResumesAndQuitMissionGoesHome()
 	{
 		Play.StartMission(_data);
 		int soft = Singleton.playerInfo.stats.softCurrency;
+		var sounds = SoundManager.Instance.Instances.Where(i => i.State == SoundState.Playing).ToList();
+		Assert.NotEmpty(sounds);
 		Host.Back();
 		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
+		Assert.All(sounds, i => Assert.Equal(SoundState.Paused, i.State));
+		// back again closes the popup, and the sound plays on
+		Host.Back();
+		Assert.DoesNotContain("[PausePopup(Clone)]", Host.Screen());
+		Assert.All(sounds, i => Assert.Equal(SoundState.Playing, i.State));
+		Host.Back();
 		Assert.True(TimeControl.IsPaused());
 		Assert.True(Host.Tap("QUIT\nMISSION"));
 		Assert.Contains("Quit Mission?", Host.Screen());

@@ -76,6 +76,17 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
+	public void ANameWithABracketedWordTypesOutWhole()
+	{
+		Host.Start(_data);
+		Singleton.shopData.GetWeaponShopItemByWeapon("shotgun").nameId = "Shotgun [X]";
+		Tap("WEAPONS");
+		Tap("SHOTGUNS");
+		Assert.Contains("NameLabel: TIER 1: Shotgun [X]\n", Screen());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void UpgradeLeadsToTheUpgradeScreenAndBackToTheItemShownAgain()
 	{
 		Host.Start(_data);

@@ -197,9 +197,12 @@ public class UpgradeTests : IDisposable
 		Assert.Contains("CostBlock/FormulaLabel: " + UIUtil.FormatCurrencyString(500, "soft", true) + " + " + UIUtil.FormatRpCurrencyString(1, true), Host.Screen());
 
 		UnityEngine.Random.InitState(1); // rolls 24.9: under the 40.8% chance
+		AStats.Sent.Clear();
 		Assert.True(Host.Tap("AttemptButton"));
 		Engine.RunSeconds(2);
 
+		// the outcome goes out once, with the first of the attempt's two spends
+		Assert.Single(AStats.Sent, l => l.StartsWith("Flurry") && l.Contains("\"nn\":\"BT_smg_bt1\""));
 		Assert.Equal(rp - 1, Stats.rp);
 		Assert.Equal(soft - 500, Stats.softCurrency);
 		Assert.Equal(UpgradeTreeNodePlate.State.Upgraded, Plate("bt1").state);
