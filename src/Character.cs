@@ -400,7 +400,7 @@ public class Character : MonoBehaviourExt
 				this.rigidbody.velocity = Vector3.zero;
 				resetPhys = true;
 			}
-			else if (resetPhys) {
+			else if (resetPhys && !TimeControl.IsPaused()) {
 				this.rigidbody.constraints = RigidbodyConstraints.None;
 				this.rigidbody.velocity = prevVel;
 				this.rigidbody.isKinematic = true;

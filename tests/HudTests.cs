@@ -70,6 +70,25 @@ public class HudTests : IDisposable
 	}
 
 	[Fact]
+	public void AnEnemyKilledAsThePauseOpensStaysFrozenWhileItLasts()
+	{
+		Play.StartMission(_data, frames: 60);
+		var enemy = Scene.Enemies[0];
+		var body = enemy.GetComponent<Rigidbody>();
+		enemy.OnDamage(new DamageInfo(enemy.health + 1, DamageInfo.Type.Bullet, Scene.Player, Vector3.zero));
+		Host.Back();
+		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
+		for (int i = 0; i < 3; i++)
+		{
+			Engine.RunFrame();
+			Assert.Equal(RigidbodyConstraints.FreezeAll, body.constraints);
+		}
+		Host.Back();
+		Assert.Equal(RigidbodyConstraints.None, body.constraints);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void ASwipeOnTheLeftZoneAndTheCoverButtonsMoveThePlayerAlongItsCovers()
 	{
 		Play.StartMission(_data, frames: 60);
