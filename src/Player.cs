@@ -1326,7 +1326,7 @@ public class Player : Human
 		// targets with 3 rockets each against a total of 10 sends 6 rockets at enemies and 4 at
 		// covers.
 		int rocketsToEnemies = Mathf.Min(validTargets * rocketsPerValidTarget, costumeData.rocketStrikeRocketsCount);
-		int rocketsToEnemyCovers = costumeData.rocketStrikeRocketsCount - rocketsToEnemies;
+		int rocketsToEnemyCovers = freeEnemyCovers.Count > 0 ? costumeData.rocketStrikeRocketsCount - rocketsToEnemies : 0;
 		for (int i = 0; i < rocketsToEnemies; i++) {
 			// Launch points and targets both wrap with modulo, so a few spawns or enemies get
 			// several rockets each.

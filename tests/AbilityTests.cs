@@ -173,6 +173,23 @@ public class AbilityTests : IDisposable
 	}
 
 	[Fact]
+	public void ARocketStrikeWithARocketLeftOverWhileEveryEnemyCoverIsHeldLaunchesAtTheEnemies()
+	{
+		// a suit whose strike takes three targets, a rocket each, and the fourth at a free cover
+		WearAssaultSuit("rockets");
+		((UpgradeTreeData.CostumeNodeData)Singleton.data.upgradeTrees["tree_assault"].GetNode("rockets")).rocketStrikeTargetsCount = 3;
+		Singleton.data.RefreshUpgrades("suit_assault");
+		Play.OpenMission(_data, "daily_1");
+		Assert.True(Host.Tap("Right/InfoPanel/StartButton"));
+		Engine.RunFrames(90);
+		Assert.All(Scene.Mission.GetCovers(Mission.CoverFilter.Enemy), c => Assert.True(Scene.Hive.IsCoverOccupied(c)));
+
+		Assert.True(UICamera.Tap(Singleton.nui.hud.transform.Find("RocketStrikeButton").gameObject));
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Rocket>().Length);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void GoldenDronesAreDronesWithTheSuitsDamageAndAmmo()
 	{
 		WearAssaultSuit("rockets", "drones");
