@@ -573,7 +573,7 @@ public class Tank : Character, IShooter
 			{
 				places = Scene.Mission.GetCurrentTask().GetComponentsInChildren<ChickenPlace>(true).ToList();
 			}
-			if (places.Any())
+			if (places != null && places.Any())
 			{
 				var nearestPlace = places.OrderBy(c => Vector3.Distance(c.transform.position, transform.position)).First();
 				states.Change(new Walking(nearestPlace));
