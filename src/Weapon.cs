@@ -126,7 +126,7 @@ public abstract class Weapon : Equippable
 	{
 		get
 		{
-			return ade.criticalMultiplier;
+			return ade.criticalMultiplier * criticalMultiplierModifier;
 		}
 	}
 

@@ -69,6 +69,32 @@ public class HudTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// a weapon modifier that doubles the critical multiplier
+	class DoubleCritical : WeaponModifier
+	{
+		public override float GetCriticalMultiplierModifier() { return 2; }
+	}
+
+	[Fact]
+	public void AModifierOfTheCriticalMultiplierActsOnAHeadShot()
+	{
+		Play.StartMission(_data, frames: 60);
+		var weapon = Scene.Player.inventory.weapon;
+		weapon.gameObject.AddComponent<DoubleCritical>();
+		var enemy = Scene.Enemies[0];
+		var hits = new System.Collections.Generic.List<float>();
+		enemy.onDamage += (c, info) => hits.Add(info.actualDamage);
+		Assert.True(Host.Press("FireButton"));
+		for (int i = 0; i < 30 && hits.Count == 0; i++)
+		{
+			Play.AimAt(enemy);
+			Engine.RunFrames(10);
+		}
+		Assert.NotEmpty(hits);
+		Assert.All(hits, d => Assert.Equal(weapon.damageToHumans * weapon.data.criticalMultiplier * 2, d));
+		Assert.Empty(Engine.exceptions);
+	}
+
 	[Fact]
 	public void AnEnemyKilledAsThePauseOpensStaysFrozenWhileItLasts()
 	{
