@@ -284,6 +284,7 @@ public class ProjectileManager : MonoBehaviour
             dir = (firearm.ShootingTo - pos).normalized;
 
             visible = true;
+            Rigidbody launched = null;
 
             // calculate base rotation
             up = Vector3.up;
@@ -317,6 +318,7 @@ public class ProjectileManager : MonoBehaviour
                         GameObject projObj = Instantiate(o.prefab, pos + dir, Quaternion.LookRotation(dir)) as GameObject;
                         projObj.transform.Rotate(Vector3.forward, Util.Range(-180.0f, 180.0f), Space.Self);
                         projObj.rigidbody.velocity = dir * firearm.data.muzzleVelocity * c;
+                        launched = projObj.rigidbody;
 
                         ExplosiveProjectile component = projObj.GetComponent<ExplosiveProjectile>();
                         if (component)
@@ -457,7 +459,10 @@ public class ProjectileManager : MonoBehaviour
                     rotatedDir = rotationMatrix.MultiplyVector(right);
                     rotation = Quaternion.AngleAxis(currentPellet == 1 ? 0.0f : ((spreadAngle * 0.5f) + UnityEngine.Random.Range(-spreadAngle * 0.5f, spreadAngle * 0.5f)), rotatedDir);
                     rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
-                    this._projectiles[this._nextProjectileID].vel = rotationMatrix.MultiplyVector(this._projectiles[this._nextProjectileID].vel);
+                    if (launched)
+                        launched.velocity = rotationMatrix.MultiplyVector(launched.velocity);
+                    else if (firearm.data.type != WeaponData.Type.Launcher)
+                        this._projectiles[this._nextProjectileID].vel = rotationMatrix.MultiplyVector(this._projectiles[this._nextProjectileID].vel);
                 }
             }
             // create spread
@@ -469,17 +474,23 @@ public class ProjectileManager : MonoBehaviour
                 rotatedDir = rotationMatrix.MultiplyVector(right);
                 rotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-spreadAngle, spreadAngle), rotatedDir);
                 rotationMatrix = Matrix4x4.TRS(Vector3.zero, rotation, Vector3.one);
-                this._projectiles[this._nextProjectileID].vel = rotationMatrix.MultiplyVector(this._projectiles[this._nextProjectileID].vel);
+                if (launched)
+                    launched.velocity = rotationMatrix.MultiplyVector(launched.velocity);
+                else if (firearm.data.type != WeaponData.Type.Launcher)
+                    this._projectiles[this._nextProjectileID].vel = rotationMatrix.MultiplyVector(this._projectiles[this._nextProjectileID].vel);
             }
 
-            ++this._numActiveProjectiles;
+            // a launched object takes no place in the pool's ring
+            if (firearm.data.type != WeaponData.Type.Launcher)
+                ++this._numActiveProjectiles;
 
             if (this._numActiveProjectiles > this.MaxProjectiles)
             {
                 this._numActiveProjectiles = this.MaxProjectiles;
             }
 
-            ++this._nextProjectileID;
+            if (firearm.data.type != WeaponData.Type.Launcher)
+                ++this._nextProjectileID;
 
             if (this._nextProjectileID > this.MaxProjectiles - 1)
             {

@@ -94,9 +94,17 @@ public class EnemyFireTests : IDisposable
 		Singleton.events.onWeaponShot += (c, w) => thrown += w.name == "GrenadeLauncher" ? 1 : 0;
 		DamageInfo blast = null;
 		Singleton.events.onDamage += (from, to, info) => blast = to is Player && info is ExplosionInfo ? info : blast;
-		for (int i = 0; i < 30 * 30 && blast == null; i++) Engine.RunFrame();
+		// the grenade flies off its aim by the launcher's spread: across it, not only up
+		float spread = -1;
+		for (int i = 0; i < 30 * 30 && blast == null; i++)
+		{
+			Engine.RunFrame();
+			var grenade = UnityEngine.Object.FindObjectOfType<ExplosiveProjectile>();
+			if (spread < 0 && grenade) spread = Vector3.Angle(Util.ZeroY(grenade.rigidbody.velocity), Util.ZeroY(grenade.transform.forward));
+		}
 
 		Assert.Equal(1, thrown);
+		Assert.InRange(spread, 0.01f, 1);
 		Assert.True(blast.source.IsGrenadier());
 		Assert.InRange(Vector3.Distance((blast as ExplosionInfo).epicenter, Scene.Player.GetCover().GetDestructibles().Single().center), 0, 1);
 		Assert.Empty(Engine.exceptions);
