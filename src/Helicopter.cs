@@ -86,7 +86,7 @@ public class Helicopter : Character, IShooter {
 	protected float YawRollCorrection(float rollError, float yawError) {
 		float verticalSpeedThreshold = -0.5f;
 		float verticalSpeedMaxThreshold = verticalSpeedThreshold + 1.5f;
-		float t = Mathf.Clamp01(rigidbody.velocity.y - verticalSpeedThreshold) / (verticalSpeedMaxThreshold - verticalSpeedThreshold);
+		float t = Mathf.Clamp01((rigidbody.velocity.y - verticalSpeedThreshold) / (verticalSpeedMaxThreshold - verticalSpeedThreshold));
 		// The yaw-induced bank is capped at ±22.5°, with yaw scaled by a quarter.
 		float yawRoll = -Mathf.Clamp(yawError * 0.25f, -22.5f, 22.5f);
 		return (rollError + yawRoll) * (1 - t) + rollError * t;
