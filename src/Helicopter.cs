@@ -314,7 +314,7 @@ public class Helicopter : Character, IShooter {
 			Gizmos.DrawLine(transform.position, ((Fly)state).currentPlace.transform.position);
 			Gizmos.color = Color.red;
 			Gizmos.DrawWireCube(((Fly)state).currentPlace.transform.position, Vector3.one * ((Fly)state).currentPlace.precision * Mathf.Sqrt(2));
-			Gizmos.DrawWireCube(capsuleCollider.bounds.center, capsuleCollider.bounds.extents);
+			Gizmos.DrawWireCube(capsuleCollider.bounds.center, capsuleCollider.bounds.size);
 		}
 		base.OnDrawGizmos();
 	}
