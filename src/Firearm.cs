@@ -62,7 +62,7 @@ public class Firearm : Weapon
 
     /// <summary>
     /// Signed angle in degrees from v1 to v2 around the axis. It expects unit vectors: a dot
-    /// product above 1 is read as 0 degrees.
+    /// product above 1 is read as 0 degrees, one below -1 as 180.
     /// </summary>
     public static float GetAngle(Vector3 v1, Vector3 v2, Vector3 axis)
     {
@@ -74,8 +74,7 @@ public class Firearm : Weapon
         }
         else if (angle < -1)
         {
-            // This branch returns pi in radians while the others return degrees.
-            angle = (float)System.Math.PI;
+            angle = 180;
         }
         else
         {

@@ -115,6 +115,15 @@ public class HudTests : IDisposable
 	}
 
 	[Fact]
+	public void TheAngleBetweenOppositeDirectionsIs180Degrees()
+	{
+		// the dot product of this direction and its opposite comes out a hair below -1
+		var dir = new Vector3(1, 0, 4).normalized;
+		Assert.True(Vector3.Dot(dir, -dir) < -1);
+		Assert.Equal(180, Firearm.GetAngle(dir, -dir, Vector3.up));
+	}
+
+	[Fact]
 	public void ASwipeOnTheLeftZoneAndTheCoverButtonsMoveThePlayerAlongItsCovers()
 	{
 		Play.StartMission(_data, frames: 60);
