@@ -125,7 +125,7 @@ public class ProjectileManager : MonoBehaviour
     /// <summary>
     /// Returns the unsigned angle between v1 and v2 in degrees, given a sign by which side of axis
     /// their cross product falls. Parallel vectors keep a positive sign. The out-of-range dot
-    /// products fall back to 0 and π, and π is not converted to degrees.
+    /// products fall back to 0 and 180.
     /// </summary>
     public static float GetAngle(Vector3 v1, Vector3 v2, Vector3 axis)
     {
@@ -137,7 +137,7 @@ public class ProjectileManager : MonoBehaviour
         }
         else if (dirAngle < -1.0f)
         {
-            dirAngle = Mathf.PI;
+            dirAngle = 180.0f;
         }
         else
         {
