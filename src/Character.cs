@@ -106,7 +106,7 @@ public class Character : MonoBehaviourExt
 	protected class Appearing : NotAlive { }
 	
 	protected class Alive : FullState { }		
-	protected class Staying : Alive { }
+	protected class Staying : Alive { public bool exclaimed; }
 	protected class Moving : Alive
 	{
 		public Vector3 to;
@@ -562,8 +562,10 @@ public class Character : MonoBehaviourExt
 			}
 		}
 
-		if (state is Staying && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty)
+		// The exclamation is heard once as the character comes to stand.
+		if (state is Staying && !(state as Staying).exclaimed && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty)
 		{
+			(state as Staying).exclaimed = true;
 			Scene.EffectsManager.PlayCachedSound(exclamationSound, transform.position);
 		}
 
