@@ -223,7 +223,7 @@ public class Character : MonoBehaviourExt
 		
 		transform.position = transform.position + Vector3.up * 0.05f;
 		
-		if (gameObject.name.EndsWith("(Clone)"))
+		if (newEnemyInfo == null)
 			preplaced = true;
 		
 		health = healthTotal;
