@@ -510,7 +510,7 @@ public class Player : Human
 	private bool IsProperHandSelected() {
 		// The hand blend counts as settled only near one end, below 0.1 or above 0.9. It also must
 		// not be within 0.3 s of the last mode change.
-		bool dualWieldModeSelected = Mathf.Abs(_isWeaponRightBool) < 0.1f || Mathf.Abs(_isWeaponRightBool) > 0.9f;
+		bool dualWieldModeSelected = Mathf.Abs(_isWeaponRightBoolSmoothed) < 0.1f || Mathf.Abs(_isWeaponRightBoolSmoothed) > 0.9f;
 		bool dualWieldModeChangedDelayTimerExpired = !_dualWieldModeChangedDelayTimer.IsRunning();
 
 		return dualWieldModeSelected && dualWieldModeChangedDelayTimerExpired;
