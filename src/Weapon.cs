@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 #if UNITY_EDITOR
 using UnityEditor;
@@ -337,7 +338,7 @@ public abstract class Weapon : Equippable
 			string [] rgba = Util.Split(ade.modelGlowColor, new string[] {","});
 			if (rgba.Length == 4)
 			{
-				return new Color((float) Convert.ToDouble(rgba[0]), (float) Convert.ToDouble(rgba[1]), (float) Convert.ToDouble(rgba[2]), (float) Convert.ToDouble(rgba[3]));
+				return new Color((float) Convert.ToDouble(rgba[0], CultureInfo.InvariantCulture), (float) Convert.ToDouble(rgba[1], CultureInfo.InvariantCulture), (float) Convert.ToDouble(rgba[2], CultureInfo.InvariantCulture), (float) Convert.ToDouble(rgba[3], CultureInfo.InvariantCulture));
 			}
 
 			Debug.LogWarning("Wrong color defined (" + ade.modelGlowColor + ") for weapon " + ade.modelPath);
