@@ -825,6 +825,11 @@ public abstract class Weapon : Equippable
         {
             _overheatEffect.Dispose();
         }
+
+        if (_overheatPFX != null)
+        {
+            Destroy(_overheatPFX);
+        }
 	}
 
 	protected virtual void Update()
