@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -115,6 +116,11 @@ public class BossTests : IDisposable
 		Assert.True(helicopter.transform.position.y > 3);
 		Assert.Contains(_shots, s => s.StartsWith("Helicopter"));
 		Assert.True(Scene.Player.health < Scene.Player.healthTotal);
+		// climbing at 2 m/s, it lets go the bank that turning asks for
+		var velocity = helicopter.rigidbody.velocity;
+		helicopter.rigidbody.velocity = new Vector3(0, 2, 0);
+		Assert.Equal(5f, (float)typeof(Helicopter).GetMethod("YawRollCorrection", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(helicopter, new object[] { 5f, 40f }));
+		helicopter.rigidbody.velocity = velocity;
 		ShootUntilWon(helicopter, "Body");
 		Assert.Empty(Engine.exceptions);
 	}
