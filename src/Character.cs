@@ -106,7 +106,7 @@ public class Character : MonoBehaviourExt
 	protected class Appearing : NotAlive { }
 	
 	protected class Alive : FullState { }		
-	protected class Staying : Alive { }
+	protected class Staying : Alive { public bool exclaimed; }
 	protected class Moving : Alive
 	{
 		public Vector3 to;
@@ -223,7 +223,7 @@ public class Character : MonoBehaviourExt
 		
 		transform.position = transform.position + Vector3.up * 0.05f;
 		
-		if (gameObject.name.EndsWith("(Clone)"))
+		if (newEnemyInfo == null)
 			preplaced = true;
 		
 		health = healthTotal;
@@ -400,7 +400,7 @@ public class Character : MonoBehaviourExt
 				this.rigidbody.velocity = Vector3.zero;
 				resetPhys = true;
 			}
-			else if (resetPhys) {
+			else if (resetPhys && !TimeControl.IsPaused()) {
 				this.rigidbody.constraints = RigidbodyConstraints.None;
 				this.rigidbody.velocity = prevVel;
 				this.rigidbody.isKinematic = true;
@@ -562,8 +562,10 @@ public class Character : MonoBehaviourExt
 			}
 		}
 
-		if (state is Staying && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty)
+		// The exclamation is heard once as the character comes to stand.
+		if (state is Staying && !(state as Staying).exclaimed && Singleton.quality.HitSoundsOnScene && exclamationSound != string.Empty)
 		{
+			(state as Staying).exclaimed = true;
 			Scene.EffectsManager.PlayCachedSound(exclamationSound, transform.position);
 		}
 

@@ -69,6 +69,60 @@ public class HudTests : IDisposable
 		Assert.Empty(Engine.exceptions);
 	}
 
+	// a weapon modifier that doubles the critical multiplier
+	class DoubleCritical : WeaponModifier
+	{
+		public override float GetCriticalMultiplierModifier() { return 2; }
+	}
+
+	[Fact]
+	public void AModifierOfTheCriticalMultiplierActsOnAHeadShot()
+	{
+		Play.StartMission(_data, frames: 60);
+		var weapon = Scene.Player.inventory.weapon;
+		weapon.gameObject.AddComponent<DoubleCritical>();
+		var enemy = Scene.Enemies[0];
+		var hits = new System.Collections.Generic.List<float>();
+		enemy.onDamage += (c, info) => hits.Add(info.actualDamage);
+		Assert.True(Host.Press("FireButton"));
+		for (int i = 0; i < 30 && hits.Count == 0; i++)
+		{
+			Play.AimAt(enemy);
+			Engine.RunFrames(10);
+		}
+		Assert.NotEmpty(hits);
+		Assert.All(hits, d => Assert.Equal(weapon.damageToHumans * weapon.data.criticalMultiplier * 2, d));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AnEnemyKilledAsThePauseOpensStaysFrozenWhileItLasts()
+	{
+		Play.StartMission(_data, frames: 60);
+		var enemy = Scene.Enemies[0];
+		var body = enemy.GetComponent<Rigidbody>();
+		enemy.OnDamage(new DamageInfo(enemy.health + 1, DamageInfo.Type.Bullet, Scene.Player, Vector3.zero));
+		Host.Back();
+		Assert.Contains("[PausePopup(Clone)]", Host.Screen());
+		for (int i = 0; i < 3; i++)
+		{
+			Engine.RunFrame();
+			Assert.Equal(RigidbodyConstraints.FreezeAll, body.constraints);
+		}
+		Host.Back();
+		Assert.Equal(RigidbodyConstraints.None, body.constraints);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheAngleBetweenOppositeDirectionsIs180Degrees()
+	{
+		// the dot product of this direction and its opposite comes out a hair below -1
+		var dir = new Vector3(1, 0, 4).normalized;
+		Assert.True(Vector3.Dot(dir, -dir) < -1);
+		Assert.Equal(180, Firearm.GetAngle(dir, -dir, Vector3.up));
+	}
+
 	[Fact]
 	public void ASwipeOnTheLeftZoneAndTheCoverButtonsMoveThePlayerAlongItsCovers()
 	{
